@@ -1,0 +1,51 @@
+using Godot;
+using Godot.Utils;
+
+namespace Chapter2 {
+    public static partial class Utils {
+
+        public static class BottomPanel {
+
+            /// <summary>
+            /// Stacks the children vertically inside Margin(10) on a rounded dark panel, placed 240
+            /// pixels below the returned node's origin. The children must not already have a
+            /// parent.
+            /// </summary>
+            public static Node2D create<_a>(System.Collections.Generic.IEnumerable<_a> children)
+                where _a : Node {
+                var vBox = NodeExt.agc<VBoxContainer, _a>(new VBoxContainer(), children);
+                var margin = new Margin(10).Wrap(vBox);
+
+                PanelContainer marginContainer = new PanelContainer {
+                    GrowHorizontal = Control.GrowDirection.Both,
+                    GrowVertical = Control.GrowDirection.End,
+                };
+                // Twenty percent of the way from black to white, giving grey (0.2, 0.2, 0.2).
+                var styleBox = new StyleBoxFlat {
+                    BgColor = Colors.Black.Lerp(Colors.White, 0.2f),
+                };
+                styleBox.SetCornerRadiusAll(6);
+                marginContainer.AddThemeStyleboxOverride(
+                    "panel",
+                    styleBox
+                );
+                // Sets a minimum width of 400 and no minimum height, so the panel's height follows
+                // its content.
+                marginContainer.CustomMinimumSize = Vector2.Right * 400;
+                marginContainer.AddChild(
+                    margin,
+                    false,
+                    Godot.Node.InternalMode.Disabled
+                );
+
+                PanelContainer margin_ = marginContainer;
+                // 24 * 10 puts the panel 240 pixels down.
+                Node2D node2D = new Node2D {
+                    Position = Vector2.Down * 24 * 10
+                };
+                node2D.AddChild(margin_, false, Godot.Node.InternalMode.Disabled);
+                return node2D;
+            }
+        }
+    }
+}

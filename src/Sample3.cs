@@ -1,0 +1,142 @@
+using Godot;
+using System;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using Microsoft.FSharp.Core;
+using Microsoft.FSharp.Control;
+using Microsoft.FSharp.Collections;
+using static Utils;
+using static Utils.MiniFolks;
+using static Var1.Observable;
+
+namespace Chapter2;
+
+public static partial class Sample3
+{
+   /// <summary>
+   /// Two figures share one track; the second starts 2 units of progress ahead of the first, so
+   /// they do not walk in step.
+   /// </summary>
+   internal static Tuple<Unit, Unit> goRoll(CompositeDisposable disposables, Control center, PatrolTrack.Main patrolTrack, Microsoft.FSharp.Core.Unit unitVar0)
+   {
+      var unit1 = rock1(disposables, center
+         , patrolTrack: patrolTrack
+         , Rock.Goodspeed
+         , 0f);
+      var unit2 = rock1(disposables, center
+         , patrolTrack: patrolTrack
+         , Rock.Mason
+         , 2f);
+      return new Tuple<Unit, Unit>(unit1, unit2);
+   }
+
+   [Serializable]
+   public partial class Unit
+   {
+      internal qp<CompositeDisposable, rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, Node2D> core;
+      public qp<CompositeDisposable, rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, Node2D> Core => core;
+   }
+
+   internal static Unit rock1(CompositeDisposable disposables, Control center
+      , PatrolTrack.Main patrolTrack
+      , re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>> props
+      , float initialProgress)
+   {
+      // A child set, so removing one figure disposes only its own subscriptions and node, not the
+      // scene's.
+      var disposables1 = Signals.child(disposables);
+      var progressSource = new FSharpEvent<float>();
+      var progress = Var1.@var(disposables1, initialProgress);
+      var subscription = FSharp.Control.Reactive.ObservableModule.subscribe<float>(
+         FuncConvert.FromAction<float>(p => progress.Value = ((Var<float>)progress).Value + p)
+         , progressSource.Publish);
+      disposables1.Add(subscription);
+      var distanceToB = Var1.derive<float, float>(disposables1, FuncConvert.FromFunc<float, float>(patrolTrack.DistanceToB), progress);
+      var meDirectionVar0 = FSharp.Control.Reactive.ObservableModule.map<float, Direction>(FuncConvert.FromFunc<float, Direction>((float distance) =>
+            {
+               // Only a positive distance means A2B; zero or a negative distance means B2A.
+               if (distance > 0) return Direction.A2B;
+               else return Direction.B2A;
+            }), distanceToB);
+      // DistinctUntilChanged makes direction fire only when it turns, not on every tick.
+      var meDirectionVar = VarExts.Var1.@var<Direction>(disposables1, Observable.DistinctUntilChanged(meDirectionVar0));
+      // The frame index advances 10 per unit of progress: 0.35 gives 3 before Circled.
+      var meFrame0 = FSharp.Control.Reactive.ObservableModule.map<float, int>(FuncConvert.FromFunc<float, int>(p => props.Lines.Walk.Circled((int)(10f * p))), progress);
+      var meFrame = VarExts.Var1.@var<int>(disposables1, Observable.DistinctUntilChanged(meFrame0));
+      var position = Var1.derive<float, Vector2>(disposables1, FuncConvert.FromFunc<float, Vector2>(patrolTrack.PositionOf), distanceToB);
+      var model = new rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>(
+         meDirectionVar
+         , distanceToB
+         , meFrame
+         , position
+         , progress);
+      var group = new Node2D();
+      Godot.Utils.stuff(group, disposables1);
+      center.AddChild(group);
+      Utils.position(group, Utils.bind<Vector2>(disposables1, model.Position));
+      var process = Godot.Utils.GD.Implements._process(FuncConvert.FromAction<Godot.Implements.Implement_Process, double>((_, delta) =>
+                  progressSource.Trigger((float)delta)));
+      var sprite = new Sprite2D
+      {
+         Name = "Sprite"
+         , TextureFilter = CanvasItem.TextureFilterEnum.Nearest
+         , Scale = Vector2.One * 10f
+      };
+      Utils.material(sprite, props.Styles.Outlined);
+      Utils.frame(sprite, Utils.bind<int>(disposables1, model.Frame));
+      var hflip = FSharp.Control.Reactive.ObservableModule.map<Direction, bool>(FuncConvert.FromFunc<Direction, bool>(p => p.Tag == 1), model.Direction);
+      Utils.flipH(sprite, Utils.bind<bool>(disposables1, hflip));
+      var node = Godot.Utils.NodeExt.addChildren<Node2D, Node>(group, ListModule.OfArray(new Node[] { process, sprite }));
+      return new Unit(new qp<CompositeDisposable, rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, Node2D>
+         (disposables1, model, props, node));
+   }
+
+   internal static void runRock(CompositeDisposable disposables, Control center
+      , rd<FSharpFunc<Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages
+      , Unit unit)
+   {
+      var core = unit.Core;
+      // Disposing first stops the figure before its last values are read, so the report matches
+      // where it stopped.
+      core.Disposables.Dispose();
+      try
+      {
+         // Tag 1 reports "A" and any other tag "B"; a failure in this block is shown as a red
+         // message rather than thrown.
+         var side = core.Model.Direction.Value.Tag == 1 ? "A" : "B";
+         var messageFormat = PrintfModule.PrintFormatToStringThen(
+            new PrintfFormat<FSharpFunc<string, FSharpFunc<float, FSharpFunc<string, string>>>, Microsoft.FSharp.Core.Unit, string, string>("%s убит в %0.3f, когда шёл в точку %s."));
+         var message = messageFormat.Invoke(core.Props.Name).Invoke(((Var<float>)core.Model.Progress).Value).Invoke(side);
+         messages.Add.Invoke(Colors.Green).Invoke(message);
+         var unitKinLabel = new Node2D();
+         // The marker is tied to the outer set, so it outlives the figure's own disposables.
+         Godot.Utils.stuff(unitKinLabel, disposables);
+         center.AddChild(unitKinLabel);
+         unitKinLabel.Position = core.Model.Position.Value;
+         var modulate = Colors.Blue;
+         modulate.A = 0.6f;
+         // Blue with alpha 0.6 plus white at 0.2 gives (0.2, 0.2, 1.2, 0.8).
+         unitKinLabel.Modulate = modulate + (Colors.White * 0.2f);
+         var lWords = UnitLabel.text(core.Props.LastWords);
+         var sprite = new Sprite2D
+         {
+            TextureFilter = CanvasItem.TextureFilterEnum.Nearest
+            , Scale = Vector2.One * 10f
+         };
+         Utils.material(sprite, core.Props.Styles.Outlined);
+         // A snapshot of the last frame and facing, not bound, since the figure's values are
+         // already disposed.
+         sprite.Frame = core.Model.Frame.Value;
+         sprite.FlipH = core.Model.Direction.Value.Tag == 1;
+         var marker = Godot.Utils.NodeExt.addChildren<Node2D, Node2D>(unitKinLabel, ListModule.OfArray(new Node2D[] { lWords, sprite }));
+         center.AddChild(marker);
+      }
+      catch (Exception e)
+      {
+         var messageFormat = PrintfModule.PrintFormatToStringThen(
+            new PrintfFormat<FSharpFunc<string, FSharpFunc<string, string>>, Microsoft.FSharp.Core.Unit, string, string>("Ошибка при чтении из %sа:\n%s"));
+         var message = messageFormat.Invoke(core.Props.Name).Invoke(e.Message);
+         messages.Add.Invoke(Colors.Red).Invoke(message);
+      }
+   }
+}

@@ -1,0 +1,115 @@
+using System;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
+using Godot;
+using Microsoft.FSharp.Core;
+
+namespace Chapter2 {
+
+    public static partial class Utils {
+
+        public static void Emit<T>(this IObserver<T> _this, T ev) {
+            _this.OnNext(ev);
+        }
+
+        /// <summary>
+        /// Wraps the source so consumers see only IObservable; a Subject handed out this way cannot
+        /// be cast back and fed values. Each subscription is forwarded straight to a.
+        /// </summary>
+        public static IObservable<T> Hide<T>(this IObservable<T> a) {
+            return Observable.Create<T>(observer => a.Subscribe(observer));
+        }
+
+        public static IObservable<T> AsObservable<T>(this Subject<T> a) {
+            return a.Hide();
+        }
+
+        /// <summary>
+        /// Nothing subscribes here. The source is subscribed only when the returned binding's
+        /// ConsumeSetter receives a consumer, and each such call adds another subscription.
+        /// </summary>
+        public static Binding.Main<value> Bind<value>(this CompositeDisposable _this, IObservable<value> source) {
+            return new Binding.Main<value>(FuncConvert.FromAction<FSharpFunc<value, Unit>>(consume => {
+                // Equal consecutive values are dropped, so the consumer only sees changes.
+                var source1 = source.DistinctUntilChanged();
+                // The subscription joins _this, so disposing _this stops further updates.
+                _this.Add(
+                    FSharp.Control.Reactive.ObservableModule.subscribe(consume, source1));
+            }));
+        }
+
+        /// <summary>
+        /// The action that sets Disabled on the button is wrapped as a disposable and added to
+        /// value, tying it to the lifetime of that composite.
+        /// </summary>
+        public static void Disabled(this BaseButton _this, CompositeDisposable value)
+        => value.Add(AutoUtils.IDisposable.create(
+            FuncConvert.FromAction(() => {
+                _this.Disabled = true;
+            })
+        ));
+
+        public static qz<qw<re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>>> MiniFolks
+        => c.j.Utils.yh;
+
+        internal static qs<SpritesheetLine, SpritesheetLine, SpritesheetLine> FolkLines => c.j.Utils.yi;
+
+        internal static FSharpRef<int> FolkCounter => c.j.Utils.yj;
+
+        internal static SpritesheetLine FirstLine => c.j.Utils.yk;
+
+        internal static SpritesheetLine SecondLine => c.j.Utils.yl;
+
+        internal static qr<ImageTexture, string, string, string, qx<Spritesheet, Spritesheet>> FirstFolk => c.j.Utils.ym;
+
+        internal static qr<ImageTexture, string, string, string, qx<Spritesheet, Spritesheet>> SecondFolk => c.j.Utils.yn;
+
+        /// <summary>
+        /// Calls create once, for the first value, passing a fresh composite and the value. Every
+        /// later value goes to update with the stored result.
+        /// </summary>
+        public static TResult CreateOrUpdate<TValue, TResult>(this CompositeDisposable _this, FSharpFunc<CompositeDisposable, FSharpFunc<TValue, TResult>> create, FSharpFunc<TResult, FSharpFunc<TValue, Unit>> update, IObservable<TValue> observable) {
+            // Null here is an empty option, meaning no value has been seen yet.
+            var state = new FSharpRef<FSharpOption<qu<FSharpFunc<Unit, Unit>, TResult>>>(null);
+            _this.Add(
+                observable.Subscribe(
+                    System.Reactive.Observer.Create<TValue>(
+                        (value) => {
+                            var data = state.contents;
+                            if (data == null) {
+                                // This composite is given to create and disposed when the stream
+                                // completes or errors.
+                                var local = Signals.agj(_this);
+                                state.contents = FSharpOption<qu<FSharpFunc<Unit, Unit>, TResult>>.Some(new qu<FSharpFunc<Unit, Unit>, TResult>(
+                                    FuncConvert.FromAction(() => local.Dispose()), FSharpFunc<CompositeDisposable, TValue>.InvokeFast(create, local, value)
+                                ));
+                                return;
+                            }
+                            var _data = data as FSharpOption<qu<FSharpFunc<Unit, Unit>, TResult>>;
+                            var pack = _data.Value;
+                            FSharpFunc<TResult, TValue>.InvokeFast(update, pack.Result, value);
+                        },
+                        (exn) => Utils.GetState(state).Dispose.Invoke(null),
+                        () => Utils.GetState(state).Dispose.Invoke(null)
+                    )
+                )
+            );
+            // The result is read right after subscribing, so the observable must emit during
+            // Subscribe, as a BehaviorSubject does, or this throws.
+            return Utils.GetState(state).Result;
+        }
+
+        /// <summary>
+        /// Returns the stored pair, or throws if no value has arrived yet.
+        /// </summary>
+        internal static qu<FSharpFunc<Unit, Unit>, T> GetState<T>(FSharpRef<FSharpOption<qu<FSharpFunc<Unit, Unit>, T>>> state) {
+            var data = state.contents;
+            if (data != null) {
+                var data1 = data as FSharpOption<qu<FSharpFunc<Unit, Unit>, T>>;
+                return data1.Value;
+            }
+            throw new InvalidOperationException("IObservable was empty!");
+        }
+    }
+}

@@ -1,0 +1,67 @@
+using Godot;
+using Microsoft.FSharp.Core;
+
+namespace c.j;
+
+/// <summary>
+/// The static constructor runs once, before first use, filling fields in written order.
+/// </summary>
+static class Utils
+{
+    internal static readonly Color DarkBlue;
+
+    internal static readonly Color Highlight;
+
+    /// <summary>
+    /// Not readonly: its hue is rewritten in the static constructor, and other code may replace it.
+    /// </summary>
+    internal static Color Tint;
+
+    internal static readonly Color DarkRed;
+
+    internal static readonly Color Alert;
+
+    internal static readonly qz<qw<re<ImageTexture, string, qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, qx<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>, re<ImageTexture, string, qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, qx<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>>> CharacterPair;
+
+    internal static readonly qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine> SpritesheetLines;
+
+    /// <summary>
+    /// The field is readonly but the ref cell's contents stay mutable; they start at 0.
+    /// </summary>
+    internal static readonly FSharpRef<int> Counter;
+
+    internal static readonly Chapter2.Utils.SpritesheetLine LineFour;
+
+    internal static readonly Chapter2.Utils.SpritesheetLine LineSix;
+
+    internal static readonly qr<ImageTexture, string, string, string, qx<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>> Goodspeed;
+
+    internal static readonly qr<ImageTexture, string, string, string, qx<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>> Mason;
+
+    internal static int Index;
+
+    static Utils()
+    {
+        DarkBlue = Colors.DarkBlue;
+        Tint = Chapter2.Utils.SceneColors.a;
+        DarkRed = Colors.DarkRed;
+        Alert = Chapter2.Utils.SceneColors.ajr;
+        // Must follow the assignment of Alert; before it, Alert is still default and gives hue 0.
+        // Godot's H setter rebuilds the colour from HSV, so Tint keeps its own saturation, value
+        // and alpha.
+        Tint.H = Alert.H;
+        Highlight = Chapter2.Utils.SceneColors.ajq;
+        Counter = new FSharpRef<int>(0);
+        LineFour = Chapter2.Utils.xi(4);
+        LineSix = Chapter2.Utils.xi(6);
+        SpritesheetLines = new qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>(Chapter2.Utils.xi(5), Chapter2.Utils.ajm, Chapter2.Utils.ajn);
+        Goodspeed = Chapter2.Utils.xf<string, string, string>("Гудспид", "Лабораторная крыса", "Это вас развлекает?", "uid://d4afjvspxy5de", "uid://1xaftj1ltjqy");
+        var first = new re<ImageTexture, string, qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, qx<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>(Chapter2.Utils.ajo.Icon, Chapter2.Utils.ajo.LastWords, Chapter2.Utils.ajk, Chapter2.Utils.ajo.Name, Chapter2.Utils.ajo.Nickname, Chapter2.Utils.ajo.Styles);
+        Mason = Chapter2.Utils.xf<string, string, string>("Мэйсон", "Шестидесятилетний заключённый", "Лучше бы я стал поэтом.", "uid://dy1hpkquldid", "uid://brg3xcgglh8td");
+        var second = new re<ImageTexture, string, qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, qx<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>(Chapter2.Utils.ajp.Icon, Chapter2.Utils.ajp.LastWords, Chapter2.Utils.ajk, Chapter2.Utils.ajp.Name, Chapter2.Utils.ajp.Nickname, Chapter2.Utils.ajp.Styles);
+        // First comes the entry built from ajo, then the one from ajp; both share the lines from
+        // ajk.
+        CharacterPair = new qz<qw<re<ImageTexture, string, qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, qx<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>, re<ImageTexture, string, qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, qx<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>>>(
+            new qw<re<ImageTexture, string, qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, qx<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>, re<ImageTexture, string, qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, qx<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>>(first, second));
+    }
+}
