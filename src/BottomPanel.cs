@@ -1,5 +1,5 @@
 using Godot;
-using Godot.Utils;
+using static Godot.Utils;
 
 namespace Chapter2 {
     public static partial class Utils {

@@ -72,7 +72,7 @@ public static class Sample1
         var root = new Godot.Node2D();
         Godot.Utils.afz(root, disposables);
         center.AddChild(root);
-        Utils.wx(root, Utils.wp<Godot.Vector2>(disposables, model.Position));
+        Utils.Position(root, Utils.Bind<Godot.Vector2>(disposables, model.Position));
 
         // The frame delta is in seconds, so progress advances one unit per second.
         var movements = Godot.Utils.GD.Implements._process(
@@ -84,8 +84,8 @@ public static class Sample1
         sprite.TextureFilter = Godot.CanvasItem.TextureFilterEnum.Nearest;
         // Nearest filtering keeps the tenfold-enlarged pixels sharp.
         sprite.Scale = Godot.Vector2.One * 10f;
-        Utils.wv(sprite, Utils.wp<int>(disposables, model.Frame));
-        Utils.ww(sprite, Utils.wp<bool>(disposables, model.Direction.Select(p => p.Tag == 1)));
+        Utils.Frame(sprite, Utils.Bind<int>(disposables, model.Frame));
+        Utils.FlipH(sprite, Utils.Bind<bool>(disposables, model.Direction.Select(p => p.Tag == 1)));
 
         // The movement node and sprite become children of root, so both live and go with it.
         return new UnitRecord(

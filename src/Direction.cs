@@ -16,7 +16,7 @@ namespace Chapter2 {
         /// equality, ordering and hashing go by tag, so instances with the same tag count as equal.
         /// </summary>
         [Serializable()]
-        [DebuggerDisplay("{__DebugDisplay(),nq}"), CompilationMapping(SourceConstructFlags.UnionType)]
+        [DebuggerDisplay("{__DebugDisplay(),nq}"), CompilationMapping(SourceConstructFlags.SumType)]
         public sealed class Direction : IEquatable<Direction>, IStructuralEquatable, IComparable<Direction>, IComparable, IStructuralComparable {
             [DebuggerBrowsable(DebuggerBrowsableState.Never), CompilerGenerated]
             internal readonly int _tag;

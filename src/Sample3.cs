@@ -1,3 +1,5 @@
+namespace Chapter2;
+
 using Godot;
 using System;
 using System.Reactive.Disposables;
@@ -6,10 +8,7 @@ using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Collections;
 using static Utils;
-using static Utils.MiniFolks;
 using static Var1.Observable;
-
-namespace Chapter2;
 
 public static partial class Sample3
 {
@@ -21,11 +20,11 @@ public static partial class Sample3
    {
       var unit1 = rock1(disposables, center
          , patrolTrack: patrolTrack
-         , Rock.Goodspeed
+         , MiniFolks.Rock.Goodspeed
          , 0f);
       var unit2 = rock1(disposables, center
          , patrolTrack: patrolTrack
-         , Rock.Mason
+         , MiniFolks.Rock.Mason
          , 2f);
       return new Tuple<Unit, Unit>(unit1, unit2);
    }
@@ -35,6 +34,11 @@ public static partial class Sample3
    {
       internal qp<CompositeDisposable, rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, Node2D> core;
       public qp<CompositeDisposable, rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, Node2D> Core => core;
+
+      public Unit(qp<CompositeDisposable, rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, Node2D> core)
+      {
+         this.core = core;
+      }
    }
 
    internal static Unit rock1(CompositeDisposable disposables, Control center
@@ -44,14 +48,14 @@ public static partial class Sample3
    {
       // A child set, so removing one figure disposes only its own subscriptions and node, not the
       // scene's.
-      var disposables1 = Signals.child(disposables);
+      var disposables1 = Signals.agj(disposables);
       var progressSource = new FSharpEvent<float>();
-      var progress = Var1.@var(disposables1, initialProgress);
+      var progress = Var1.MakeMVar(disposables1, initialProgress);
       var subscription = FSharp.Control.Reactive.ObservableModule.subscribe<float>(
          FuncConvert.FromAction<float>(p => progress.Value = ((Var<float>)progress).Value + p)
          , progressSource.Publish);
       disposables1.Add(subscription);
-      var distanceToB = Var1.derive<float, float>(disposables1, FuncConvert.FromFunc<float, float>(patrolTrack.DistanceToB), progress);
+      var distanceToB = Var1.wg<float, float>(disposables1, FuncConvert.FromFunc<float, float>(patrolTrack.DistanceToB), progress);
       var meDirectionVar0 = FSharp.Control.Reactive.ObservableModule.map<float, Direction>(FuncConvert.FromFunc<float, Direction>((float distance) =>
             {
                // Only a positive distance means A2B; zero or a negative distance means B2A.
@@ -63,7 +67,7 @@ public static partial class Sample3
       // The frame index advances 10 per unit of progress: 0.35 gives 3 before Circled.
       var meFrame0 = FSharp.Control.Reactive.ObservableModule.map<float, int>(FuncConvert.FromFunc<float, int>(p => props.Lines.Walk.Circled((int)(10f * p))), progress);
       var meFrame = VarExts.Var1.@var<int>(disposables1, Observable.DistinctUntilChanged(meFrame0));
-      var position = Var1.derive<float, Vector2>(disposables1, FuncConvert.FromFunc<float, Vector2>(patrolTrack.PositionOf), distanceToB);
+      var position = Var1.wg<float, Vector2>(disposables1, FuncConvert.FromFunc<float, Vector2>(patrolTrack.PositionOf), distanceToB);
       var model = new rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>(
          meDirectionVar
          , distanceToB
@@ -71,9 +75,9 @@ public static partial class Sample3
          , position
          , progress);
       var group = new Node2D();
-      Godot.Utils.stuff(group, disposables1);
+      Godot.Utils.afz(group, disposables1);
       center.AddChild(group);
-      Utils.position(group, Utils.bind<Vector2>(disposables1, model.Position));
+      Utils.Position(group, Utils.Bind<Vector2>(disposables1, model.Position));
       var process = Godot.Utils.GD.Implements._process(FuncConvert.FromAction<Godot.Implements.Implement_Process, double>((_, delta) =>
                   progressSource.Trigger((float)delta)));
       var sprite = new Sprite2D
@@ -82,11 +86,11 @@ public static partial class Sample3
          , TextureFilter = CanvasItem.TextureFilterEnum.Nearest
          , Scale = Vector2.One * 10f
       };
-      Utils.material(sprite, props.Styles.Outlined);
-      Utils.frame(sprite, Utils.bind<int>(disposables1, model.Frame));
+      Utils.xe(sprite, props.Styles.Outlined);
+      Utils.Frame(sprite, Utils.Bind<int>(disposables1, model.Frame));
       var hflip = FSharp.Control.Reactive.ObservableModule.map<Direction, bool>(FuncConvert.FromFunc<Direction, bool>(p => p.Tag == 1), model.Direction);
-      Utils.flipH(sprite, Utils.bind<bool>(disposables1, hflip));
-      var node = Godot.Utils.NodeExt.addChildren<Node2D, Node>(group, ListModule.OfArray(new Node[] { process, sprite }));
+      Utils.FlipH(sprite, Utils.Bind<bool>(disposables1, hflip));
+      var node = Godot.Utils.NodeExt.agc<Node2D, Node>(group, ListModule.OfArray(new Node[] { process, sprite }));
       return new Unit(new qp<CompositeDisposable, rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, Node2D>
          (disposables1, model, props, node));
    }
@@ -110,7 +114,7 @@ public static partial class Sample3
          messages.Add.Invoke(Colors.Green).Invoke(message);
          var unitKinLabel = new Node2D();
          // The marker is tied to the outer set, so it outlives the figure's own disposables.
-         Godot.Utils.stuff(unitKinLabel, disposables);
+         Godot.Utils.afz(unitKinLabel, disposables);
          center.AddChild(unitKinLabel);
          unitKinLabel.Position = core.Model.Position.Value;
          var modulate = Colors.Blue;
@@ -123,12 +127,12 @@ public static partial class Sample3
             TextureFilter = CanvasItem.TextureFilterEnum.Nearest
             , Scale = Vector2.One * 10f
          };
-         Utils.material(sprite, core.Props.Styles.Outlined);
+         Utils.xe(sprite, core.Props.Styles.Outlined);
          // A snapshot of the last frame and facing, not bound, since the figure's values are
          // already disposed.
          sprite.Frame = core.Model.Frame.Value;
          sprite.FlipH = core.Model.Direction.Value.Tag == 1;
-         var marker = Godot.Utils.NodeExt.addChildren<Node2D, Node2D>(unitKinLabel, ListModule.OfArray(new Node2D[] { lWords, sprite }));
+         var marker = Godot.Utils.NodeExt.agc<Node2D, Node2D>(unitKinLabel, ListModule.OfArray(new Node2D[] { lWords, sprite }));
          center.AddChild(marker);
       }
       catch (Exception e)

@@ -1,3 +1,5 @@
+namespace Chapter2;
+
 using System;
 using Godot;
 using System.Reactive.Disposables;
@@ -8,8 +10,6 @@ using UnitProps = re<Godot.ImageTexture, string, qs<Utils.SpritesheetLine, Utils
 using UnitModel = rb<Var4.Observable.Var<Utils.Direction>, Var4.Observable.Var<float>, Var4.Observable.Var<int>, Var4.Observable.Var<Godot.Vector2>, Var4.Observable.MVar<float>>;
 using UnitCore = qp<System.Reactive.Disposables.CompositeDisposable, rb<Var4.Observable.Var<Utils.Direction>, Var4.Observable.Var<float>, Var4.Observable.Var<int>, Var4.Observable.Var<Godot.Vector2>, Var4.Observable.MVar<float>>, re<Godot.ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>, Godot.Node2D>;
 using Messages = rd<Microsoft.FSharp.Core.FSharpFunc<Godot.Color, Microsoft.FSharp.Core.FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, Godot.VBoxContainer>;
-
-namespace Chapter2;
 
 public static partial class Sample4
 {
@@ -52,7 +52,7 @@ public static partial class Sample4
         var node = new Node2D();
         Godot.Utils.afz(node, unitDisposables);
         center.AddChild(node);
-        Utils.wx(node, Utils.wp<Vector2>(unitDisposables, model.Position));
+        Utils.Position(node, Utils.Bind<Vector2>(unitDisposables, model.Position));
 
         // Forwards each process frame's delta to deltaSource, which drives all of this unit's
         // motion.
@@ -63,9 +63,9 @@ public static partial class Sample4
         // Nearest filtering keeps the texels sharp at ten times scale.
         sprite.TextureFilter = CanvasItem.TextureFilterEnum.Nearest;
         sprite.Scale = Vector2.One * 10f;
-        Utils.wv(sprite, Utils.wp<int>(unitDisposables, model.Frame));
-        // The horizontal flip follows the direction and is true while heading A to B.
-        Utils.ww(sprite, Utils.wp<bool>(unitDisposables, ObservableModule.map<Utils.Direction, bool>(DirectionIsA2B.Instance, model.Direction)));
+        Utils.Frame(sprite, Utils.Bind<int>(unitDisposables, model.Frame));
+        // The horizontal flip follows the direction and is true while heading B to A.
+        Utils.FlipH(sprite, Utils.Bind<bool>(unitDisposables, ObservableModule.map<Utils.Direction, bool>(DirectionIsB2A.Instance, model.Direction)));
         // The process node and the sprite become children of the unit node.
         var view = Godot.Utils.NodeExt.agc<Node2D, Node>(node, FSharpList<Node>.Cons(process, FSharpList<Node>.Cons(sprite, FSharpList<Node>.Empty)));
 
@@ -83,7 +83,7 @@ public static partial class Sample4
         string text;
         try
         {
-            var stepOfDirection = core.Model.Direction.Value.IsA2B ? "A" : "B";
+            var stepOfDirection = core.Model.Direction.Value.IsB2A ? "A" : "B";
             var name = core.Props.Name;
             Var4.Observable.Var<float> progressValue = core.Model.Progress;
             var progress = progressValue.Value;
@@ -115,7 +115,7 @@ public static partial class Sample4
             outlined.Scale = Vector2.One * 10f;
             // The remains copy the last frame and flip, so they freeze the unit's final pose.
             outlined.Frame = core.Model.Frame.Value;
-            outlined.FlipH = core.Model.Direction.Value.IsA2B;
+            outlined.FlipH = core.Model.Direction.Value.IsB2A;
             var lastWordsLabel = Godot.Utils.NodeExt.agc<Node2D, Node2D>(node, FSharpList<Node2D>.Cons(label, FSharpList<Node2D>.Cons(outlined, FSharpList<Node2D>.Empty)));
 
             center.AddChild(lastWordsLabel);
@@ -137,6 +137,11 @@ public static partial class Sample4
     public partial class Unit
     {
         internal UnitCore core;
+
+        public Unit(UnitCore core)
+        {
+            this.core = core;
+        }
 
         public UnitCore Core
         {
@@ -265,19 +270,19 @@ public static partial class Sample4
     }
 
     [Serializable]
-    internal sealed class DirectionIsA2B : FSharpFunc<Utils.Direction, bool>
+    internal sealed class DirectionIsB2A : FSharpFunc<Utils.Direction, bool>
     {
         [global::System.Diagnostics.DebuggerNonUserCode]
-        internal DirectionIsA2B()
+        internal DirectionIsB2A()
         {
         }
         public override bool Invoke(Utils.Direction p)
         {
             var direction = p;
 
-            return direction.IsA2B;
+            return direction.IsB2A;
         }
-        internal static readonly DirectionIsA2B Instance = new DirectionIsA2B();
+        internal static readonly DirectionIsB2A Instance = new DirectionIsB2A();
     }
 
     [Serializable]

@@ -1,3 +1,5 @@
+namespace Chapter2;
+
 using System;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
@@ -9,8 +11,6 @@ using static FSharp.Control.Reactive.ObservableModule;
 using FSharpUnit = Microsoft.FSharp.Core.Unit;
 using UnitModel = rb<Var4.Observable.Var<Utils.Direction>, Var4.Observable.Var<float>, Var4.Observable.Var<int>, Var4.Observable.Var<Godot.Vector2>, Var4.Observable.MVar<float>>;
 using UnitMakeView = Microsoft.FSharp.Core.FSharpFunc<re<Godot.ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>, Microsoft.FSharp.Core.FSharpFunc<rb<Var4.Observable.Var<Utils.Direction>, Var4.Observable.Var<float>, Var4.Observable.Var<int>, Var4.Observable.Var<Godot.Vector2>, Var4.Observable.MVar<float>>, Godot.Node2D>>;
-
-namespace Chapter2;
 
 public static partial class Sample5
 {
@@ -48,7 +48,7 @@ public static partial class Sample5
       Node2D view = new Node2D();
       Godot.Utils.afz(view, signals);
       center.AddChild((Node) view);
-      Utils.wx(view, Utils.wp<Vector2>(signals, model.Position));
+      Utils.Position(view, Utils.Bind<Vector2>(signals, model.Position));
       Sprite2D sprite = new Sprite2D()
       {
           Name = "Sprite"
@@ -57,9 +57,9 @@ public static partial class Sample5
       sprite.TextureFilter = CanvasItem.TextureFilterEnum.Nearest;
       // Nearest filtering keeps the pixels sharp when the sprite is enlarged tenfold.
       sprite.Scale = Vector2.One * 10.0F;
-      Utils.wv(sprite, Utils.wp<int>(signals, model.Frame));
+      Utils.Frame(sprite, Utils.Bind<int>(signals, model.Frame));
       // Only B2A maps to true.
-      Utils.ww(sprite, Utils.wp<bool>(signals, map<Utils.Direction, bool>(IsHeadingToA.Instance, (IObservable<Utils.Direction>) model.Direction)));
+      Utils.FlipH(sprite, Utils.Bind<bool>(signals, map<Utils.Direction, bool>(IsHeadingToA.Instance, (IObservable<Utils.Direction>) model.Direction)));
       return Godot.Utils.NodeExt.agc<Node2D, Sprite2D>(view, ListModule.OfArray<Sprite2D>(new Sprite2D[1]
       {
           sprite
@@ -114,6 +114,11 @@ public static partial class Sample5
       , Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>, Node2D> core;
 
       public qp<CompositeDisposable, UnitModel, re<ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>, Node2D> Core => core;
+
+      public Unit(qp<CompositeDisposable, UnitModel, re<ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>, Node2D> core)
+      {
+        this.core = core;
+      }
 
     }
 

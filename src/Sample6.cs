@@ -6,13 +6,13 @@ using Godot;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
-using static Var6.Observable;
-using static Utils;
-using static Utils.MiniFolks.Rock;
-using static Utils.PatrolTrack;
 
 namespace Chapter2
 {
+    using static Var6.Observable;
+    using static Utils;
+    using static Utils.PatrolTrack;
+
     [CompilationMapping(SourceConstructFlags.Module)]
     public static partial class Sample6
     {
@@ -25,16 +25,16 @@ namespace Chapter2
             Unit,
             FSharpFunc<CompositeDisposable,
                 FSharpFunc<
-                    MiniFolk<
+                    re<
                         ImageTexture,
                         string,
-                        Lines<SpritesheetLine, SpritesheetLine, SpritesheetLine>,
+                        qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>,
                         string,
                         string,
-                        Styles<Spritesheet, Spritesheet>
+                        qx<Spritesheet, Spritesheet>
                     >,
                     FSharpFunc<
-                        Unit<
+                        rb<
                             Var<Direction>,
                             Var<float>,
                             Var<int>,
@@ -50,16 +50,16 @@ namespace Chapter2
             FSharpFunc<
                 CompositeDisposable,
                 FSharpFunc<
-                    MiniFolk<
+                    re<
                         ImageTexture,
                         string,
-                        Lines<SpritesheetLine, SpritesheetLine, SpritesheetLine>,
+                        qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>,
                         string,
                         string,
-                        Styles<Spritesheet, Spritesheet>
+                        qx<Spritesheet, Spritesheet>
                     >,
                     FSharpFunc<
-                        Unit<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>,
+                        rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>,
                         Node2D
                     >
                 >
@@ -69,20 +69,20 @@ namespace Chapter2
             return new Tuple<
                 Unit,
                 Unit,
-                FSharpFunc<CompositeDisposable, FSharpFunc<MiniFolk<ImageTexture, string, Lines<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, Styles<Spritesheet, Spritesheet>>, FSharpFunc<Unit<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, Node2D>>>
+                FSharpFunc<CompositeDisposable, FSharpFunc<re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, FSharpFunc<rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, Node2D>>>
             >(
                 makeUnit(
                 disposables,
                 center,
                 patrolTrack,
-                Goodspeed,
+                MiniFolks.Rock.Goodspeed,
                 0f
                 ),
                 makeUnit(
                 disposables,
                 center,
                 patrolTrack,
-                Mason,
+                MiniFolks.Rock.Mason,
                 2f
                 ),
                 makeView
@@ -95,13 +95,13 @@ namespace Chapter2
         /// values derived from it, a view bound to them, and the Core that the button later tears
         /// down.
         /// </summary>
-        internal static Unit makeUnit(CompositeDisposable disposables, Godot.Control center, Main patrolTrack, MiniFolk<ImageTexture, string, Lines<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, Styles<Spritesheet, Spritesheet>> props, float initialProgress)
+        internal static Unit makeUnit(CompositeDisposable disposables, Godot.Control center, Main patrolTrack, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>> props, float initialProgress)
         {
             // A child collection, so one unit can be disposed without touching the other unit or
             // the shared parent.
-            CompositeDisposable disposables_local = Signals.childDisposables(disposables);
+            CompositeDisposable disposables_local = Signals.agj(disposables);
             FSharpEvent<float> deltaSource = new FSharpEvent<float>();
-            MVar<float> forward = Var6.moveWithBinding<float>(disposables_local, initialProgress);
+            MVar<float> forward = Var6.CreateVar<float>(disposables_local, initialProgress);
 
             // Each process tick adds its delta in seconds, so progress equals the initial value
             // plus elapsed seconds. Starting at 2, after 1.5 s it is 3.5. The subscription lives
@@ -123,8 +123,8 @@ namespace Chapter2
             // raw progress. Direction is pushed only when it flips. The frame changes ten times
             // per second while deltas arrive every rendered frame, so it is deduplicated the same
             // way and downstream bindings see only real changes.
-            var model = new Unit<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>(
-                                Var6.move<Direction>(
+            var model = new rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>(
+                                Var6.CreateVarFrom<Direction>(
                                     disposables_local,
                                     System.Reactive.Linq.Observable.DistinctUntilChanged<Direction>(
                                         FSharp.Control.Reactive.ObservableModule.map<float, Direction>(
@@ -135,7 +135,7 @@ namespace Chapter2
                                 ,
                                positionRelativeToB
                                ,
-                             Var6.move<int>(
+                             Var6.CreateVarFrom<int>(
                                         disposables_local,
                                         System.Reactive.Linq.Observable.DistinctUntilChanged<int>(
                                             FSharp.Control.Reactive.ObservableModule.map<float, int>(
@@ -161,10 +161,10 @@ namespace Chapter2
                 _process
                 );
             return new Unit(
-                new Core<
+                new qp<
                     CompositeDisposable,
-                    Unit<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>,
-                    MiniFolk<ImageTexture, string, Lines<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, Styles<Spritesheet, Spritesheet>>,
+                    rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>,
+                    re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>,
                     Node2D
                 >(
                     disposables_local,
@@ -179,28 +179,28 @@ namespace Chapter2
         /// Creates the visual for a model under the center control. It is used both for live units
         /// and for ghosts.
         /// </summary>
-        internal static Node2D sampleMakeView(CompositeDisposable disposables, Godot.Control center, Main patrolTrack, CompositeDisposable localDisposables, MiniFolk<ImageTexture, string, Lines<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, Styles<Spritesheet, Spritesheet>> props, Unit<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>> model)
+        internal static Node2D sampleMakeView(CompositeDisposable disposables, Godot.Control center, Main patrolTrack, CompositeDisposable localDisposables, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>> props, rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>> model)
         {
             Node2D root = new Node2D();
-            Godot.Utils.bindDisposables(root, localDisposables);
+            Godot.Utils.afz(root, localDisposables);
             center.AddChild(root);
             // Position, frame and flip are all scoped to the local collection, so disposing it
             // stops every visual update of this node.
-            Utils.setPosition(root, Utils.scoped<Vector2>(localDisposables, model.Position));
+            Utils.Position(root, Utils.Bind<Vector2>(localDisposables, model.Position));
             var rootHandle = root;
 
             Sprite2D sprite = new Sprite2D();
             sprite.Name = "Sprite";
-            Utils.styled(sprite, props.Styles.Outlined);
+            Utils.xe(sprite, props.Styles.Outlined);
             sprite.TextureFilter = CanvasItem.TextureFilterEnum.Nearest;
             // Nearest filtering keeps the texels sharp under the tenfold scale instead of blurring
             // them.
             sprite.Scale = Vector2.One * 10;
-            Utils.setFrame(sprite, Utils.scoped<int>(localDisposables, model.Frame));
+            Utils.Frame(sprite, Utils.Bind<int>(localDisposables, model.Frame));
             var spriteHandle = sprite;
             // The sprite is flipped horizontally exactly while the direction is B2A.
-            Utils.setFlipH(spriteHandle, Utils.scoped<bool>(localDisposables, FSharp.Control.Reactive.ObservableModule.map<Direction, bool>(IsBackward.Instance, model.Direction)));
-            var addRes = Godot.Utils.NodeExt.add<Node2D, Sprite2D>(rootHandle, FSharpList<Sprite2D>.Cons(sprite, FSharpList<Sprite2D>.Empty));
+            Utils.FlipH(spriteHandle, Utils.Bind<bool>(localDisposables, FSharp.Control.Reactive.ObservableModule.map<Direction, bool>(IsBackward.Instance, model.Direction)));
+            var addRes = Godot.Utils.NodeExt.agc<Node2D, Sprite2D>(rootHandle, FSharpList<Sprite2D>.Cons(sprite, FSharpList<Sprite2D>.Empty));
             return addRes;
         }
 
@@ -209,16 +209,16 @@ namespace Chapter2
             FSharpFunc< //Создавалка вьюшек
                 CompositeDisposable,
                 FSharpFunc<
-                    MiniFolk<
+                    re<
                         ImageTexture,
                         string,
-                        Lines<SpritesheetLine, SpritesheetLine, SpritesheetLine>,
+                        qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>,
                         string,
                         string,
-                        Styles<Spritesheet, Spritesheet>
+                        qx<Spritesheet, Spritesheet>
                     >,
                     FSharpFunc<
-                        Unit<
+                        rb<
                             Var<Direction>,
                             Var<float>,
                             Var<int>,
@@ -229,11 +229,11 @@ namespace Chapter2
                     >
                 >
             > makeView,
-            Messages<FSharpFunc<Godot.Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages,
+            rd<FSharpFunc<Godot.Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages,
             Unit unit
         )
         {
-            Core<CompositeDisposable, Unit<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, MiniFolk<ImageTexture, string, Lines<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, Styles<Spritesheet, Spritesheet>>, Node2D> core = unit.Core;
+            qp<CompositeDisposable, rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, Node2D> core = unit.Core;
             // Disposing the unit's own collection first stops its delta subscription and every
             // binding derived from it. The values read below are therefore frozen at the moment of
             // death, and the view stops moving. The reads sit in a try so that a failure is logged
@@ -254,7 +254,7 @@ namespace Chapter2
                 string dir = X;
                 // F3 with the invariant culture prints three decimals with a dot in any locale, so
                 // 1.23456 becomes "1.235".
-                var text = $"{core.Props.Name} убит в {core.Model.Progress.Value.ToString("F3", CultureInfo.InvariantCulture)}, когда шёл в точку {dir}.";
+                var text = $"{core.Props.Name} убит в {((Var<float>)core.Model.Progress).Value.ToString("F3", CultureInfo.InvariantCulture)}, когда шёл в точку {dir}.";
                 messages.Add.Invoke(Godot.Colors.Green).Invoke(text);
             }
             catch (Exception ex)
@@ -292,9 +292,11 @@ namespace Chapter2
             /// Holds one unit's local collection, model, props and view. The button reads the
             /// collection, model and props from it.
             /// </summary>
-            internal Core<CompositeDisposable, Unit<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, MiniFolk<ImageTexture, string, Lines<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, Styles<Spritesheet, Spritesheet>>, Node2D> core;
+            internal qp<CompositeDisposable, rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, Node2D> core;
 
-            public Core<CompositeDisposable, Unit<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, MiniFolk<ImageTexture, string, Lines<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, Styles<Spritesheet, Spritesheet>>, Node2D> Core
+            public Unit(qp<CompositeDisposable, rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, Node2D> core) { this.core = core; }
+
+            public qp<CompositeDisposable, rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, Node2D> Core
             {
                 [DebuggerNonUserCode]
                 get { return core; }
@@ -302,7 +304,7 @@ namespace Chapter2
         }
 
         [Serializable]
-        internal sealed class MakeView : OptimizedClosures.FSharpFunc<CompositeDisposable, MiniFolk<ImageTexture, string, Lines<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, Styles<Spritesheet, Spritesheet>>, Unit<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, Node2D>
+        internal sealed class MakeView : OptimizedClosures.FSharpFunc<CompositeDisposable, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, Node2D>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public CompositeDisposable disposables;
@@ -314,7 +316,7 @@ namespace Chapter2
             [DebuggerNonUserCode]
             internal MakeView(CompositeDisposable disposables0, Godot.Control center0, Main patrolTrack0) { disposables = disposables0; center = center0; patrolTrack = patrolTrack0; }
 
-            public override Node2D Invoke(CompositeDisposable localDisposables, MiniFolk<ImageTexture, string, Lines<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, Styles<Spritesheet, Spritesheet>> props, Unit<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>> model) { return sampleMakeView(disposables, center, patrolTrack, localDisposables, props, model); }
+            public override Node2D Invoke(CompositeDisposable localDisposables, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>> props, rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>> model) { return sampleMakeView(disposables, center, patrolTrack, localDisposables, props, model); }
         }
 
         [Serializable]
@@ -326,7 +328,7 @@ namespace Chapter2
             /// <summary>
             /// Read-modify-write on the shared var; each tick notifies everything derived from it.
             /// </summary>
-            public override Microsoft.FSharp.Core.Unit Invoke(float p) { progress.Value += p; return null; }
+            public override Microsoft.FSharp.Core.Unit Invoke(float p) { progress.Value = ((Var<float>)progress).Value + p; return null; }
         }
         [Serializable]
         internal sealed class DistanceToB : FSharpFunc<float, float>
@@ -350,9 +352,9 @@ namespace Chapter2
         [Serializable]
         internal sealed class FrameOf : FSharpFunc<float, int>
         {
-            public MiniFolk<ImageTexture, string, Lines<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, Styles<Spritesheet, Spritesheet>> props;
+            public re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>> props;
             [DebuggerNonUserCode]
-            internal FrameOf(MiniFolk<ImageTexture, string, Lines<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, Styles<Spritesheet, Spritesheet>> props0) { props = props0; }
+            internal FrameOf(re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>> props0) { props = props0; }
             /// <summary>
             /// Ten frames per unit of progress, truncated toward zero. For example, progress 2.35
             /// gives frame 23, which is then passed to the walk line's Circled.
@@ -407,11 +409,11 @@ namespace Chapter2
         internal sealed class ButtonPressed : OptimizedClosures.FSharpFunc<Godot.BaseButton, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>
         {
             public CompositeDisposable disposables;
-            public FSharpFunc<CompositeDisposable, FSharpFunc<MiniFolk<ImageTexture, string, Lines<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, Styles<Spritesheet, Spritesheet>>, FSharpFunc<Unit<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, Node2D>>> makeView;
-            public Messages<FSharpFunc<Godot.Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages;
+            public FSharpFunc<CompositeDisposable, FSharpFunc<re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, FSharpFunc<rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, Node2D>>> makeView;
+            public rd<FSharpFunc<Godot.Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages;
             public Unit unit;
             [DebuggerNonUserCode]
-            internal ButtonPressed(CompositeDisposable disposables0, FSharpFunc<CompositeDisposable, FSharpFunc<MiniFolk<ImageTexture, string, Lines<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, Styles<Spritesheet, Spritesheet>>, FSharpFunc<Unit<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, Node2D>>> makeView0, Messages<FSharpFunc<Godot.Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages0, Unit unit0) { disposables = disposables0; makeView = makeView0; messages = messages0; unit = unit0; }
+            internal ButtonPressed(CompositeDisposable disposables0, FSharpFunc<CompositeDisposable, FSharpFunc<re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, FSharpFunc<rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, Node2D>>> makeView0, rd<FSharpFunc<Godot.Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages0, Unit unit0) { disposables = disposables0; makeView = makeView0; messages = messages0; unit = unit0; }
             public override Microsoft.FSharp.Core.Unit Invoke(Godot.BaseButton sender, Microsoft.FSharp.Core.Unit unitVar1) { button(disposables, makeView, messages, unit); return null; }
         }
 
@@ -422,11 +424,11 @@ namespace Chapter2
         internal sealed class OtherButtonPressed : OptimizedClosures.FSharpFunc<Godot.BaseButton, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>
         {
             public CompositeDisposable disposables;
-            public FSharpFunc<CompositeDisposable, FSharpFunc<MiniFolk<ImageTexture, string, Lines<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, Styles<Spritesheet, Spritesheet>>, FSharpFunc<Unit<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, Node2D>>> makeView;
-            public Messages<FSharpFunc<Godot.Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages;
+            public FSharpFunc<CompositeDisposable, FSharpFunc<re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, FSharpFunc<rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, Node2D>>> makeView;
+            public rd<FSharpFunc<Godot.Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages;
             public Unit unit;
             [DebuggerNonUserCode]
-            internal OtherButtonPressed(CompositeDisposable disposables0, FSharpFunc<CompositeDisposable, FSharpFunc<MiniFolk<ImageTexture, string, Lines<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, Styles<Spritesheet, Spritesheet>>, FSharpFunc<Unit<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, Node2D>>> makeView0, Messages<FSharpFunc<Godot.Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages0, Unit unit0) { disposables = disposables0; makeView = makeView0; messages = messages0; unit = unit0; }
+            internal OtherButtonPressed(CompositeDisposable disposables0, FSharpFunc<CompositeDisposable, FSharpFunc<re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, FSharpFunc<rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, Node2D>>> makeView0, rd<FSharpFunc<Godot.Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages0, Unit unit0) { disposables = disposables0; makeView = makeView0; messages = messages0; unit = unit0; }
             public override Microsoft.FSharp.Core.Unit Invoke(Godot.BaseButton sender, Microsoft.FSharp.Core.Unit unitVar1) { button(disposables, makeView, messages, unit); return null; }
         }
     }

@@ -1,3 +1,5 @@
+namespace Chapter2;
+
 using System;
 using System.Globalization;
 using System.Reactive.Disposables;
@@ -9,37 +11,10 @@ using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 using static Godot.Utils.GD.Implements;
 using static Utils;
-using Props = (
-    Godot.ImageTexture Texture,
-    string Name,
-    (Utils.SpritesheetLine Walk, Utils.SpritesheetLine Ghost, Utils.SpritesheetLine GhostStatic) Lines,
-    string LastWords,
-    string LastWordsOnEscape,
-    (Utils.Spritesheet Outlined, Utils.Spritesheet Ghost) Styles);
-using Model = (
-    Var6.Observable.Var<Utils.Direction> Direction,
-    Var6.Observable.Var<float> Distance,
-    Var6.Observable.Var<int> Frame,
-    Var6.Observable.Var<Godot.Vector2> Position,
-    Var6.Observable.MVar<float> Progress);
-using UnitCore = (
-    System.Reactive.Disposables.CompositeDisposable Disposables,
-    (
-        Var6.Observable.Var<Utils.Direction> Direction,
-        Var6.Observable.Var<float> Distance,
-        Var6.Observable.Var<int> Frame,
-        Var6.Observable.Var<Godot.Vector2> Position,
-        Var6.Observable.MVar<float> Progress) Model,
-    (
-        Godot.ImageTexture Texture,
-        string Name,
-        (Utils.SpritesheetLine Walk, Utils.SpritesheetLine Ghost, Utils.SpritesheetLine GhostStatic) Lines,
-        string LastWords,
-        string LastWordsOnEscape,
-        (Utils.Spritesheet Outlined, Utils.Spritesheet Ghost) Styles) Props,
-    Godot.Node2D View);
-
-namespace Chapter2;
+using ObservableModule = FSharp.Control.Reactive.ObservableModule;
+using Props = re<Godot.ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>;
+using Model = rb<Var6.Observable.Var<Utils.Direction>, Var6.Observable.Var<float>, Var6.Observable.Var<int>, Var6.Observable.Var<Godot.Vector2>, Var6.Observable.MVar<float>>;
+using UnitCore = qp<System.Reactive.Disposables.CompositeDisposable, rb<Var6.Observable.Var<Utils.Direction>, Var6.Observable.Var<float>, Var6.Observable.Var<int>, Var6.Observable.Var<Godot.Vector2>, Var6.Observable.MVar<float>>, re<Godot.ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>, Godot.Node2D>;
 
 public static class Sample7 {
     public class Unit(UnitCore core) {
@@ -94,20 +69,20 @@ public static class Sample7 {
         PatrolTrack.Main patrolTrack,
         Props props,
         float initialProgress) {
-        var modelDisposables = Signals.clean(disposables);
+        var modelDisposables = Signals.agj(disposables);
 
         var deltaSource = new FSharpEvent<float>();
 
-        var progress = Var6.var(modelDisposables, initialProgress);
+        var progress = Var6.CreateVar(modelDisposables, initialProgress);
         modelDisposables.Add(
             ObservableModule.subscribe(
-                FuncConvert.FromAction<float>(p => progress.Value += p),
+                FuncConvert.FromAction<float>(p => progress.Value = ((Var6.Observable.Var<float>)progress).Value + p),
                 deltaSource.Publish));
 
-        var distanceToB = Var6.map(modelDisposables, FuncConvert.FromFunc<float, float>(patrolTrack.DistanceToB), progress);
-        var model = (
+        var distanceToB = Var6.moveWith(modelDisposables, FuncConvert.FromFunc<float, float>(patrolTrack.DistanceToB), progress);
+        var model = new Model(
             Direction:
-            Var6.dist(
+            Var6.CreateVarFrom(
                 modelDisposables,
                 ObservableModule.map(
                     FuncConvert.FromFunc<float, Direction>(
@@ -115,12 +90,12 @@ public static class Sample7 {
                     distanceToB).DistinctUntilChanged()),
             Distance: distanceToB,
             Frame:
-            Var6.dist(
+            Var6.CreateVarFrom(
                 modelDisposables,
                 ObservableModule.map(
                     FuncConvert.FromFunc<float, int>(p => props.Lines.Walk.Circled((int)(10 * p))),
                     progress).DistinctUntilChanged()),
-            Position: Var6.map(modelDisposables, FuncConvert.FromFunc<float, Vector2>(patrolTrack.PositionOf), distanceToB),
+            Position: Var6.moveWith(modelDisposables, FuncConvert.FromFunc<float, Vector2>(patrolTrack.PositionOf), distanceToB),
             Progress: progress
         );
 
@@ -133,7 +108,7 @@ public static class Sample7 {
                 FuncConvert.FromAction<Implements.Implement_Process, double>(
                     (_, delta) => deltaSource.Trigger((float)delta))));
 
-        return new((modelDisposables, model, props, view));
+        return new(new UnitCore(modelDisposables, model, props, view));
     }
 
     internal static Node2D MakeView(
@@ -145,10 +120,10 @@ public static class Sample7 {
         Model model
     ) {
         var view = new Node2D();
-        Godot.Utils.Bind(view, modelDisposables);
+        Godot.Utils.afz(view, modelDisposables);
         center.AddChild(view);
 
-        Utils.BindPosition(view, Utils.Observe(modelDisposables, model.Position));
+        Utils.Position(view, Utils.Bind(modelDisposables, model.Position));
 
         var sprite = new Sprite2D {
             Name = "Sprite",
@@ -156,19 +131,19 @@ public static class Sample7 {
             TextureFilter = CanvasItem.TextureFilterEnum.Nearest,
             Scale = 10 * Vector2.One,
         };
-        Utils.SetSpritesheet(sprite, props.Styles.Outlined);
-        Utils.BindFrame(sprite, Utils.Observe(modelDisposables, model.Frame));
+        Utils.xe(sprite, props.Styles.Outlined);
+        Utils.Frame(sprite, Utils.Bind(modelDisposables, model.Frame));
         // The sprite is flipped horizontally only while heading B2A.
-        Utils.BindFlipH(
+        Utils.FlipH(
             sprite,
-            Utils.Observe(
+            Utils.Bind(
                 modelDisposables,
                 ObservableModule.map(
                     FuncConvert.FromFunc<Direction, bool>(p => p.IsB2A),
                     model.Direction)));
 
         return
-            Godot.Utils.NodeExt.AddChilds(
+            Godot.Utils.NodeExt.agc(
                 view,
                 FSharpList<Sprite2D>.Cons(sprite, FSharpList<Sprite2D>.Empty)
             );
@@ -182,7 +157,7 @@ public static class Sample7 {
                 Props,
                 FSharpFunc<
                     Model, Node2D>>> makeView,
-            RootedData<FSharpFunc<Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages,
+            rd<FSharpFunc<Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages,
             Unit unit
         ) {
         var data = unit.Core;
@@ -196,7 +171,7 @@ public static class Sample7 {
             var direction = data.Model.Direction.Value.IsB2A ? "A" : "B";
             // "F3" with the invariant culture renders 12.3456 as "12.346", whatever the system
             // locale.
-            var text = $"{data.Props.Name} убит в {data.Model.Progress.Value.ToString("F3", CultureInfo.InvariantCulture)}, когда шёл в точку {direction}.";
+            var text = $"{data.Props.Name} убит в {((Var6.Observable.Var<float>)data.Model.Progress).Value.ToString("F3", CultureInfo.InvariantCulture)}, когда шёл в точку {direction}.";
 
             messages.Add.Invoke(Colors.Green).Invoke(text);
         }
@@ -230,7 +205,7 @@ public static class Sample7 {
     /// </summary>
     internal static void
         Start(
-            RootedData<FSharpFunc<Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages,
+            rd<FSharpFunc<Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages,
             UnitCore core,
             Microsoft.FSharp.Core.Unit _) {
         var data = core;

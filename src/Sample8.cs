@@ -1,3 +1,5 @@
+namespace Chapter2;
+
 using System;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
@@ -9,13 +11,12 @@ using FSharp.Control.Reactive;
 using static Var8.Observable;
 using static Utils;
 using FSharpUnit = Microsoft.FSharp.Core.Unit;
-using UnitProps = PropsRecord<Godot.ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>>;
-using UnitModel = ModelRecord<Var8.Observable.Var<Utils.Direction>, Var8.Observable.Var<float>, Var8.Observable.Var<int>, Var8.Observable.Var<Godot.Vector2>, Var8.Observable.MVar<float>>;
-using UnitCore = CoreRecord<System.Reactive.Disposables.CompositeDisposable, ModelRecord<Var8.Observable.Var<Utils.Direction>, Var8.Observable.Var<float>, Var8.Observable.Var<int>, Var8.Observable.Var<Godot.Vector2>, Var8.Observable.MVar<float>>, PropsRecord<Godot.ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>>, Godot.Node2D>;
-using Messages = MessagesRecord<Microsoft.FSharp.Core.FSharpFunc<Godot.Color, Microsoft.FSharp.Core.FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, Godot.VBoxContainer>;
-using MakeView = Microsoft.FSharp.Core.FSharpFunc<System.Reactive.Disposables.CompositeDisposable, Microsoft.FSharp.Core.FSharpFunc<PropsRecord<Godot.ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>>, Microsoft.FSharp.Core.FSharpFunc<ModelRecord<Var8.Observable.Var<Utils.Direction>, Var8.Observable.Var<float>, Var8.Observable.Var<int>, Var8.Observable.Var<Godot.Vector2>, Var8.Observable.MVar<float>>, Godot.Node2D>>>;
-
-namespace Chapter2;
+using ObservableModule = FSharp.Control.Reactive.ObservableModule;
+using UnitProps = re<Godot.ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>;
+using UnitModel = rb<Var8.Observable.Var<Utils.Direction>, Var8.Observable.Var<float>, Var8.Observable.Var<int>, Var8.Observable.Var<Godot.Vector2>, Var8.Observable.MVar<float>>;
+using UnitCore = qp<System.Reactive.Disposables.CompositeDisposable, rb<Var8.Observable.Var<Utils.Direction>, Var8.Observable.Var<float>, Var8.Observable.Var<int>, Var8.Observable.Var<Godot.Vector2>, Var8.Observable.MVar<float>>, re<Godot.ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>, Godot.Node2D>;
+using Messages = rd<Microsoft.FSharp.Core.FSharpFunc<Godot.Color, Microsoft.FSharp.Core.FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, Godot.VBoxContainer>;
+using MakeView = Microsoft.FSharp.Core.FSharpFunc<System.Reactive.Disposables.CompositeDisposable, Microsoft.FSharp.Core.FSharpFunc<re<Godot.ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>, Microsoft.FSharp.Core.FSharpFunc<rb<Var8.Observable.Var<Utils.Direction>, Var8.Observable.Var<float>, Var8.Observable.Var<int>, Var8.Observable.Var<Godot.Vector2>, Var8.Observable.MVar<float>>, Godot.Node2D>>>;
 
 public static class Sample8
 {
@@ -28,9 +29,9 @@ public static class Sample8
 
     internal static Unit make(CompositeDisposable disposables, Control center, PatrolTrack.Main patrolTrack, UnitProps props, float initialProgress)
     {
-        CompositeDisposable compositeDisposable = Signals.WithDisposables(disposables);
+        CompositeDisposable compositeDisposable = Signals.agj(disposables);
         FSharpEvent<float> deltaSource = new FSharpEvent<float>();
-        MVar<float> progress = Var8.MVar(compositeDisposable, initialProgress);
+        MVar<float> progress = Var8.tm(compositeDisposable, initialProgress);
         // Progress accumulates the frame deltas in seconds. It grows without bound and is never
         // wrapped here.
         compositeDisposable.Add(ObservableModule.subscribe<float>(FuncConvert.FromAction((float p) => progress.Value = ((Var<float>)progress).Value + p), deltaSource.Publish));
@@ -38,9 +39,9 @@ public static class Sample8
         // B2A.
         Var<float> distanceToB = Var8.To<float, float>(compositeDisposable, FuncConvert.FromFunc((float p) => patrolTrack.DistanceToB(p)), progress);
         UnitModel model = new UnitModel(
-            Var8.GetData(compositeDisposable, ObservableModule.map<float, Direction>(FuncConvert.FromFunc((float distance) => distance > 0f ? Direction.A2B : Direction.B2A), distanceToB).DistinctUntilChanged()),
+            Var8.tp(compositeDisposable, ObservableModule.map<float, Direction>(FuncConvert.FromFunc((float distance) => distance > 0f ? Direction.A2B : Direction.B2A), distanceToB).DistinctUntilChanged()),
             distanceToB,
-            Var8.GetData(compositeDisposable, ObservableModule.map<float, int>(FuncConvert.FromFunc((float p) => props.Lines.Walk.Circled((int)(10f * p))), progress).DistinctUntilChanged()),
+            Var8.tp(compositeDisposable, ObservableModule.map<float, int>(FuncConvert.FromFunc((float p) => props.Lines.Walk.Circled((int)(10f * p))), progress).DistinctUntilChanged()),
             Var8.To<float, Vector2>(compositeDisposable, FuncConvert.FromFunc((float d) => patrolTrack.PositionOf(d)), distanceToB),
             progress);
         Node2D view = makeView(disposables, center, patrolTrack, compositeDisposable, props, model);
@@ -56,19 +57,19 @@ public static class Sample8
         Node2D group = new Node2D();
         // The view is freed along with the set passed in. For a live unit, that is the unit's own
         // set.
-        Godot.Utils.DisposeWith(group, disposables0);
+        Godot.Utils.afz(group, disposables0);
         Node item = group;
         center.AddChild(item);
-        Utils.BindPosition(group, Utils.Source(disposables0, model.Position));
+        Utils.Position(group, Utils.Bind(disposables0, model.Position));
         Sprite2D sprite = new Sprite2D();
         sprite.Name = "Sprite";
-        Utils.SetSpritesheet(sprite, props.Styles.Outlined);
+        Utils.xe(sprite, props.Styles.Outlined);
         // Nearest filtering keeps the tenfold-scaled sprite pixels sharp.
         sprite.TextureFilter = CanvasItem.TextureFilterEnum.Nearest;
         sprite.Scale = Vector2.One * 10f;
-        Utils.BindFrame(sprite, Utils.Source(disposables0, model.Frame));
-        Utils.BindFlipH(sprite, Utils.Source(disposables0, ObservableModule.map<Direction, bool>(FuncConvert.FromFunc((Direction p) => p.IsB2A), model.Direction)));
-        return Godot.Utils.NodeExt.With(group, FSharpList<Sprite2D>.Cons(sprite, FSharpList<Sprite2D>.Empty));
+        Utils.Frame(sprite, Utils.Bind(disposables0, model.Frame));
+        Utils.FlipH(sprite, Utils.Bind(disposables0, ObservableModule.map<Direction, bool>(FuncConvert.FromFunc((Direction p) => p.IsB2A), model.Direction)));
+        return Godot.Utils.NodeExt.agc(group, FSharpList<Sprite2D>.Cons(sprite, FSharpList<Sprite2D>.Empty));
     }
 
     [Serializable]

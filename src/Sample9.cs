@@ -5,6 +5,10 @@ using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 namespace Chapter2;
+using Core = qp<CompositeDisposable, rb<Var9.Observable.Var<Utils.Direction>, Var9.Observable.Var<float>, Var9.Observable.Var<int>, Var9.Observable.Var<Vector2>, Var9.Observable.MVar<float>>, re<ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>, Node2D>;
+using Props = re<ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>;
+using Model = rb<Var9.Observable.Var<Utils.Direction>, Var9.Observable.Var<float>, Var9.Observable.Var<int>, Var9.Observable.Var<Vector2>, Var9.Observable.MVar<float>>;
+using Messages = rd<FSharpFunc<Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer>;
 
 public static class Sample9
 {
@@ -28,9 +32,9 @@ public static class Sample9
   (CompositeDisposable disposables, Control center, Utils.PatrolTrack.Main patrolTrack, Props props, float initialProgress)
   {
     // Child set, so killing one unit disposes only its own subscriptions.
-    CompositeDisposable ownDisposables = Signals.ChildDisposables(disposables);
+    CompositeDisposable ownDisposables = Signals.agj(disposables);
     FSharpEvent<float> deltaSource = new FSharpEvent<float>();
-    var progress = Var9.CreateMVar(ownDisposables, initialProgress);
+    var progress = Var9.ss(ownDisposables, initialProgress);
     IDisposable subscription = FSharp.Control.Reactive.ObservableModule.subscribe(
       FSharpFunc<float, Microsoft.FSharp.Core.Unit>.FromConverter(
         delta => { progress.Value = ((Var9.Observable.Var<float>)progress).Value + delta; return null; }),
@@ -68,19 +72,19 @@ public static class Sample9
     Utils.PatrolTrack.Main patrolTrack, CompositeDisposable ownDisposables, Props props, Model model)
   {
     Node2D view = new Node2D();
-    Godot.Utils.AttachDisposables(view, ownDisposables);
+    Godot.Utils.afz(view, ownDisposables);
     center.AddChild(view);
-    Utils.SetPosition(view, Utils.Bind(ownDisposables, model.Position));
+    Utils.Position(view, Utils.Bind(ownDisposables, model.Position));
     Sprite2D sprite = new Sprite2D();
     sprite.Name = "Sprite";
-    Utils.SetStyle(sprite, props.Styles.Outlined);
+    Utils.xe(sprite, props.Styles.Outlined);
     sprite.TextureFilter = CanvasItem.TextureFilterEnum.Nearest;
     sprite.Scale = Vector2.One * 10;
-    Utils.SetFrame(sprite, Utils.Bind(ownDisposables, model.Frame));
-    Utils.SetFlipH(sprite, Utils.Bind(ownDisposables, FSharp.Control.Reactive.ObservableModule.map(
+    Utils.Frame(sprite, Utils.Bind(ownDisposables, model.Frame));
+    Utils.FlipH(sprite, Utils.Bind(ownDisposables, FSharp.Control.Reactive.ObservableModule.map(
       FSharpFunc<Utils.Direction, bool>.FromConverter(p => p.IsB2A),
       model.Direction)));
-    return Godot.Utils.NodeExt.WithChildren(view,
+    return Godot.Utils.NodeExt.agc(view,
       FSharpList<Sprite2D>.Cons(sprite, FSharpList<Sprite2D>.Empty));
   }
   internal static void Kill

@@ -14,6 +14,16 @@ namespace Chapter2 {
             internal int bottom;
 
             /// <summary>
+            /// The same margin on all four sides.
+            /// </summary>
+            public Margin(int all) {
+                this.top = all;
+                this.right = all;
+                this.left = all;
+                this.bottom = all;
+            }
+
+            /// <summary>
             /// Writes the four sides as theme constant overrides on the container.
             /// </summary>
             public void Apply(global::Godot.MarginContainer container) {

@@ -7,6 +7,24 @@ using Microsoft.FSharp.Core;
 namespace Chapter2 {
     public static partial class Utils {
         /// <summary>
+        /// Puts the sheet on the sprite: its texture, cut into the sheet's columns and rows.
+        /// </summary>
+        public static void xe(this Sprite2D _this, Spritesheet sheet) {
+            _this.Texture = sheet.Texture;
+            _this.Hframes = sheet.Hframes;
+            _this.Vframes = sheet.Vframes;
+        }
+
+        /// <summary>
+        /// The next row of the folks' sheets, which have 6 columns; FolkCounter numbers the rows.
+        /// </summary>
+        internal static SpritesheetLine xi(int frameCount) {
+            var row = FolkCounter.contents;
+            FolkCounter.contents = row + 1;
+            return SpritesheetLine.create(6, row, frameCount);
+        }
+
+        /// <summary>
         /// One animation row of a sprite sheet. Hframes is the sheet's column count, Row the
         /// zero-based row and FrameCount the frames used in that row. Equality, ordering and
         /// hashing all use these three fields.

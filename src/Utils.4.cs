@@ -12,6 +12,11 @@ namespace Chapter2 {
             /// </summary>
             internal CompositeDisposable source;
             internal CompositeDisposable current;
+
+            public void Dispose() {
+                this.source.Dispose();
+                this.current.Dispose();
+            }
         }
     }
 }

@@ -44,26 +44,37 @@ namespace Chapter2 {
         /// value, tying it to the lifetime of that composite.
         /// </summary>
         public static void Disabled(this BaseButton _this, CompositeDisposable value)
-        => value.Add(AutoUtils.IDisposable.create(
+        => value.Add(FSharp.Control.Reactive.DisposableModule.create(
             FuncConvert.FromAction(() => {
                 _this.Disabled = true;
             })
         ));
 
         public static qz<qw<re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>>> MiniFolks
-        => c.j.Utils.yh;
+        => c.j.Utils.CharacterPair;
 
-        internal static qs<SpritesheetLine, SpritesheetLine, SpritesheetLine> FolkLines => c.j.Utils.yi;
+        internal static qs<SpritesheetLine, SpritesheetLine, SpritesheetLine> FolkLines => c.j.Utils.SpritesheetLines;
 
-        internal static FSharpRef<int> FolkCounter => c.j.Utils.yj;
+        internal static FSharpRef<int> FolkCounter => c.j.Utils.Counter;
 
-        internal static SpritesheetLine FirstLine => c.j.Utils.yk;
+        internal static SpritesheetLine FirstLine => c.j.Utils.LineFour;
 
-        internal static SpritesheetLine SecondLine => c.j.Utils.yl;
+        internal static SpritesheetLine SecondLine => c.j.Utils.LineSix;
 
-        internal static qr<ImageTexture, string, string, string, qx<Spritesheet, Spritesheet>> FirstFolk => c.j.Utils.ym;
+        internal static qr<ImageTexture, string, string, string, qx<Spritesheet, Spritesheet>> FirstFolk => c.j.Utils.Goodspeed;
 
-        internal static qr<ImageTexture, string, string, string, qx<Spritesheet, Spritesheet>> SecondFolk => c.j.Utils.yn;
+        internal static qr<ImageTexture, string, string, string, qx<Spritesheet, Spritesheet>> SecondFolk => c.j.Utils.Mason;
+
+        /// <summary>
+        /// A folk before its lines: the outlined and ghost sheets, 6 columns and 3 rows each, loaded
+        /// by uid, and an icon made from the outlined sheet.
+        /// </summary>
+        internal static qr<ImageTexture, _c, _a, _b, qx<Spritesheet, Spritesheet>> xf<_a, _b, _c>(_a name, _b nickname, _c lastWords, string outlinedUid, string ghostUid) {
+            var outlined = new Spritesheet(GD.Load<Texture2D>(outlinedUid), 3, 6);
+            var ghost = new Spritesheet(GD.Load<Texture2D>(ghostUid), 3, 6);
+            return new qr<ImageTexture, _c, _a, _b, qx<Spritesheet, Spritesheet>>(
+                ImageTexture.CreateFromImage(outlined.Texture.GetImage()), lastWords, name, nickname, new qx<Spritesheet, Spritesheet>(ghost, outlined));
+        }
 
         /// <summary>
         /// Calls create once, for the first value, passing a fresh composite and the value. Every

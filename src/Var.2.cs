@@ -22,6 +22,11 @@ public static partial class Var1
             {
                 public Observable.Var<T> var;
 
+                internal ParanoidVar(Observable.Var<T> var)
+                {
+                    this.var = var;
+                }
+
                 T Observable.Var<T>.Value => var.Value;
 
                 IDisposable IObservable<T>.Subscribe(IObserver<T> observer)
@@ -66,9 +71,22 @@ public static partial class Var1
         return Observable.Var.paranoid(v);
     }
 
+    /// <summary>
+    /// A var that holds f of the source's value and follows the source.
+    /// </summary>
+    public static Observable.Var<U> wg<T, U>(CompositeDisposable @this, Microsoft.FSharp.Core.FSharpFunc<T, U> f, Observable.Var<T> source)
+    {
+        return MakeVar(@this, f.Invoke(source.Value), FSharp.Control.Reactive.ObservableModule.map(f, source));
+    }
+
     internal sealed partial class SubjectMVar<T> : Observable.MVar<T>
     {
         public BehaviorSubject<T> output;
+
+        internal SubjectMVar(BehaviorSubject<T> output)
+        {
+            this.output = output;
+        }
 
         T Observable.Var<T>.Value => output.Value;
 

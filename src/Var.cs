@@ -1,10 +1,10 @@
 using System;
 using System.Diagnostics;
 using System.Reactive.Disposables;
-using System.Reactive.Subjects;
 using FSharp.Control.Reactive;
 using Microsoft.FSharp.Core;
 namespace Chapter2;
+using System.Reactive.Subjects;
 
 /// <summary>
 /// Holders start with the given value and never complete until their group is disposed.
@@ -40,9 +40,17 @@ public static class Var6
 
   public static Observable.Var<T> CreateVarFrom<T>(CompositeDisposable @this, IObservable<T> observable)
   {
-    Observable.MVar<T> createVarFrom = Utils.xn<T, Observable.MVar<T>>(@this, CreateVarFunc<T>.Instance, SetVarFunc<T>.Instance, observable);
+    Observable.MVar<T> createVarFrom = Utils.CreateOrUpdate<T, Observable.MVar<T>>(@this, CreateVarFunc<T>.Instance, SetVarFunc<T>.Instance, observable);
     
     return Observable.Var.paranoid(createVarFrom);
+  }
+
+  /// <summary>
+  /// A var that holds f of the source's value and follows the source.
+  /// </summary>
+  public static Observable.Var<U> moveWith<T, U>(CompositeDisposable @this, FSharpFunc<T, U> f, Observable.Var<T> source)
+  {
+    return CreateVar(@this, f.Invoke(source.Value), ObservableModule.map(f, source));
   }
 
   [Serializable]
@@ -82,7 +90,7 @@ public static class Var6
       if ((this.output).IsDisposed)
       {
         observer.OnCompleted();
-        return DisposableModule.empty;
+        return System.Reactive.Disposables.Disposable.Empty;
       }
 
       return ((IObservable<T>)this.output).Subscribe(observer);

@@ -1,10 +1,10 @@
+using FSharp.Control.Reactive;
 namespace Chapter2;
 
 using System;
 using System.Diagnostics;
 using System.Reactive.Disposables;
 using System.Reactive.Subjects;
-using FSharp.Control.Reactive;
 using Microsoft.FSharp.Core;
 
 public static class Var4
@@ -41,12 +41,20 @@ public static class Var4
 
     public static Observable.Var<a> vd<a>(CompositeDisposable @this, IObservable<a> observable)
     {
-        Observable.MVar<a> mvar = Utils.xn<a, Observable.MVar<a>>(@this,
+        Observable.MVar<a> mvar = Utils.CreateOrUpdate<a, Observable.MVar<a>>(@this,
           CreateVar<a>.Instance,
           SetVar<a>.Instance,
          observable);
 
         return Observable.Var.paranoid(mvar);
+    }
+
+    /// <summary>
+    /// A var that holds f of the source's value and follows the source.
+    /// </summary>
+    public static Observable.Var<b> vc<a, b>(CompositeDisposable @this, FSharpFunc<a, b> f, Observable.Var<a> source)
+    {
+        return vb(@this, f.Invoke(source.Value), ObservableModule.map(f, source));
     }
 
     internal sealed class CreateVar<a> : OptimizedClosures.FSharpFunc<CompositeDisposable, a, Observable.MVar<a>>

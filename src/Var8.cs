@@ -2,10 +2,11 @@ using System;
 using System.Reactive.Disposables;
 using FSharp.Control.Reactive;
 using Microsoft.FSharp.Core;
-using System.Reactive.Subjects;
 
 namespace Chapter2
 {
+    using System.Reactive.Subjects;
+
     [CompilationMapping(SourceConstructFlags.Module)]
     public static class Var8
     {
@@ -18,7 +19,7 @@ namespace Chapter2
             var output = new Subject<a>();
             // Cleanup completes every subscriber before disposing the subject; the order matters
             // because a disposed subject cannot send OnCompleted.
-            @this.Add(AutoUtils.IDisposable.create(FuncConvert.FromAction(() =>
+            @this.Add(DisposableModule.create(FuncConvert.FromAction(() =>
             {
                 output.OnCompleted();
                 output.Dispose();
@@ -67,7 +68,7 @@ namespace Chapter2
                     // After cleanup there is nothing to join, so the observer is completed at once
                     // and handed an empty disposable.
                     observer.OnCompleted();
-                    return DisposableModule.empty;
+                    return System.Reactive.Disposables.Disposable.Empty;
                 }
                 return output.Subscribe(observer);
             }
@@ -100,13 +101,21 @@ namespace Chapter2
 
         public static Observable.Var<a> tp<a>(CompositeDisposable @this, IObservable<a> observable)
         {
-            Observable.MVar<a> mvar = Utils.xn<a, Observable.MVar<a>>(
+            Observable.MVar<a> mvar = Utils.CreateOrUpdate<a, Observable.MVar<a>>(
                 @this,
                 FuncConvert.FromFunc((CompositeDisposable p, a value) => tm(p, value)),
                 FuncConvert.FromAction<Observable.MVar<a>, a>((p, value) => p.Value = value),
                 observable
             );
             return Observable.Var.paranoid(mvar);
+        }
+
+        /// <summary>
+        /// Declares a var that holds f of the source's value and follows the source.
+        /// </summary>
+        public static Observable.Var<b> To<a, b>(CompositeDisposable @this, FSharpFunc<a, b> f, Observable.Var<a> source)
+        {
+            return tn(@this, f.Invoke(source.Value), ObservableModule.map(f, source));
         }
 
         #region "Interface"
@@ -160,7 +169,7 @@ namespace Chapter2
             [CompilationMapping(SourceConstructFlags.ObjectType)]
             public interface MVar<a> : Observable.Var<a>
             {
-                [CompilationMapping(SourceConstructFlags.Property)]
+                [CompilationMapping(SourceConstructFlags.Value)]
                 new a Value { set; }
             }
 
@@ -173,7 +182,7 @@ namespace Chapter2
             [CompilationMapping(SourceConstructFlags.ObjectType)]
             public interface Var<a> : IObservable<a>
             {
-                [CompilationMapping(SourceConstructFlags.Property)]
+                [CompilationMapping(SourceConstructFlags.Value)]
                 a Value { get; }
             }
         }

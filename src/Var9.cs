@@ -1,11 +1,11 @@
 using System;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
-using System.Reactive.Subjects;
 using FSharp.Control.Reactive;
 using Microsoft.FSharp.Core;
 
 namespace Chapter2;
+using System.Reactive.Subjects;
 
 public static partial class Var9 {
 
@@ -39,7 +39,7 @@ public static partial class Var9 {
 
     public static global::Chapter2.Var9.Observable.Var<a> sv<a>(CompositeDisposable self, IObservable<a> observable) {
         // Gives Utils.xn the group plus the create and assign functions for a Var.
-        global::Chapter2.Var9.Observable.MVar<a> output = Utils.xn<a, global::Chapter2.Var9.Observable.MVar<a>>(self, Chapter2.Var9.CreateVar<a>.Instance, Chapter2.Var9.AssignVar<a>.Instance, observable);
+        global::Chapter2.Var9.Observable.MVar<a> output = Utils.CreateOrUpdate<a, global::Chapter2.Var9.Observable.MVar<a>>(self, Chapter2.Var9.CreateVar<a>.Instance, Chapter2.Var9.AssignVar<a>.Instance, observable);
         return global::Chapter2.Var9.Observable.Var.paranoid(output);
     }
 
@@ -61,8 +61,18 @@ public static partial class Var9 {
 
     public static global::Chapter2.Var9.Observable.Property<a> sz<a>(CompositeDisposable self, IObservable<a> observable) {
         // Gives Utils.xn the group plus the create and assign functions for a Property.
-        global::Chapter2.Var9.Observable.MProperty<a> output = Utils.xn<a, global::Chapter2.Var9.Observable.MProperty<a>>(self, Chapter2.Var9.CreateProperty<a>.Instance, Chapter2.Var9.AssignProperty<a>.Instance, observable);
+        global::Chapter2.Var9.Observable.MProperty<a> output = Utils.CreateOrUpdate<a, global::Chapter2.Var9.Observable.MProperty<a>>(self, Chapter2.Var9.CreateProperty<a>.Instance, Chapter2.Var9.AssignProperty<a>.Instance, observable);
         return global::Chapter2.Var9.Observable.Property.paranoid(output);
+    }
+
+    /* Vars and properties that hold f of the source's value and follow the source */
+
+    public static global::Chapter2.Var9.Observable.Var<b> MapVar<a, b>(CompositeDisposable self, FSharpFunc<a, b> f, global::Chapter2.Var9.Observable.Var<a> source) {
+        return st<b>(self, f.Invoke(source.Value), ObservableModule.map(f, source));
+    }
+
+    public static global::Chapter2.Var9.Observable.Property<b> MapProperty<a, b>(CompositeDisposable self, FSharpFunc<a, b> f, global::Chapter2.Var9.Observable.Var<a> source) {
+        return sx<b>(self, f.Invoke(source.Value), ObservableModule.map(f, source));
     }
 
     public static partial class Observable {
@@ -77,6 +87,13 @@ public static partial class Var9 {
         /* Unsafe read-only view of writable variables */
         public interface Var<a> : IObservable<a> {
             a Value { get; }
+        }
+
+        /* Vars that notify only when the value changes */
+        public interface Property<a> : global::Chapter2.Var9.Observable.Var<a> {
+        }
+
+        public interface MProperty<a> : global::Chapter2.Var9.Observable.Property<a>, global::Chapter2.Var9.Observable.MVar<a> {
         }
 
         public static class Property {
@@ -145,7 +162,7 @@ public static partial class Var9 {
             // for values that cannot arrive.
             if (inner.IsDisposed) {
                 observer.OnCompleted();
-                return DisposableModule.empty;
+                return System.Reactive.Disposables.Disposable.Empty;
             }
             return inner.Subscribe(observer);
         }

@@ -54,13 +54,13 @@ static class Utils
         Counter = new FSharpRef<int>(0);
         LineFour = Chapter2.Utils.xi(4);
         LineSix = Chapter2.Utils.xi(6);
-        SpritesheetLines = new qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>(Chapter2.Utils.xi(5), Chapter2.Utils.ajm, Chapter2.Utils.ajn);
+        SpritesheetLines = new qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>(Chapter2.Utils.xi(5), Chapter2.Utils.FirstLine, Chapter2.Utils.SecondLine);
         Goodspeed = Chapter2.Utils.xf<string, string, string>("Гудспид", "Лабораторная крыса", "Это вас развлекает?", "uid://d4afjvspxy5de", "uid://1xaftj1ltjqy");
-        var first = new re<ImageTexture, string, qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, qx<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>(Chapter2.Utils.ajo.Icon, Chapter2.Utils.ajo.LastWords, Chapter2.Utils.ajk, Chapter2.Utils.ajo.Name, Chapter2.Utils.ajo.Nickname, Chapter2.Utils.ajo.Styles);
+        var first = new re<ImageTexture, string, qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, qx<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>(Chapter2.Utils.FirstFolk.Icon, Chapter2.Utils.FirstFolk.LastWords, Chapter2.Utils.FolkLines, Chapter2.Utils.FirstFolk.Name, Chapter2.Utils.FirstFolk.Nickname, Chapter2.Utils.FirstFolk.Styles);
         Mason = Chapter2.Utils.xf<string, string, string>("Мэйсон", "Шестидесятилетний заключённый", "Лучше бы я стал поэтом.", "uid://dy1hpkquldid", "uid://brg3xcgglh8td");
-        var second = new re<ImageTexture, string, qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, qx<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>(Chapter2.Utils.ajp.Icon, Chapter2.Utils.ajp.LastWords, Chapter2.Utils.ajk, Chapter2.Utils.ajp.Name, Chapter2.Utils.ajp.Nickname, Chapter2.Utils.ajp.Styles);
-        // First comes the entry built from ajo, then the one from ajp; both share the lines from
-        // ajk.
+        var second = new re<ImageTexture, string, qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, qx<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>(Chapter2.Utils.SecondFolk.Icon, Chapter2.Utils.SecondFolk.LastWords, Chapter2.Utils.FolkLines, Chapter2.Utils.SecondFolk.Name, Chapter2.Utils.SecondFolk.Nickname, Chapter2.Utils.SecondFolk.Styles);
+        // First comes the entry built from FirstFolk, then the one from SecondFolk; both share the
+        // lines from FolkLines.
         CharacterPair = new qz<qw<re<ImageTexture, string, qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, qx<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>, re<ImageTexture, string, qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, qx<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>>>(
             new qw<re<ImageTexture, string, qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, qx<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>, re<ImageTexture, string, qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, qx<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>>(first, second));
     }
