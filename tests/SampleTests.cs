@@ -18,6 +18,13 @@ public class SampleTests
     static List<(string, Color)> Messages(SceneTree tree) =>
         Host.Nodes(Center(tree)).OfType<Label>().Where(l => l.LabelSettings != null).Select(l => (l.Text, l.LabelSettings.FontColor)).ToList();
 
+    /// <summary>Goodspeed killed at progress 1.5, heading to B, 150 pixels from A.</summary>
+    static SceneTree GoodspeedKilled(int sample)
+    {
+        var tree = GoodspeedKilled(sample);
+        return tree;
+    }
+
     static void AssertAt(Node2D unit, float x, bool flipH)
     {
         Assert.Equal(x, unit.Position.X, 0.1f);
@@ -95,9 +102,7 @@ public class SampleTests
     [Fact]
     public void Sample3ReadingAKilledUnitFails()
     {
-        var tree = Host.Start(3);
-        Host.Run(tree, 1.5);
-        Host.Press(tree, "Убить Гудспида");
+        var tree = GoodspeedKilled(3);
         Host.Run(tree, 0.5);
 
         var (text, color) = Assert.Single(Messages(tree));
@@ -110,9 +115,7 @@ public class SampleTests
     [Fact]
     public void Sample4TheKilledLeaveRemainsWhereTheyStopped()
     {
-        var tree = Host.Start(4);
-        Host.Run(tree, 1.5);
-        Host.Press(tree, "Убить Гудспида");
+        var tree = GoodspeedKilled(4);
         Host.Run(tree, 3);
         Host.Press(tree, "Убить Мэйсона");
         Host.Run(tree, 1);
@@ -128,9 +131,7 @@ public class SampleTests
     [Fact]
     public void Sample5AGhostCannotSubscribeToAKilledUnit()
     {
-        var tree = Host.Start(5);
-        Host.Run(tree, 1.5);
-        Host.Press(tree, "Убить Гудспида");
+        var tree = GoodspeedKilled(5);
 
         var messages = Messages(tree);
         Assert.Equal(2, messages.Count);
@@ -148,9 +149,7 @@ public class SampleTests
     [InlineData(9, true)]
     public void AKilledUnitLeavesAFrozenGhost(int sample, bool reportsTheStop)
     {
-        var tree = Host.Start(sample);
-        Host.Run(tree, 1.5);
-        Host.Press(tree, "Убить Гудспида");
+        var tree = GoodspeedKilled(sample);
         Host.Run(tree, 1);
 
         var expected = new List<(string, Color)>();

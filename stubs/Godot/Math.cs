@@ -30,7 +30,7 @@ public struct Color
         set => this = FromHsv(value, S, V, A);
     }
 
-    public float S
+    private float S
     {
         get
         {
@@ -39,9 +39,9 @@ public struct Color
         }
     }
 
-    public float V => Math.Max(R, Math.Max(G, B));
+    private float V => Math.Max(R, Math.Max(G, B));
 
-    public static Color FromHsv(float hue, float saturation, float value, float alpha = 1f)
+    private static Color FromHsv(float hue, float saturation, float value, float alpha = 1f)
     {
         float h6 = (hue - MathF.Floor(hue)) * 6f, f = h6 - MathF.Floor(h6);
         float p = value * (1f - saturation), q = value * (1f - saturation * f), t = value * (1f - saturation * (1f - f));
@@ -86,7 +86,6 @@ public struct Vector2
         X = x; Y = y;
     }
 
-    public static Vector2 Zero => new(0f, 0f);
     public static Vector2 One => new(1f, 1f);
     public static Vector2 Up => new(0f, -1f);
     public static Vector2 Down => new(0f, 1f);

@@ -29,10 +29,8 @@ public partial class Node
         if (tree != null) node.Enter(tree);
     }
 
-    public Node GetParent() => parent;
     public List<Node> GetChildren() => new(children);
     public bool IsInsideTree() => tree != null;
-    public bool IsQueuedForDeletion() => queued;
 
     /// <summary>The node leaves the tree at the end of the current frame.</summary>
     public void QueueFree()

@@ -23,12 +23,10 @@ public partial class Image
 {
     public enum Format { Rgba8, Rgbaf }
 
-    public int Width { get; private init; }
-    public int Height { get; private init; }
-    public Color FillColor { get; private set; }
+    private Color fill;
 
-    public static Image CreateEmpty(int width, int height, bool useMipmaps, Format format) => new() { Width = width, Height = height };
-    public void Fill(Color color) => FillColor = color;
+    public static Image CreateEmpty(int width, int height, bool useMipmaps, Format format) => new();
+    public void Fill(Color color) => fill = color;
 }
 
 public partial class StyleBox { }
@@ -36,9 +34,9 @@ public partial class StyleBox { }
 public partial class StyleBoxFlat : StyleBox
 {
     public Color BgColor { get; set; }
-    public int CornerRadius { get; private set; }
+    private int cornerRadius;
     public void SetBgColor(Color color) => BgColor = color;
-    public void SetCornerRadiusAll(int radius) => CornerRadius = radius;
+    public void SetCornerRadiusAll(int radius) => cornerRadius = radius;
 }
 
 public static partial class GD
