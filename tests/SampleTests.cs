@@ -21,7 +21,9 @@ public class SampleTests
     /// <summary>Goodspeed killed at progress 1.5, heading to B, 150 pixels from A.</summary>
     static SceneTree GoodspeedKilled(int sample)
     {
-        var tree = GoodspeedKilled(sample);
+        var tree = Host.Start(sample);
+        Host.Run(tree, 1.5);
+        Host.Press(tree, "Убить Гудспида");
         return tree;
     }
 
