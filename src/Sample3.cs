@@ -133,7 +133,6 @@ public static partial class Sample3
          sprite.Frame = core.Model.Frame.Value;
          sprite.FlipH = core.Model.Direction.Value.Tag == 1;
          var marker = Godot.Utils.NodeExt.agc<Node2D, Node2D>(unitKinLabel, ListModule.OfArray(new Node2D[] { lWords, sprite }));
-         center.AddChild(marker);
       }
       catch (Exception e)
       {

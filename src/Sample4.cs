@@ -117,8 +117,6 @@ public static partial class Sample4
             outlined.Frame = core.Model.Frame.Value;
             outlined.FlipH = core.Model.Direction.Value.IsB2A;
             var lastWordsLabel = Godot.Utils.NodeExt.agc<Node2D, Node2D>(node, FSharpList<Node2D>.Cons(label, FSharpList<Node2D>.Cons(outlined, FSharpList<Node2D>.Empty)));
-
-            center.AddChild(lastWordsLabel);
         }
         catch (Exception ex)
         {
