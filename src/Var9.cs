@@ -38,7 +38,7 @@ public static partial class Var9 {
     }
 
     public static global::Chapter2.Var9.Observable.Var<a> sv<a>(CompositeDisposable self, IObservable<a> observable) {
-        // Gives Utils.xn the group plus the create and assign functions for a Var.
+        // Gives Utils.CreateOrUpdate the group plus the create and assign functions for a Var.
         global::Chapter2.Var9.Observable.MVar<a> output = Utils.CreateOrUpdate<a, global::Chapter2.Var9.Observable.MVar<a>>(self, Chapter2.Var9.CreateVar<a>.Instance, Chapter2.Var9.AssignVar<a>.Instance, observable);
         return global::Chapter2.Var9.Observable.Var.paranoid(output);
     }
@@ -60,7 +60,7 @@ public static partial class Var9 {
     }
 
     public static global::Chapter2.Var9.Observable.Property<a> sz<a>(CompositeDisposable self, IObservable<a> observable) {
-        // Gives Utils.xn the group plus the create and assign functions for a Property.
+        // Gives Utils.CreateOrUpdate the group plus the create and assign functions for a Property.
         global::Chapter2.Var9.Observable.MProperty<a> output = Utils.CreateOrUpdate<a, global::Chapter2.Var9.Observable.MProperty<a>>(self, Chapter2.Var9.CreateProperty<a>.Instance, Chapter2.Var9.AssignProperty<a>.Instance, observable);
         return global::Chapter2.Var9.Observable.Property.paranoid(output);
     }
