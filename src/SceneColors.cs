@@ -7,17 +7,17 @@ namespace Chapter2 {
             /// <summary>
             /// Direction.Color uses this colour for travel towards A.
             /// </summary>
-            public static Color a => c.j.Utils.DarkBlue;
+            public static Color a => Startup.Utils.DarkBlue;
             /// <summary>
             /// Direction.Color uses this colour for travel towards B.
             /// </summary>
-            public static Color b => c.j.Utils.Highlight;
+            public static Color b => Startup.Utils.Highlight;
             internal static Color ColorC {
-                get => c.j.Utils.Tint;
-                set => c.j.Utils.Tint = value;
+                get => Startup.Utils.Tint;
+                set => Startup.Utils.Tint = value;
             }
-            internal static Color ColorD => c.j.Utils.DarkRed;
-            internal static Color ColorE => c.j.Utils.Alert;
+            internal static Color ColorD => Startup.Utils.DarkRed;
+            internal static Color ColorE => Startup.Utils.Alert;
             /// <summary>
             /// The highlight, used for travel towards B.
             /// </summary>

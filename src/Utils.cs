@@ -51,19 +51,19 @@ namespace Chapter2 {
         ));
 
         public static qz<qw<re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>>> MiniFolks
-        => c.j.Utils.CharacterPair;
+        => Startup.Utils.CharacterPair;
 
-        internal static qs<SpritesheetLine, SpritesheetLine, SpritesheetLine> FolkLines => c.j.Utils.SpritesheetLines;
+        internal static qs<SpritesheetLine, SpritesheetLine, SpritesheetLine> FolkLines => Startup.Utils.SpritesheetLines;
 
-        internal static FSharpRef<int> FolkCounter => c.j.Utils.Counter;
+        internal static FSharpRef<int> FolkCounter => Startup.Utils.Counter;
 
-        internal static SpritesheetLine FirstLine => c.j.Utils.LineFour;
+        internal static SpritesheetLine FirstLine => Startup.Utils.LineFour;
 
-        internal static SpritesheetLine SecondLine => c.j.Utils.LineSix;
+        internal static SpritesheetLine SecondLine => Startup.Utils.LineSix;
 
-        internal static qr<ImageTexture, string, string, string, qx<Spritesheet, Spritesheet>> FirstFolk => c.j.Utils.Goodspeed;
+        internal static qr<ImageTexture, string, string, string, qx<Spritesheet, Spritesheet>> FirstFolk => Startup.Utils.Goodspeed;
 
-        internal static qr<ImageTexture, string, string, string, qx<Spritesheet, Spritesheet>> SecondFolk => c.j.Utils.Mason;
+        internal static qr<ImageTexture, string, string, string, qx<Spritesheet, Spritesheet>> SecondFolk => Startup.Utils.Mason;
 
         /// <summary>
         /// A folk before its lines: the outlined and ghost sheets, 6 columns and 3 rows each, loaded

@@ -1,7 +1,7 @@
 using Godot;
 using Microsoft.FSharp.Core;
 
-namespace c.j;
+namespace Chapter2.Startup;
 
 /// <summary>
 /// The static constructor runs once, before first use, filling fields in written order.
