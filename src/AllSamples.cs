@@ -8,7 +8,7 @@ namespace Chapter2;
 
 using Entry = SampleEntry<Godot.ImageTexture, string, Microsoft.FSharp.Core.FSharpFunc<Godot.Node, Microsoft.FSharp.Core.FSharpFunc<System.Reactive.Disposables.CompositeDisposable, Microsoft.FSharp.Core.Unit>>>;
 using Kill = Microsoft.FSharp.Core.FSharpFunc<Godot.BaseButton, Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>>;
-using Messages = rd<Microsoft.FSharp.Core.FSharpFunc<Godot.Color, Microsoft.FSharp.Core.FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, Godot.VBoxContainer>;
+using Messages = MessagesRecord<Microsoft.FSharp.Core.FSharpFunc<Godot.Color, Microsoft.FSharp.Core.FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, Godot.VBoxContainer>;
 
 /// <summary>
 /// The samples of the menu. Each runs on the node it is given, and everything it makes goes with

@@ -3,9 +3,9 @@
 /// <summary>
 /// A unit's core.
 /// </summary>
-public sealed class qp<TDisposables, TModel, TProps, TView>
+public sealed class CoreRecord<TDisposables, TModel, TProps, TView>
 {
-    public qp(TDisposables Disposables, TModel Model, TProps Props, TView View)
+    public CoreRecord(TDisposables Disposables, TModel Model, TProps Props, TView View)
     {
         this.Disposables = Disposables;
         this.Model = Model;
@@ -22,9 +22,9 @@ public sealed class qp<TDisposables, TModel, TProps, TView>
 /// <summary>
 /// A folk before its lines.
 /// </summary>
-public sealed class qr<TIcon, TLastWords, TName, TNickname, TStyles>
+public sealed class FolkRecord<TIcon, TLastWords, TName, TNickname, TStyles>
 {
-    public qr(TIcon Icon, TLastWords LastWords, TName Name, TNickname Nickname, TStyles Styles)
+    public FolkRecord(TIcon Icon, TLastWords LastWords, TName Name, TNickname Nickname, TStyles Styles)
     {
         this.Icon = Icon;
         this.LastWords = LastWords;
@@ -43,9 +43,9 @@ public sealed class qr<TIcon, TLastWords, TName, TNickname, TStyles>
 /// <summary>
 /// A folk's sheet lines.
 /// </summary>
-public sealed class qs<TGhost, TGhostStatic, TWalk>
+public sealed class LinesRecord<TGhost, TGhostStatic, TWalk>
 {
-    public qs(TGhost Ghost, TGhostStatic GhostStatic, TWalk Walk)
+    public LinesRecord(TGhost Ghost, TGhostStatic GhostStatic, TWalk Walk)
     {
         this.Ghost = Ghost;
         this.GhostStatic = GhostStatic;
@@ -60,9 +60,9 @@ public sealed class qs<TGhost, TGhostStatic, TWalk>
 /// <summary>
 /// What CreateOrUpdate keeps once the first value has come.
 /// </summary>
-public sealed class qu<TDispose, TResult>
+public sealed class CreatedRecord<TDispose, TResult>
 {
-    public qu(TDispose Dispose, TResult Result)
+    public CreatedRecord(TDispose Dispose, TResult Result)
     {
         this.Dispose = Dispose;
         this.Result = Result;
@@ -75,9 +75,9 @@ public sealed class qu<TDispose, TResult>
 /// <summary>
 /// The two folks of a band.
 /// </summary>
-public sealed class qw<TGoodspeed, TMason>
+public sealed class BandRecord<TGoodspeed, TMason>
 {
-    public qw(TGoodspeed Goodspeed, TMason Mason)
+    public BandRecord(TGoodspeed Goodspeed, TMason Mason)
     {
         this.Goodspeed = Goodspeed;
         this.Mason = Mason;
@@ -90,9 +90,9 @@ public sealed class qw<TGoodspeed, TMason>
 /// <summary>
 /// A folk's sheet styles.
 /// </summary>
-public sealed class qx<TGhost, TOutlined>
+public sealed class StylesRecord<TGhost, TOutlined>
 {
-    public qx(TGhost Ghost, TOutlined Outlined)
+    public StylesRecord(TGhost Ghost, TOutlined Outlined)
     {
         this.Ghost = Ghost;
         this.Outlined = Outlined;
@@ -105,9 +105,9 @@ public sealed class qx<TGhost, TOutlined>
 /// <summary>
 /// The bands of folks.
 /// </summary>
-public sealed class qz<TRock>
+public sealed class BandsRecord<TRock>
 {
-    public qz(TRock Rock)
+    public BandsRecord(TRock Rock)
     {
         this.Rock = Rock;
     }
@@ -118,9 +118,9 @@ public sealed class qz<TRock>
 /// <summary>
 /// A unit's model.
 /// </summary>
-public sealed class rb<TDirection, TDistance, TFrame, TPosition, TProgress>
+public sealed class ModelRecord<TDirection, TDistance, TFrame, TPosition, TProgress>
 {
-    public rb(TDirection Direction, TDistance Distance, TFrame Frame, TPosition Position, TProgress Progress)
+    public ModelRecord(TDirection Direction, TDistance Distance, TFrame Frame, TPosition Position, TProgress Progress)
     {
         this.Direction = Direction;
         this.Distance = Distance;
@@ -139,9 +139,9 @@ public sealed class rb<TDirection, TDistance, TFrame, TPosition, TProgress>
 /// <summary>
 /// The messages view and the function that adds a message to it.
 /// </summary>
-public sealed class rd<TAdd, TView>
+public sealed class MessagesRecord<TAdd, TView>
 {
-    public rd(TAdd Add, TView View)
+    public MessagesRecord(TAdd Add, TView View)
     {
         this.Add = Add;
         this.View = View;
@@ -154,9 +154,9 @@ public sealed class rd<TAdd, TView>
 /// <summary>
 /// A folk's props.
 /// </summary>
-public sealed class re<TIcon, TLastWords, TLines, TName, TNickname, TStyles>
+public sealed class PropsRecord<TIcon, TLastWords, TLines, TName, TNickname, TStyles>
 {
-    public re(TIcon Icon, TLastWords LastWords, TLines Lines, TName Name, TNickname Nickname, TStyles Styles)
+    public PropsRecord(TIcon Icon, TLastWords LastWords, TLines Lines, TName Name, TNickname Nickname, TStyles Styles)
     {
         this.Icon = Icon;
         this.LastWords = LastWords;

@@ -7,9 +7,9 @@ using Microsoft.FSharp.Core;
 
 namespace Chapter2;
 
-using UnitProps = re<Godot.ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>;
-using UnitModel = rb<Var1.Observable.Var<Utils.Direction>, Var1.Observable.Var<float>, Var1.Observable.Var<int>, Var1.Observable.Var<Godot.Vector2>, Var1.Observable.MVar<float>>;
-using UnitRecord = qp<System.Reactive.Disposables.CompositeDisposable, rb<Var1.Observable.Var<Utils.Direction>, Var1.Observable.Var<float>, Var1.Observable.Var<int>, Var1.Observable.Var<Godot.Vector2>, Var1.Observable.MVar<float>>, re<Godot.ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>, Godot.Node2D>;
+using UnitProps = PropsRecord<Godot.ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>>;
+using UnitModel = ModelRecord<Var1.Observable.Var<Utils.Direction>, Var1.Observable.Var<float>, Var1.Observable.Var<int>, Var1.Observable.Var<Godot.Vector2>, Var1.Observable.MVar<float>>;
+using UnitRecord = CoreRecord<System.Reactive.Disposables.CompositeDisposable, ModelRecord<Var1.Observable.Var<Utils.Direction>, Var1.Observable.Var<float>, Var1.Observable.Var<int>, Var1.Observable.Var<Godot.Vector2>, Var1.Observable.MVar<float>>, PropsRecord<Godot.ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>>, Godot.Node2D>;
 
 public static class Sample1
 {

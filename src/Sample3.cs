@@ -32,10 +32,10 @@ public static partial class Sample3
    [Serializable]
    public partial class Unit
    {
-      internal qp<CompositeDisposable, rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, Node2D> core;
-      public qp<CompositeDisposable, rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, Node2D> Core => core;
+      internal CoreRecord<CompositeDisposable, ModelRecord<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>>, Node2D> core;
+      public CoreRecord<CompositeDisposable, ModelRecord<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>>, Node2D> Core => core;
 
-      public Unit(qp<CompositeDisposable, rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, Node2D> core)
+      public Unit(CoreRecord<CompositeDisposable, ModelRecord<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>>, Node2D> core)
       {
          this.core = core;
       }
@@ -43,7 +43,7 @@ public static partial class Sample3
 
    internal static Unit rock1(CompositeDisposable disposables, Control center
       , PatrolTrack.Main patrolTrack
-      , re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>> props
+      , PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>> props
       , float initialProgress)
    {
       // A child set, so removing one figure disposes only its own subscriptions and node, not the
@@ -68,7 +68,7 @@ public static partial class Sample3
       var meFrame0 = FSharp.Control.Reactive.ObservableModule.map<float, int>(FuncConvert.FromFunc<float, int>(p => props.Lines.Walk.Circled((int)(10f * p))), progress);
       var meFrame = VarExts.Var1.@var<int>(disposables1, Observable.DistinctUntilChanged(meFrame0));
       var position = Var1.wg<float, Vector2>(disposables1, FuncConvert.FromFunc<float, Vector2>(patrolTrack.PositionOf), distanceToB);
-      var model = new rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>(
+      var model = new ModelRecord<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>(
          meDirectionVar
          , distanceToB
          , meFrame
@@ -91,12 +91,12 @@ public static partial class Sample3
       var hflip = FSharp.Control.Reactive.ObservableModule.map<Direction, bool>(FuncConvert.FromFunc<Direction, bool>(p => p.Tag == 1), model.Direction);
       Utils.FlipH(sprite, Utils.Bind<bool>(disposables1, hflip));
       var node = Godot.Utils.NodeExt.agc<Node2D, Node>(group, ListModule.OfArray(new Node[] { process, sprite }));
-      return new Unit(new qp<CompositeDisposable, rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, Node2D>
+      return new Unit(new CoreRecord<CompositeDisposable, ModelRecord<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>>, Node2D>
          (disposables1, model, props, node));
    }
 
    internal static void runRock(CompositeDisposable disposables, Control center
-      , rd<FSharpFunc<Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages
+      , MessagesRecord<FSharpFunc<Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages
       , Unit unit)
    {
       var core = unit.Core;

@@ -6,10 +6,10 @@ using System.Reactive.Disposables;
 using FSharp.Control.Reactive;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
-using UnitProps = re<Godot.ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>;
-using UnitModel = rb<Var4.Observable.Var<Utils.Direction>, Var4.Observable.Var<float>, Var4.Observable.Var<int>, Var4.Observable.Var<Godot.Vector2>, Var4.Observable.MVar<float>>;
-using UnitCore = qp<System.Reactive.Disposables.CompositeDisposable, rb<Var4.Observable.Var<Utils.Direction>, Var4.Observable.Var<float>, Var4.Observable.Var<int>, Var4.Observable.Var<Godot.Vector2>, Var4.Observable.MVar<float>>, re<Godot.ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>, Godot.Node2D>;
-using Messages = rd<Microsoft.FSharp.Core.FSharpFunc<Godot.Color, Microsoft.FSharp.Core.FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, Godot.VBoxContainer>;
+using UnitProps = PropsRecord<Godot.ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>>;
+using UnitModel = ModelRecord<Var4.Observable.Var<Utils.Direction>, Var4.Observable.Var<float>, Var4.Observable.Var<int>, Var4.Observable.Var<Godot.Vector2>, Var4.Observable.MVar<float>>;
+using UnitCore = CoreRecord<System.Reactive.Disposables.CompositeDisposable, ModelRecord<Var4.Observable.Var<Utils.Direction>, Var4.Observable.Var<float>, Var4.Observable.Var<int>, Var4.Observable.Var<Godot.Vector2>, Var4.Observable.MVar<float>>, PropsRecord<Godot.ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>>, Godot.Node2D>;
+using Messages = MessagesRecord<Microsoft.FSharp.Core.FSharpFunc<Godot.Color, Microsoft.FSharp.Core.FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, Godot.VBoxContainer>;
 
 public static partial class Sample4
 {

@@ -9,8 +9,8 @@ using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 using static FSharp.Control.Reactive.ObservableModule;
 using FSharpUnit = Microsoft.FSharp.Core.Unit;
-using UnitModel = rb<Var4.Observable.Var<Utils.Direction>, Var4.Observable.Var<float>, Var4.Observable.Var<int>, Var4.Observable.Var<Godot.Vector2>, Var4.Observable.MVar<float>>;
-using UnitMakeView = Microsoft.FSharp.Core.FSharpFunc<re<Godot.ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>, Microsoft.FSharp.Core.FSharpFunc<rb<Var4.Observable.Var<Utils.Direction>, Var4.Observable.Var<float>, Var4.Observable.Var<int>, Var4.Observable.Var<Godot.Vector2>, Var4.Observable.MVar<float>>, Godot.Node2D>>;
+using UnitModel = ModelRecord<Var4.Observable.Var<Utils.Direction>, Var4.Observable.Var<float>, Var4.Observable.Var<int>, Var4.Observable.Var<Godot.Vector2>, Var4.Observable.MVar<float>>;
+using UnitMakeView = Microsoft.FSharp.Core.FSharpFunc<PropsRecord<Godot.ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>>, Microsoft.FSharp.Core.FSharpFunc<ModelRecord<Var4.Observable.Var<Utils.Direction>, Var4.Observable.Var<float>, Var4.Observable.Var<int>, Var4.Observable.Var<Godot.Vector2>, Var4.Observable.MVar<float>>, Godot.Node2D>>;
 
 public static partial class Sample5
 {
@@ -24,7 +24,7 @@ public static partial class Sample5
       return new Tuple<Unit, Unit, FSharpFunc<CompositeDisposable, UnitMakeView>>(Sample5.CreateUnit(disposables, center, patrolTrack, Utils.MiniFolks.Rock.Goodspeed, 0.0F), Sample5.CreateUnit(disposables, center, patrolTrack, Utils.MiniFolks.Rock.Mason, 2.0F), makeView);
     }
 
-    internal static Unit CreateUnit(CompositeDisposable disposables, Control center, Utils.PatrolTrack.Main patrolTrack, re<ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>> props, float initialProgress)
+    internal static Unit CreateUnit(CompositeDisposable disposables, Control center, Utils.PatrolTrack.Main patrolTrack, PropsRecord<ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>> props, float initialProgress)
     {
       CompositeDisposable signals = Signals.agj(disposables);
       var distanceSource = new FSharpEvent<float>();
@@ -41,9 +41,9 @@ public static partial class Sample5
       // runs only while the view is in the tree.
       Node processNode = Godot.Utils.GD.Implements._process(new ForwardDelta(distanceSource));
       view.AddChild(processNode);
-      return new Unit(new qp<CompositeDisposable, UnitModel, re<ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>, Node2D>(signals, model, props, view));
+      return new Unit(new CoreRecord<CompositeDisposable, UnitModel, PropsRecord<ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>>, Node2D>(signals, model, props, view));
     }
-    internal static Node2D MakeView(CompositeDisposable disposables, Control center, Utils.PatrolTrack.Main patrolTrack, CompositeDisposable signals, re<ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>> props, rb<Var4.Observable.Var<Utils.Direction>, Var4.Observable.Var<float>, Var4.Observable.Var<int>, Var4.Observable.Var<Godot.Vector2>, Var4.Observable.MVar<float>> model)
+    internal static Node2D MakeView(CompositeDisposable disposables, Control center, Utils.PatrolTrack.Main patrolTrack, CompositeDisposable signals, PropsRecord<ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>> props, ModelRecord<Var4.Observable.Var<Utils.Direction>, Var4.Observable.Var<float>, Var4.Observable.Var<int>, Var4.Observable.Var<Godot.Vector2>, Var4.Observable.MVar<float>> model)
     {
       Node2D view = new Node2D();
       Godot.Utils.afz(view, signals);
@@ -69,10 +69,10 @@ public static partial class Sample5
     internal static void KillUnit(
       CompositeDisposable disposables,
       FSharpFunc<CompositeDisposable, UnitMakeView> makeView,
-      rd<FSharpFunc<Color, FSharpFunc<string, FSharpUnit>>, VBoxContainer> messages,
+      MessagesRecord<FSharpFunc<Color, FSharpFunc<string, FSharpUnit>>, VBoxContainer> messages,
       Unit unit)
     {
-      qp<CompositeDisposable, UnitModel, re<ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>, Node2D> core = unit.Core;
+      CoreRecord<CompositeDisposable, UnitModel, PropsRecord<ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>>, Node2D> core = unit.Core;
       // Disposing first stops this unit's progress updates, so the values read below are those at
       // the moment of death. Read failures are logged in red rather than thrown.
       core.Disposables.Dispose();
@@ -110,12 +110,12 @@ public static partial class Sample5
 
     public partial class Unit
     {
-      internal qp<CompositeDisposable, UnitModel, re<ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine
-      , Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>, Node2D> core;
+      internal CoreRecord<CompositeDisposable, UnitModel, PropsRecord<ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine
+      , Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>>, Node2D> core;
 
-      public qp<CompositeDisposable, UnitModel, re<ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>, Node2D> Core => core;
+      public CoreRecord<CompositeDisposable, UnitModel, PropsRecord<ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>>, Node2D> Core => core;
 
-      public Unit(qp<CompositeDisposable, UnitModel, re<ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>, Node2D> core)
+      public Unit(CoreRecord<CompositeDisposable, UnitModel, PropsRecord<ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>>, Node2D> core)
       {
         this.core = core;
       }
@@ -167,9 +167,9 @@ public static partial class Sample5
 
     internal sealed class ProgressToFrame : FSharpFunc<float, int>
     {
-      private readonly re<ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>> props;
+      private readonly PropsRecord<ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>> props;
 
-      internal ProgressToFrame(re<ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>> props)
+      internal ProgressToFrame(PropsRecord<ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>> props)
       {
         this.props = props;
       }
@@ -214,7 +214,7 @@ public static partial class Sample5
       }
     }
 
-    internal sealed class ViewMaker : OptimizedClosures.FSharpFunc<CompositeDisposable, re<ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>, UnitModel, Node2D>
+    internal sealed class ViewMaker : OptimizedClosures.FSharpFunc<CompositeDisposable, PropsRecord<ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>>, UnitModel, Node2D>
     {
       private readonly CompositeDisposable outerDisposables;
       private readonly Control center;
@@ -227,7 +227,7 @@ public static partial class Sample5
         this.patrolTrack = patrolTrack;
       }
 
-      public override Node2D Invoke(CompositeDisposable disposables, re<ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>> props, UnitModel model)
+      public override Node2D Invoke(CompositeDisposable disposables, PropsRecord<ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>> props, UnitModel model)
       {
         // The disposables given per call become the view's signals, while the captured outer set
         // stays its first argument. This lets a ghost bind to a different set than the live unit.
@@ -277,10 +277,10 @@ public static partial class Sample5
     {
       private readonly CompositeDisposable disposables;
       private readonly FSharpFunc<CompositeDisposable, UnitMakeView> makeView;
-      private readonly rd<FSharpFunc<Color, FSharpFunc<string, FSharpUnit>>, VBoxContainer> messages;
+      private readonly MessagesRecord<FSharpFunc<Color, FSharpFunc<string, FSharpUnit>>, VBoxContainer> messages;
       private readonly Unit unit;
 
-      internal KillFirstPressed(CompositeDisposable disposables, FSharpFunc<CompositeDisposable, UnitMakeView> makeView, rd<FSharpFunc<Color, FSharpFunc<string, FSharpUnit>>, VBoxContainer> messages, Unit unit)
+      internal KillFirstPressed(CompositeDisposable disposables, FSharpFunc<CompositeDisposable, UnitMakeView> makeView, MessagesRecord<FSharpFunc<Color, FSharpFunc<string, FSharpUnit>>, VBoxContainer> messages, Unit unit)
       {
         this.disposables = disposables;
         this.makeView = makeView;
@@ -303,10 +303,10 @@ public static partial class Sample5
     {
       private readonly CompositeDisposable disposables;
       private readonly FSharpFunc<CompositeDisposable, UnitMakeView> makeView;
-      private readonly rd<FSharpFunc<Color, FSharpFunc<string, FSharpUnit>>, VBoxContainer> messages;
+      private readonly MessagesRecord<FSharpFunc<Color, FSharpFunc<string, FSharpUnit>>, VBoxContainer> messages;
       private readonly Unit unit;
 
-      internal KillSecondPressed(CompositeDisposable disposables, FSharpFunc<CompositeDisposable, UnitMakeView> makeView, rd<FSharpFunc<Color, FSharpFunc<string, FSharpUnit>>, VBoxContainer> messages, Unit unit)
+      internal KillSecondPressed(CompositeDisposable disposables, FSharpFunc<CompositeDisposable, UnitMakeView> makeView, MessagesRecord<FSharpFunc<Color, FSharpFunc<string, FSharpUnit>>, VBoxContainer> messages, Unit unit)
       {
         this.disposables = disposables;
         this.makeView = makeView;

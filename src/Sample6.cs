@@ -25,16 +25,16 @@ namespace Chapter2
             Unit,
             FSharpFunc<CompositeDisposable,
                 FSharpFunc<
-                    re<
+                    PropsRecord<
                         ImageTexture,
                         string,
-                        qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>,
+                        LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>,
                         string,
                         string,
-                        qx<Spritesheet, Spritesheet>
+                        StylesRecord<Spritesheet, Spritesheet>
                     >,
                     FSharpFunc<
-                        rb<
+                        ModelRecord<
                             Var<Direction>,
                             Var<float>,
                             Var<int>,
@@ -50,16 +50,16 @@ namespace Chapter2
             FSharpFunc<
                 CompositeDisposable,
                 FSharpFunc<
-                    re<
+                    PropsRecord<
                         ImageTexture,
                         string,
-                        qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>,
+                        LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>,
                         string,
                         string,
-                        qx<Spritesheet, Spritesheet>
+                        StylesRecord<Spritesheet, Spritesheet>
                     >,
                     FSharpFunc<
-                        rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>,
+                        ModelRecord<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>,
                         Node2D
                     >
                 >
@@ -69,7 +69,7 @@ namespace Chapter2
             return new Tuple<
                 Unit,
                 Unit,
-                FSharpFunc<CompositeDisposable, FSharpFunc<re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, FSharpFunc<rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, Node2D>>>
+                FSharpFunc<CompositeDisposable, FSharpFunc<PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>>, FSharpFunc<ModelRecord<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, Node2D>>>
             >(
                 makeUnit(
                 disposables,
@@ -95,7 +95,7 @@ namespace Chapter2
         /// values derived from it, a view bound to them, and the Core that the button later tears
         /// down.
         /// </summary>
-        internal static Unit makeUnit(CompositeDisposable disposables, Godot.Control center, Main patrolTrack, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>> props, float initialProgress)
+        internal static Unit makeUnit(CompositeDisposable disposables, Godot.Control center, Main patrolTrack, PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>> props, float initialProgress)
         {
             // A child collection, so one unit can be disposed without touching the other unit or
             // the shared parent.
@@ -123,7 +123,7 @@ namespace Chapter2
             // raw progress. Direction is pushed only when it flips. The frame changes ten times
             // per second while deltas arrive every rendered frame, so it is deduplicated the same
             // way and downstream bindings see only real changes.
-            var model = new rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>(
+            var model = new ModelRecord<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>(
                                 Var6.CreateVarFrom<Direction>(
                                     disposables_local,
                                     System.Reactive.Linq.Observable.DistinctUntilChanged<Direction>(
@@ -161,10 +161,10 @@ namespace Chapter2
                 _process
                 );
             return new Unit(
-                new qp<
+                new CoreRecord<
                     CompositeDisposable,
-                    rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>,
-                    re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>,
+                    ModelRecord<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>,
+                    PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>>,
                     Node2D
                 >(
                     disposables_local,
@@ -179,7 +179,7 @@ namespace Chapter2
         /// Creates the visual for a model under the center control. It is used both for live units
         /// and for ghosts.
         /// </summary>
-        internal static Node2D sampleMakeView(CompositeDisposable disposables, Godot.Control center, Main patrolTrack, CompositeDisposable localDisposables, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>> props, rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>> model)
+        internal static Node2D sampleMakeView(CompositeDisposable disposables, Godot.Control center, Main patrolTrack, CompositeDisposable localDisposables, PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>> props, ModelRecord<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>> model)
         {
             Node2D root = new Node2D();
             Godot.Utils.afz(root, localDisposables);
@@ -209,16 +209,16 @@ namespace Chapter2
             FSharpFunc< //Создавалка вьюшек
                 CompositeDisposable,
                 FSharpFunc<
-                    re<
+                    PropsRecord<
                         ImageTexture,
                         string,
-                        qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>,
+                        LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>,
                         string,
                         string,
-                        qx<Spritesheet, Spritesheet>
+                        StylesRecord<Spritesheet, Spritesheet>
                     >,
                     FSharpFunc<
-                        rb<
+                        ModelRecord<
                             Var<Direction>,
                             Var<float>,
                             Var<int>,
@@ -229,11 +229,11 @@ namespace Chapter2
                     >
                 >
             > makeView,
-            rd<FSharpFunc<Godot.Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages,
+            MessagesRecord<FSharpFunc<Godot.Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages,
             Unit unit
         )
         {
-            qp<CompositeDisposable, rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, Node2D> core = unit.Core;
+            CoreRecord<CompositeDisposable, ModelRecord<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>>, Node2D> core = unit.Core;
             // Disposing the unit's own collection first stops its delta subscription and every
             // binding derived from it. The values read below are therefore frozen at the moment of
             // death, and the view stops moving. The reads sit in a try so that a failure is logged
@@ -292,11 +292,11 @@ namespace Chapter2
             /// Holds one unit's local collection, model, props and view. The button reads the
             /// collection, model and props from it.
             /// </summary>
-            internal qp<CompositeDisposable, rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, Node2D> core;
+            internal CoreRecord<CompositeDisposable, ModelRecord<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>>, Node2D> core;
 
-            public Unit(qp<CompositeDisposable, rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, Node2D> core) { this.core = core; }
+            public Unit(CoreRecord<CompositeDisposable, ModelRecord<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>>, Node2D> core) { this.core = core; }
 
-            public qp<CompositeDisposable, rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, Node2D> Core
+            public CoreRecord<CompositeDisposable, ModelRecord<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>>, Node2D> Core
             {
                 [DebuggerNonUserCode]
                 get { return core; }
@@ -304,7 +304,7 @@ namespace Chapter2
         }
 
         [Serializable]
-        internal sealed class MakeView : OptimizedClosures.FSharpFunc<CompositeDisposable, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, Node2D>
+        internal sealed class MakeView : OptimizedClosures.FSharpFunc<CompositeDisposable, PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>>, ModelRecord<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, Node2D>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public CompositeDisposable disposables;
@@ -316,7 +316,7 @@ namespace Chapter2
             [DebuggerNonUserCode]
             internal MakeView(CompositeDisposable disposables0, Godot.Control center0, Main patrolTrack0) { disposables = disposables0; center = center0; patrolTrack = patrolTrack0; }
 
-            public override Node2D Invoke(CompositeDisposable localDisposables, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>> props, rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>> model) { return sampleMakeView(disposables, center, patrolTrack, localDisposables, props, model); }
+            public override Node2D Invoke(CompositeDisposable localDisposables, PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>> props, ModelRecord<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>> model) { return sampleMakeView(disposables, center, patrolTrack, localDisposables, props, model); }
         }
 
         [Serializable]
@@ -352,9 +352,9 @@ namespace Chapter2
         [Serializable]
         internal sealed class FrameOf : FSharpFunc<float, int>
         {
-            public re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>> props;
+            public PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>> props;
             [DebuggerNonUserCode]
-            internal FrameOf(re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>> props0) { props = props0; }
+            internal FrameOf(PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>> props0) { props = props0; }
             /// <summary>
             /// Ten frames per unit of progress, truncated toward zero. For example, progress 2.35
             /// gives frame 23, which is then passed to the walk line's Circled.
@@ -409,11 +409,11 @@ namespace Chapter2
         internal sealed class ButtonPressed : OptimizedClosures.FSharpFunc<Godot.BaseButton, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>
         {
             public CompositeDisposable disposables;
-            public FSharpFunc<CompositeDisposable, FSharpFunc<re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, FSharpFunc<rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, Node2D>>> makeView;
-            public rd<FSharpFunc<Godot.Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages;
+            public FSharpFunc<CompositeDisposable, FSharpFunc<PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>>, FSharpFunc<ModelRecord<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, Node2D>>> makeView;
+            public MessagesRecord<FSharpFunc<Godot.Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages;
             public Unit unit;
             [DebuggerNonUserCode]
-            internal ButtonPressed(CompositeDisposable disposables0, FSharpFunc<CompositeDisposable, FSharpFunc<re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, FSharpFunc<rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, Node2D>>> makeView0, rd<FSharpFunc<Godot.Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages0, Unit unit0) { disposables = disposables0; makeView = makeView0; messages = messages0; unit = unit0; }
+            internal ButtonPressed(CompositeDisposable disposables0, FSharpFunc<CompositeDisposable, FSharpFunc<PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>>, FSharpFunc<ModelRecord<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, Node2D>>> makeView0, MessagesRecord<FSharpFunc<Godot.Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages0, Unit unit0) { disposables = disposables0; makeView = makeView0; messages = messages0; unit = unit0; }
             public override Microsoft.FSharp.Core.Unit Invoke(Godot.BaseButton sender, Microsoft.FSharp.Core.Unit unitVar1) { button(disposables, makeView, messages, unit); return null; }
         }
 
@@ -424,11 +424,11 @@ namespace Chapter2
         internal sealed class OtherButtonPressed : OptimizedClosures.FSharpFunc<Godot.BaseButton, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>
         {
             public CompositeDisposable disposables;
-            public FSharpFunc<CompositeDisposable, FSharpFunc<re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, FSharpFunc<rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, Node2D>>> makeView;
-            public rd<FSharpFunc<Godot.Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages;
+            public FSharpFunc<CompositeDisposable, FSharpFunc<PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>>, FSharpFunc<ModelRecord<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, Node2D>>> makeView;
+            public MessagesRecord<FSharpFunc<Godot.Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages;
             public Unit unit;
             [DebuggerNonUserCode]
-            internal OtherButtonPressed(CompositeDisposable disposables0, FSharpFunc<CompositeDisposable, FSharpFunc<re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, FSharpFunc<rb<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, Node2D>>> makeView0, rd<FSharpFunc<Godot.Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages0, Unit unit0) { disposables = disposables0; makeView = makeView0; messages = messages0; unit = unit0; }
+            internal OtherButtonPressed(CompositeDisposable disposables0, FSharpFunc<CompositeDisposable, FSharpFunc<PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>>, FSharpFunc<ModelRecord<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, Node2D>>> makeView0, MessagesRecord<FSharpFunc<Godot.Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages0, Unit unit0) { disposables = disposables0; makeView = makeView0; messages = messages0; unit = unit0; }
             public override Microsoft.FSharp.Core.Unit Invoke(Godot.BaseButton sender, Microsoft.FSharp.Core.Unit unitVar1) { button(disposables, makeView, messages, unit); return null; }
         }
     }

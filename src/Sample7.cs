@@ -12,9 +12,9 @@ using Microsoft.FSharp.Core;
 using static Godot.Utils.GD.Implements;
 using static Utils;
 using ObservableModule = FSharp.Control.Reactive.ObservableModule;
-using Props = re<Godot.ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>;
-using Model = rb<Var6.Observable.Var<Utils.Direction>, Var6.Observable.Var<float>, Var6.Observable.Var<int>, Var6.Observable.Var<Godot.Vector2>, Var6.Observable.MVar<float>>;
-using UnitCore = qp<System.Reactive.Disposables.CompositeDisposable, rb<Var6.Observable.Var<Utils.Direction>, Var6.Observable.Var<float>, Var6.Observable.Var<int>, Var6.Observable.Var<Godot.Vector2>, Var6.Observable.MVar<float>>, re<Godot.ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>, Godot.Node2D>;
+using Props = PropsRecord<Godot.ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>>;
+using Model = ModelRecord<Var6.Observable.Var<Utils.Direction>, Var6.Observable.Var<float>, Var6.Observable.Var<int>, Var6.Observable.Var<Godot.Vector2>, Var6.Observable.MVar<float>>;
+using UnitCore = CoreRecord<System.Reactive.Disposables.CompositeDisposable, ModelRecord<Var6.Observable.Var<Utils.Direction>, Var6.Observable.Var<float>, Var6.Observable.Var<int>, Var6.Observable.Var<Godot.Vector2>, Var6.Observable.MVar<float>>, PropsRecord<Godot.ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>>, Godot.Node2D>;
 
 public static class Sample7 {
     public class Unit(UnitCore core) {
@@ -157,7 +157,7 @@ public static class Sample7 {
                 Props,
                 FSharpFunc<
                     Model, Node2D>>> makeView,
-            rd<FSharpFunc<Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages,
+            MessagesRecord<FSharpFunc<Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages,
             Unit unit
         ) {
         var data = unit.Core;
@@ -205,7 +205,7 @@ public static class Sample7 {
     /// </summary>
     internal static void
         Start(
-            rd<FSharpFunc<Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages,
+            MessagesRecord<FSharpFunc<Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages,
             UnitCore core,
             Microsoft.FSharp.Core.Unit _) {
         var data = core;

@@ -12,11 +12,11 @@ using static Var8.Observable;
 using static Utils;
 using FSharpUnit = Microsoft.FSharp.Core.Unit;
 using ObservableModule = FSharp.Control.Reactive.ObservableModule;
-using UnitProps = re<Godot.ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>;
-using UnitModel = rb<Var8.Observable.Var<Utils.Direction>, Var8.Observable.Var<float>, Var8.Observable.Var<int>, Var8.Observable.Var<Godot.Vector2>, Var8.Observable.MVar<float>>;
-using UnitCore = qp<System.Reactive.Disposables.CompositeDisposable, rb<Var8.Observable.Var<Utils.Direction>, Var8.Observable.Var<float>, Var8.Observable.Var<int>, Var8.Observable.Var<Godot.Vector2>, Var8.Observable.MVar<float>>, re<Godot.ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>, Godot.Node2D>;
-using Messages = rd<Microsoft.FSharp.Core.FSharpFunc<Godot.Color, Microsoft.FSharp.Core.FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, Godot.VBoxContainer>;
-using MakeView = Microsoft.FSharp.Core.FSharpFunc<System.Reactive.Disposables.CompositeDisposable, Microsoft.FSharp.Core.FSharpFunc<re<Godot.ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>, Microsoft.FSharp.Core.FSharpFunc<rb<Var8.Observable.Var<Utils.Direction>, Var8.Observable.Var<float>, Var8.Observable.Var<int>, Var8.Observable.Var<Godot.Vector2>, Var8.Observable.MVar<float>>, Godot.Node2D>>>;
+using UnitProps = PropsRecord<Godot.ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>>;
+using UnitModel = ModelRecord<Var8.Observable.Var<Utils.Direction>, Var8.Observable.Var<float>, Var8.Observable.Var<int>, Var8.Observable.Var<Godot.Vector2>, Var8.Observable.MVar<float>>;
+using UnitCore = CoreRecord<System.Reactive.Disposables.CompositeDisposable, ModelRecord<Var8.Observable.Var<Utils.Direction>, Var8.Observable.Var<float>, Var8.Observable.Var<int>, Var8.Observable.Var<Godot.Vector2>, Var8.Observable.MVar<float>>, PropsRecord<Godot.ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>>, Godot.Node2D>;
+using Messages = MessagesRecord<Microsoft.FSharp.Core.FSharpFunc<Godot.Color, Microsoft.FSharp.Core.FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, Godot.VBoxContainer>;
+using MakeView = Microsoft.FSharp.Core.FSharpFunc<System.Reactive.Disposables.CompositeDisposable, Microsoft.FSharp.Core.FSharpFunc<PropsRecord<Godot.ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>>, Microsoft.FSharp.Core.FSharpFunc<ModelRecord<Var8.Observable.Var<Utils.Direction>, Var8.Observable.Var<float>, Var8.Observable.Var<int>, Var8.Observable.Var<Godot.Vector2>, Var8.Observable.MVar<float>>, Godot.Node2D>>>;
 
 public static class Sample8
 {

@@ -5,10 +5,10 @@ using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 namespace Chapter2;
-using Core = qp<CompositeDisposable, rb<Var9.Observable.Var<Utils.Direction>, Var9.Observable.Var<float>, Var9.Observable.Var<int>, Var9.Observable.Var<Vector2>, Var9.Observable.MVar<float>>, re<ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>, Node2D>;
-using Props = re<ImageTexture, string, qs<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, qx<Utils.Spritesheet, Utils.Spritesheet>>;
-using Model = rb<Var9.Observable.Var<Utils.Direction>, Var9.Observable.Var<float>, Var9.Observable.Var<int>, Var9.Observable.Var<Vector2>, Var9.Observable.MVar<float>>;
-using Messages = rd<FSharpFunc<Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer>;
+using Core = CoreRecord<CompositeDisposable, ModelRecord<Var9.Observable.Var<Utils.Direction>, Var9.Observable.Var<float>, Var9.Observable.Var<int>, Var9.Observable.Var<Vector2>, Var9.Observable.MVar<float>>, PropsRecord<ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>>, Node2D>;
+using Props = PropsRecord<ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>>;
+using Model = ModelRecord<Var9.Observable.Var<Utils.Direction>, Var9.Observable.Var<float>, Var9.Observable.Var<int>, Var9.Observable.Var<Vector2>, Var9.Observable.MVar<float>>;
+using Messages = MessagesRecord<FSharpFunc<Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer>;
 
 public static class Sample9
 {

@@ -50,10 +50,10 @@ namespace Chapter2 {
             })
         ));
 
-        public static qz<qw<re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>, re<ImageTexture, string, qs<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, qx<Spritesheet, Spritesheet>>>> MiniFolks
+        public static BandsRecord<BandRecord<PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>>, PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>>>> MiniFolks
         => Startup.Utils.CharacterPair;
 
-        internal static qs<SpritesheetLine, SpritesheetLine, SpritesheetLine> FolkLines => Startup.Utils.SpritesheetLines;
+        internal static LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine> FolkLines => Startup.Utils.SpritesheetLines;
 
         internal static FSharpRef<int> FolkCounter => Startup.Utils.Counter;
 
@@ -61,19 +61,19 @@ namespace Chapter2 {
 
         internal static SpritesheetLine SecondLine => Startup.Utils.LineSix;
 
-        internal static qr<ImageTexture, string, string, string, qx<Spritesheet, Spritesheet>> FirstFolk => Startup.Utils.Goodspeed;
+        internal static FolkRecord<ImageTexture, string, string, string, StylesRecord<Spritesheet, Spritesheet>> FirstFolk => Startup.Utils.Goodspeed;
 
-        internal static qr<ImageTexture, string, string, string, qx<Spritesheet, Spritesheet>> SecondFolk => Startup.Utils.Mason;
+        internal static FolkRecord<ImageTexture, string, string, string, StylesRecord<Spritesheet, Spritesheet>> SecondFolk => Startup.Utils.Mason;
 
         /// <summary>
         /// A folk before its lines: the outlined and ghost sheets, 6 columns and 3 rows each, loaded
         /// by uid, and an icon made from the outlined sheet.
         /// </summary>
-        internal static qr<ImageTexture, _c, _a, _b, qx<Spritesheet, Spritesheet>> xf<_a, _b, _c>(_a name, _b nickname, _c lastWords, string outlinedUid, string ghostUid) {
+        internal static FolkRecord<ImageTexture, _c, _a, _b, StylesRecord<Spritesheet, Spritesheet>> xf<_a, _b, _c>(_a name, _b nickname, _c lastWords, string outlinedUid, string ghostUid) {
             var outlined = new Spritesheet(GD.Load<Texture2D>(outlinedUid), 3, 6);
             var ghost = new Spritesheet(GD.Load<Texture2D>(ghostUid), 3, 6);
-            return new qr<ImageTexture, _c, _a, _b, qx<Spritesheet, Spritesheet>>(
-                ImageTexture.CreateFromImage(outlined.Texture.GetImage()), lastWords, name, nickname, new qx<Spritesheet, Spritesheet>(ghost, outlined));
+            return new FolkRecord<ImageTexture, _c, _a, _b, StylesRecord<Spritesheet, Spritesheet>>(
+                ImageTexture.CreateFromImage(outlined.Texture.GetImage()), lastWords, name, nickname, new StylesRecord<Spritesheet, Spritesheet>(ghost, outlined));
         }
 
         /// <summary>
@@ -82,7 +82,7 @@ namespace Chapter2 {
         /// </summary>
         public static TResult CreateOrUpdate<TValue, TResult>(this CompositeDisposable _this, FSharpFunc<CompositeDisposable, FSharpFunc<TValue, TResult>> create, FSharpFunc<TResult, FSharpFunc<TValue, Unit>> update, IObservable<TValue> observable) {
             // Null here is an empty option, meaning no value has been seen yet.
-            var state = new FSharpRef<FSharpOption<qu<FSharpFunc<Unit, Unit>, TResult>>>(null);
+            var state = new FSharpRef<FSharpOption<CreatedRecord<FSharpFunc<Unit, Unit>, TResult>>>(null);
             _this.Add(
                 observable.Subscribe(
                     System.Reactive.Observer.Create<TValue>(
@@ -92,12 +92,12 @@ namespace Chapter2 {
                                 // This composite is given to create and disposed when the stream
                                 // completes or errors.
                                 var local = Signals.agj(_this);
-                                state.contents = FSharpOption<qu<FSharpFunc<Unit, Unit>, TResult>>.Some(new qu<FSharpFunc<Unit, Unit>, TResult>(
+                                state.contents = FSharpOption<CreatedRecord<FSharpFunc<Unit, Unit>, TResult>>.Some(new CreatedRecord<FSharpFunc<Unit, Unit>, TResult>(
                                     FuncConvert.FromAction(() => local.Dispose()), FSharpFunc<CompositeDisposable, TValue>.InvokeFast(create, local, value)
                                 ));
                                 return;
                             }
-                            var _data = data as FSharpOption<qu<FSharpFunc<Unit, Unit>, TResult>>;
+                            var _data = data as FSharpOption<CreatedRecord<FSharpFunc<Unit, Unit>, TResult>>;
                             var pack = _data.Value;
                             FSharpFunc<TResult, TValue>.InvokeFast(update, pack.Result, value);
                         },
@@ -114,10 +114,10 @@ namespace Chapter2 {
         /// <summary>
         /// Returns the stored pair, or throws if no value has arrived yet.
         /// </summary>
-        internal static qu<FSharpFunc<Unit, Unit>, T> GetState<T>(FSharpRef<FSharpOption<qu<FSharpFunc<Unit, Unit>, T>>> state) {
+        internal static CreatedRecord<FSharpFunc<Unit, Unit>, T> GetState<T>(FSharpRef<FSharpOption<CreatedRecord<FSharpFunc<Unit, Unit>, T>>> state) {
             var data = state.contents;
             if (data != null) {
-                var data1 = data as FSharpOption<qu<FSharpFunc<Unit, Unit>, T>>;
+                var data1 = data as FSharpOption<CreatedRecord<FSharpFunc<Unit, Unit>, T>>;
                 return data1.Value;
             }
             throw new InvalidOperationException("IObservable was empty!");

@@ -21,9 +21,9 @@ static class Utils
 
     internal static readonly Color Alert;
 
-    internal static readonly qz<qw<re<ImageTexture, string, qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, qx<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>, re<ImageTexture, string, qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, qx<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>>> CharacterPair;
+    internal static readonly BandsRecord<BandRecord<PropsRecord<ImageTexture, string, LinesRecord<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, StylesRecord<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>, PropsRecord<ImageTexture, string, LinesRecord<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, StylesRecord<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>>> CharacterPair;
 
-    internal static readonly qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine> SpritesheetLines;
+    internal static readonly LinesRecord<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine> SpritesheetLines;
 
     /// <summary>
     /// The field is readonly but the ref cell's contents stay mutable; they start at 0.
@@ -34,9 +34,9 @@ static class Utils
 
     internal static readonly Chapter2.Utils.SpritesheetLine LineSix;
 
-    internal static readonly qr<ImageTexture, string, string, string, qx<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>> Goodspeed;
+    internal static readonly FolkRecord<ImageTexture, string, string, string, StylesRecord<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>> Goodspeed;
 
-    internal static readonly qr<ImageTexture, string, string, string, qx<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>> Mason;
+    internal static readonly FolkRecord<ImageTexture, string, string, string, StylesRecord<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>> Mason;
 
     internal static int Index;
 
@@ -54,14 +54,14 @@ static class Utils
         Counter = new FSharpRef<int>(0);
         LineFour = Chapter2.Utils.xi(4);
         LineSix = Chapter2.Utils.xi(6);
-        SpritesheetLines = new qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>(Chapter2.Utils.xi(5), Chapter2.Utils.FirstLine, Chapter2.Utils.SecondLine);
+        SpritesheetLines = new LinesRecord<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>(Chapter2.Utils.xi(5), Chapter2.Utils.FirstLine, Chapter2.Utils.SecondLine);
         Goodspeed = Chapter2.Utils.xf<string, string, string>("Гудспид", "Лабораторная крыса", "Это вас развлекает?", "uid://d4afjvspxy5de", "uid://1xaftj1ltjqy");
-        var first = new re<ImageTexture, string, qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, qx<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>(Chapter2.Utils.FirstFolk.Icon, Chapter2.Utils.FirstFolk.LastWords, Chapter2.Utils.FolkLines, Chapter2.Utils.FirstFolk.Name, Chapter2.Utils.FirstFolk.Nickname, Chapter2.Utils.FirstFolk.Styles);
+        var first = new PropsRecord<ImageTexture, string, LinesRecord<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, StylesRecord<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>(Chapter2.Utils.FirstFolk.Icon, Chapter2.Utils.FirstFolk.LastWords, Chapter2.Utils.FolkLines, Chapter2.Utils.FirstFolk.Name, Chapter2.Utils.FirstFolk.Nickname, Chapter2.Utils.FirstFolk.Styles);
         Mason = Chapter2.Utils.xf<string, string, string>("Мэйсон", "Шестидесятилетний заключённый", "Лучше бы я стал поэтом.", "uid://dy1hpkquldid", "uid://brg3xcgglh8td");
-        var second = new re<ImageTexture, string, qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, qx<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>(Chapter2.Utils.SecondFolk.Icon, Chapter2.Utils.SecondFolk.LastWords, Chapter2.Utils.FolkLines, Chapter2.Utils.SecondFolk.Name, Chapter2.Utils.SecondFolk.Nickname, Chapter2.Utils.SecondFolk.Styles);
+        var second = new PropsRecord<ImageTexture, string, LinesRecord<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, StylesRecord<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>(Chapter2.Utils.SecondFolk.Icon, Chapter2.Utils.SecondFolk.LastWords, Chapter2.Utils.FolkLines, Chapter2.Utils.SecondFolk.Name, Chapter2.Utils.SecondFolk.Nickname, Chapter2.Utils.SecondFolk.Styles);
         // First comes the entry built from FirstFolk, then the one from SecondFolk; both share the
         // lines from FolkLines.
-        CharacterPair = new qz<qw<re<ImageTexture, string, qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, qx<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>, re<ImageTexture, string, qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, qx<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>>>(
-            new qw<re<ImageTexture, string, qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, qx<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>, re<ImageTexture, string, qs<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, qx<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>>(first, second));
+        CharacterPair = new BandsRecord<BandRecord<PropsRecord<ImageTexture, string, LinesRecord<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, StylesRecord<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>, PropsRecord<ImageTexture, string, LinesRecord<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, StylesRecord<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>>>(
+            new BandRecord<PropsRecord<ImageTexture, string, LinesRecord<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, StylesRecord<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>, PropsRecord<ImageTexture, string, LinesRecord<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, StylesRecord<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>>(first, second));
     }
 }
