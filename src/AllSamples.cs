@@ -23,7 +23,7 @@ public static class AllSamples
     internal static Utils.PatrolTrack.Main Scene(Node root, CompositeDisposable disposables, out Control center)
     {
         center = new Control { Name = "Center" };
-        Godot.Utils.afz(center, disposables);
+        Godot.Utils.DisposeWith(center, disposables);
         root.AddChild(center);
         return new Utils.PatrolTrack.Main { a = Point(center, Utils.Direction.B2A, -300f), b = Point(center, Utils.Direction.A2B, 300f) };
     }
@@ -32,7 +32,7 @@ public static class AllSamples
     {
         var label = Utils.UnitLabel.text(direction.Destination);
         label.Modulate = direction.Color;
-        var marker = Godot.Utils.NodeExt.agc(new Marker2D { Name = direction.Destination, Position = new Vector2(x, 0f) }, new Node[] { label });
+        var marker = Godot.Utils.NodeExt.WithChildren(new Marker2D { Name = direction.Destination, Position = new Vector2(x, 0f) }, new Node[] { label });
         center.AddChild(marker);
         return marker;
     }
@@ -61,7 +61,7 @@ public static class AllSamples
     internal static Sprite2D Sheet(Control center, Utils.Spritesheet sheet, Vector2 position)
     {
         var sprite = new Sprite2D { TextureFilter = CanvasItem.TextureFilterEnum.Nearest, Scale = Vector2.One * 10f, Position = position };
-        Utils.xe(sprite, sheet);
+        Utils.SetSpritesheet(sprite, sheet);
         center.AddChild(sprite);
         return sprite;
     }

@@ -13,7 +13,7 @@ namespace Chapter2 {
             /// </summary>
             public static Node2D create<_a>(System.Collections.Generic.IEnumerable<_a> children)
                 where _a : Node {
-                var vBox = NodeExt.agc<VBoxContainer, _a>(new VBoxContainer(), children);
+                var vBox = NodeExt.WithChildren<VBoxContainer, _a>(new VBoxContainer(), children);
                 var margin = new Margin(10).Wrap(vBox);
 
                 PanelContainer marginContainer = new PanelContainer {

@@ -9,7 +9,7 @@ namespace Godot {
         /// <summary>
         /// Frees the node (QueueFree) when the set is disposed.
         /// </summary>
-        public static void afz(Node node, CompositeDisposable disposables) {
+        public static void DisposeWith(Node node, CompositeDisposable disposables) {
             disposables.Add(Disposable.Create(node.QueueFree));
         }
 
@@ -18,7 +18,7 @@ namespace Godot {
             /// <summary>
             /// Adds the children to the parent in order and returns the parent.
             /// </summary>
-            public static TParent agc<TParent, TChild>(TParent parent, IEnumerable<TChild> children)
+            public static TParent WithChildren<TParent, TChild>(TParent parent, IEnumerable<TChild> children)
                 where TParent : Node
                 where TChild : Node {
                 foreach (var child in children) {

@@ -33,7 +33,7 @@ public static class Sample1
 
         // Every subscription and var below goes into the container returned here, not the one
         // passed in.
-        disposables = Signals.agj(disposables);
+        disposables = Signals.ChildDisposables(disposables);
 
         // сигнал перемещения
         var deltaSource = new FSharpEvent<float>();
@@ -70,7 +70,7 @@ public static class Sample1
             progress);
 
         var root = new Godot.Node2D();
-        Godot.Utils.afz(root, disposables);
+        Godot.Utils.DisposeWith(root, disposables);
         center.AddChild(root);
         Utils.Position(root, Utils.Bind<Godot.Vector2>(disposables, model.Position));
 
@@ -80,7 +80,7 @@ public static class Sample1
 
         var sprite = new Godot.Sprite2D();
         sprite.Name = "Sprite";
-        Utils.xe(sprite, props.Styles.Outlined);
+        Utils.SetSpritesheet(sprite, props.Styles.Outlined);
         sprite.TextureFilter = Godot.CanvasItem.TextureFilterEnum.Nearest;
         // Nearest filtering keeps the tenfold-enlarged pixels sharp.
         sprite.Scale = Godot.Vector2.One * 10f;
@@ -92,7 +92,7 @@ public static class Sample1
             disposables,
             model,
             props,
-            Godot.Utils.NodeExt.agc<Godot.Node2D, Godot.Node>(
+            Godot.Utils.NodeExt.WithChildren<Godot.Node2D, Godot.Node>(
                 root,
                 FSharpList<Godot.Node>.Cons(movements, FSharpList<Godot.Node>.Cons(sprite, FSharpList<Godot.Node>.Empty))));
     }

@@ -48,7 +48,7 @@ public static partial class Sample3
    {
       // A child set, so removing one figure disposes only its own subscriptions and node, not the
       // scene's.
-      var disposables1 = Signals.agj(disposables);
+      var disposables1 = Signals.ChildDisposables(disposables);
       var progressSource = new FSharpEvent<float>();
       var progress = Var1.MakeMVar(disposables1, initialProgress);
       var subscription = FSharp.Control.Reactive.ObservableModule.subscribe<float>(
@@ -75,7 +75,7 @@ public static partial class Sample3
          , position
          , progress);
       var group = new Node2D();
-      Godot.Utils.afz(group, disposables1);
+      Godot.Utils.DisposeWith(group, disposables1);
       center.AddChild(group);
       Utils.Position(group, Utils.Bind<Vector2>(disposables1, model.Position));
       var process = Godot.Utils.GD.Implements._process(FuncConvert.FromAction<Godot.Implements.Implement_Process, double>((_, delta) =>
@@ -86,11 +86,11 @@ public static partial class Sample3
          , TextureFilter = CanvasItem.TextureFilterEnum.Nearest
          , Scale = Vector2.One * 10f
       };
-      Utils.xe(sprite, props.Styles.Outlined);
+      Utils.SetSpritesheet(sprite, props.Styles.Outlined);
       Utils.Frame(sprite, Utils.Bind<int>(disposables1, model.Frame));
       var hflip = FSharp.Control.Reactive.ObservableModule.map<Direction, bool>(FuncConvert.FromFunc<Direction, bool>(p => p.Tag == 1), model.Direction);
       Utils.FlipH(sprite, Utils.Bind<bool>(disposables1, hflip));
-      var node = Godot.Utils.NodeExt.agc<Node2D, Node>(group, ListModule.OfArray(new Node[] { process, sprite }));
+      var node = Godot.Utils.NodeExt.WithChildren<Node2D, Node>(group, ListModule.OfArray(new Node[] { process, sprite }));
       return new Unit(new CoreRecord<CompositeDisposable, ModelRecord<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>>, Node2D>
          (disposables1, model, props, node));
    }
@@ -114,7 +114,7 @@ public static partial class Sample3
          messages.Add.Invoke(Colors.Green).Invoke(message);
          var unitKinLabel = new Node2D();
          // The marker is tied to the outer set, so it outlives the figure's own disposables.
-         Godot.Utils.afz(unitKinLabel, disposables);
+         Godot.Utils.DisposeWith(unitKinLabel, disposables);
          center.AddChild(unitKinLabel);
          unitKinLabel.Position = core.Model.Position.Value;
          var modulate = Colors.Blue;
@@ -127,12 +127,12 @@ public static partial class Sample3
             TextureFilter = CanvasItem.TextureFilterEnum.Nearest
             , Scale = Vector2.One * 10f
          };
-         Utils.xe(sprite, core.Props.Styles.Outlined);
+         Utils.SetSpritesheet(sprite, core.Props.Styles.Outlined);
          // A snapshot of the last frame and facing, not bound, since the figure's values are
          // already disposed.
          sprite.Frame = core.Model.Frame.Value;
          sprite.FlipH = core.Model.Direction.Value.Tag == 1;
-         var marker = Godot.Utils.NodeExt.agc<Node2D, Node2D>(unitKinLabel, ListModule.OfArray(new Node2D[] { lWords, sprite }));
+         var marker = Godot.Utils.NodeExt.WithChildren<Node2D, Node2D>(unitKinLabel, ListModule.OfArray(new Node2D[] { lWords, sprite }));
       }
       catch (Exception e)
       {

@@ -27,7 +27,7 @@ public static partial class Sample4
 
     internal static Unit SpawnUnit(CompositeDisposable disposables, Control center, Utils.PatrolTrack.Main patrolTrack, UnitProps props, float initialProgress)
     {
-        var unitDisposables = Signals.agj(disposables);
+        var unitDisposables = Signals.ChildDisposables(disposables);
         var deltaSource = new Microsoft.FSharp.Control.FSharpEvent<float>();
         var progress = Var4.va<float>(unitDisposables, initialProgress);
         var deltas = deltaSource.Publish;
@@ -50,7 +50,7 @@ public static partial class Sample4
         );
 
         var node = new Node2D();
-        Godot.Utils.afz(node, unitDisposables);
+        Godot.Utils.DisposeWith(node, unitDisposables);
         center.AddChild(node);
         Utils.Position(node, Utils.Bind<Vector2>(unitDisposables, model.Position));
 
@@ -59,7 +59,7 @@ public static partial class Sample4
         var process = Godot.Utils.GD.Implements._process(new ProcessDelta(deltaSource));
         var sprite = new Sprite2D();
         sprite.Name = "Sprite";
-        Utils.xe(sprite, props.Styles.Outlined);
+        Utils.SetSpritesheet(sprite, props.Styles.Outlined);
         // Nearest filtering keeps the texels sharp at ten times scale.
         sprite.TextureFilter = CanvasItem.TextureFilterEnum.Nearest;
         sprite.Scale = Vector2.One * 10f;
@@ -67,7 +67,7 @@ public static partial class Sample4
         // The horizontal flip follows the direction and is true while heading B to A.
         Utils.FlipH(sprite, Utils.Bind<bool>(unitDisposables, ObservableModule.map<Utils.Direction, bool>(DirectionIsB2A.Instance, model.Direction)));
         // The process node and the sprite become children of the unit node.
-        var view = Godot.Utils.NodeExt.agc<Node2D, Node>(node, FSharpList<Node>.Cons(process, FSharpList<Node>.Cons(sprite, FSharpList<Node>.Empty)));
+        var view = Godot.Utils.NodeExt.WithChildren<Node2D, Node>(node, FSharpList<Node>.Cons(process, FSharpList<Node>.Cons(sprite, FSharpList<Node>.Empty)));
 
         return new Unit(new UnitCore(unitDisposables, model, props, view));
     }
@@ -100,7 +100,7 @@ public static partial class Sample4
             var node = new Node2D();
             // The remains are registered with the scene-wide disposables, not the unit's, which
             // were already disposed above.
-            Godot.Utils.afz(node, disposables);
+            Godot.Utils.DisposeWith(node, disposables);
             center.AddChild(node);
             node.Position = core.Model.Position.Value;
             var modulate = Colors.Blue;
@@ -110,13 +110,13 @@ public static partial class Sample4
             node.Modulate = modulate + Colors.White * 0.2f;
             var label = Utils.UnitLabel.text(core.Props.LastWords);
             var outlined = new Sprite2D();
-            Utils.xe(outlined, core.Props.Styles.Outlined);
+            Utils.SetSpritesheet(outlined, core.Props.Styles.Outlined);
             outlined.TextureFilter = CanvasItem.TextureFilterEnum.Nearest;
             outlined.Scale = Vector2.One * 10f;
             // The remains copy the last frame and flip, so they freeze the unit's final pose.
             outlined.Frame = core.Model.Frame.Value;
             outlined.FlipH = core.Model.Direction.Value.IsB2A;
-            var lastWordsLabel = Godot.Utils.NodeExt.agc<Node2D, Node2D>(node, FSharpList<Node2D>.Cons(label, FSharpList<Node2D>.Cons(outlined, FSharpList<Node2D>.Empty)));
+            var lastWordsLabel = Godot.Utils.NodeExt.WithChildren<Node2D, Node2D>(node, FSharpList<Node2D>.Cons(label, FSharpList<Node2D>.Cons(outlined, FSharpList<Node2D>.Empty)));
         }
         catch (Exception ex)
         {

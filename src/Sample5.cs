@@ -26,7 +26,7 @@ public static partial class Sample5
 
     internal static Unit CreateUnit(CompositeDisposable disposables, Control center, Utils.PatrolTrack.Main patrolTrack, PropsRecord<ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>> props, float initialProgress)
     {
-      CompositeDisposable signals = Signals.agj(disposables);
+      CompositeDisposable signals = Signals.ChildDisposables(disposables);
       var distanceSource = new FSharpEvent<float>();
       Var4.Observable.MVar<float> progress = Var4.va<float>(signals, initialProgress);
       // Each frame delta is added to progress, so progress grows with elapsed time from its
@@ -46,21 +46,21 @@ public static partial class Sample5
     internal static Node2D MakeView(CompositeDisposable disposables, Control center, Utils.PatrolTrack.Main patrolTrack, CompositeDisposable signals, PropsRecord<ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>> props, ModelRecord<Var4.Observable.Var<Utils.Direction>, Var4.Observable.Var<float>, Var4.Observable.Var<int>, Var4.Observable.Var<Godot.Vector2>, Var4.Observable.MVar<float>> model)
     {
       Node2D view = new Node2D();
-      Godot.Utils.afz(view, signals);
+      Godot.Utils.DisposeWith(view, signals);
       center.AddChild((Node) view);
       Utils.Position(view, Utils.Bind<Vector2>(signals, model.Position));
       Sprite2D sprite = new Sprite2D()
       {
           Name = "Sprite"
       };
-      Utils.xe(sprite, props.Styles.Outlined);
+      Utils.SetSpritesheet(sprite, props.Styles.Outlined);
       sprite.TextureFilter = CanvasItem.TextureFilterEnum.Nearest;
       // Nearest filtering keeps the pixels sharp when the sprite is enlarged tenfold.
       sprite.Scale = Vector2.One * 10.0F;
       Utils.Frame(sprite, Utils.Bind<int>(signals, model.Frame));
       // Only B2A maps to true.
       Utils.FlipH(sprite, Utils.Bind<bool>(signals, map<Utils.Direction, bool>(IsHeadingToA.Instance, (IObservable<Utils.Direction>) model.Direction)));
-      return Godot.Utils.NodeExt.agc<Node2D, Sprite2D>(view, ListModule.OfArray<Sprite2D>(new Sprite2D[1]
+      return Godot.Utils.NodeExt.WithChildren<Node2D, Sprite2D>(view, ListModule.OfArray<Sprite2D>(new Sprite2D[1]
       {
           sprite
       }));

@@ -99,7 +99,7 @@ namespace Chapter2
         {
             // A child collection, so one unit can be disposed without touching the other unit or
             // the shared parent.
-            CompositeDisposable disposables_local = Signals.agj(disposables);
+            CompositeDisposable disposables_local = Signals.ChildDisposables(disposables);
             FSharpEvent<float> deltaSource = new FSharpEvent<float>();
             MVar<float> forward = Var6.CreateVar<float>(disposables_local, initialProgress);
 
@@ -182,7 +182,7 @@ namespace Chapter2
         internal static Node2D sampleMakeView(CompositeDisposable disposables, Godot.Control center, Main patrolTrack, CompositeDisposable localDisposables, PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>> props, ModelRecord<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>> model)
         {
             Node2D root = new Node2D();
-            Godot.Utils.afz(root, localDisposables);
+            Godot.Utils.DisposeWith(root, localDisposables);
             center.AddChild(root);
             // Position, frame and flip are all scoped to the local collection, so disposing it
             // stops every visual update of this node.
@@ -191,7 +191,7 @@ namespace Chapter2
 
             Sprite2D sprite = new Sprite2D();
             sprite.Name = "Sprite";
-            Utils.xe(sprite, props.Styles.Outlined);
+            Utils.SetSpritesheet(sprite, props.Styles.Outlined);
             sprite.TextureFilter = CanvasItem.TextureFilterEnum.Nearest;
             // Nearest filtering keeps the texels sharp under the tenfold scale instead of blurring
             // them.
@@ -200,7 +200,7 @@ namespace Chapter2
             var spriteHandle = sprite;
             // The sprite is flipped horizontally exactly while the direction is B2A.
             Utils.FlipH(spriteHandle, Utils.Bind<bool>(localDisposables, FSharp.Control.Reactive.ObservableModule.map<Direction, bool>(IsBackward.Instance, model.Direction)));
-            var addRes = Godot.Utils.NodeExt.agc<Node2D, Sprite2D>(rootHandle, FSharpList<Sprite2D>.Cons(sprite, FSharpList<Sprite2D>.Empty));
+            var addRes = Godot.Utils.NodeExt.WithChildren<Node2D, Sprite2D>(rootHandle, FSharpList<Sprite2D>.Cons(sprite, FSharpList<Sprite2D>.Empty));
             return addRes;
         }
 

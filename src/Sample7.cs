@@ -69,7 +69,7 @@ public static class Sample7 {
         PatrolTrack.Main patrolTrack,
         Props props,
         float initialProgress) {
-        var modelDisposables = Signals.agj(disposables);
+        var modelDisposables = Signals.ChildDisposables(disposables);
 
         var deltaSource = new FSharpEvent<float>();
 
@@ -120,7 +120,7 @@ public static class Sample7 {
         Model model
     ) {
         var view = new Node2D();
-        Godot.Utils.afz(view, modelDisposables);
+        Godot.Utils.DisposeWith(view, modelDisposables);
         center.AddChild(view);
 
         Utils.Position(view, Utils.Bind(modelDisposables, model.Position));
@@ -131,7 +131,7 @@ public static class Sample7 {
             TextureFilter = CanvasItem.TextureFilterEnum.Nearest,
             Scale = 10 * Vector2.One,
         };
-        Utils.xe(sprite, props.Styles.Outlined);
+        Utils.SetSpritesheet(sprite, props.Styles.Outlined);
         Utils.Frame(sprite, Utils.Bind(modelDisposables, model.Frame));
         // The sprite is flipped horizontally only while heading B2A.
         Utils.FlipH(
@@ -143,7 +143,7 @@ public static class Sample7 {
                     model.Direction)));
 
         return
-            Godot.Utils.NodeExt.agc(
+            Godot.Utils.NodeExt.WithChildren(
                 view,
                 FSharpList<Sprite2D>.Cons(sprite, FSharpList<Sprite2D>.Empty)
             );

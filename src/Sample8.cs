@@ -29,7 +29,7 @@ public static class Sample8
 
     internal static Unit make(CompositeDisposable disposables, Control center, PatrolTrack.Main patrolTrack, UnitProps props, float initialProgress)
     {
-        CompositeDisposable compositeDisposable = Signals.agj(disposables);
+        CompositeDisposable compositeDisposable = Signals.ChildDisposables(disposables);
         FSharpEvent<float> deltaSource = new FSharpEvent<float>();
         MVar<float> progress = Var8.tm(compositeDisposable, initialProgress);
         // Progress accumulates the frame deltas in seconds. It grows without bound and is never
@@ -57,19 +57,19 @@ public static class Sample8
         Node2D group = new Node2D();
         // The view is freed along with the set passed in. For a live unit, that is the unit's own
         // set.
-        Godot.Utils.afz(group, disposables0);
+        Godot.Utils.DisposeWith(group, disposables0);
         Node item = group;
         center.AddChild(item);
         Utils.Position(group, Utils.Bind(disposables0, model.Position));
         Sprite2D sprite = new Sprite2D();
         sprite.Name = "Sprite";
-        Utils.xe(sprite, props.Styles.Outlined);
+        Utils.SetSpritesheet(sprite, props.Styles.Outlined);
         // Nearest filtering keeps the tenfold-scaled sprite pixels sharp.
         sprite.TextureFilter = CanvasItem.TextureFilterEnum.Nearest;
         sprite.Scale = Vector2.One * 10f;
         Utils.Frame(sprite, Utils.Bind(disposables0, model.Frame));
         Utils.FlipH(sprite, Utils.Bind(disposables0, ObservableModule.map<Direction, bool>(FuncConvert.FromFunc((Direction p) => p.IsB2A), model.Direction)));
-        return Godot.Utils.NodeExt.agc(group, FSharpList<Sprite2D>.Cons(sprite, FSharpList<Sprite2D>.Empty));
+        return Godot.Utils.NodeExt.WithChildren(group, FSharpList<Sprite2D>.Cons(sprite, FSharpList<Sprite2D>.Empty));
     }
 
     [Serializable]

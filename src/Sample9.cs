@@ -32,7 +32,7 @@ public static class Sample9
   (CompositeDisposable disposables, Control center, Utils.PatrolTrack.Main patrolTrack, Props props, float initialProgress)
   {
     // Child set, so killing one unit disposes only its own subscriptions.
-    CompositeDisposable ownDisposables = Signals.agj(disposables);
+    CompositeDisposable ownDisposables = Signals.ChildDisposables(disposables);
     FSharpEvent<float> deltaSource = new FSharpEvent<float>();
     var progress = Var9.ss(ownDisposables, initialProgress);
     IDisposable subscription = FSharp.Control.Reactive.ObservableModule.subscribe(
@@ -72,19 +72,19 @@ public static class Sample9
     Utils.PatrolTrack.Main patrolTrack, CompositeDisposable ownDisposables, Props props, Model model)
   {
     Node2D view = new Node2D();
-    Godot.Utils.afz(view, ownDisposables);
+    Godot.Utils.DisposeWith(view, ownDisposables);
     center.AddChild(view);
     Utils.Position(view, Utils.Bind(ownDisposables, model.Position));
     Sprite2D sprite = new Sprite2D();
     sprite.Name = "Sprite";
-    Utils.xe(sprite, props.Styles.Outlined);
+    Utils.SetSpritesheet(sprite, props.Styles.Outlined);
     sprite.TextureFilter = CanvasItem.TextureFilterEnum.Nearest;
     sprite.Scale = Vector2.One * 10;
     Utils.Frame(sprite, Utils.Bind(ownDisposables, model.Frame));
     Utils.FlipH(sprite, Utils.Bind(ownDisposables, FSharp.Control.Reactive.ObservableModule.map(
       FSharpFunc<Utils.Direction, bool>.FromConverter(p => p.IsB2A),
       model.Direction)));
-    return Godot.Utils.NodeExt.agc(view,
+    return Godot.Utils.NodeExt.WithChildren(view,
       FSharpList<Sprite2D>.Cons(sprite, FSharpList<Sprite2D>.Empty));
   }
   internal static void Kill

@@ -7,7 +7,7 @@ namespace Chapter2 {
         /// <summary>
         /// A new set, added to the given one: disposing either disposes it.
         /// </summary>
-        public static CompositeDisposable agj(CompositeDisposable disposables) {
+        public static CompositeDisposable ChildDisposables(CompositeDisposable disposables) {
             var child = new CompositeDisposable();
             disposables.Add(child);
             return child;

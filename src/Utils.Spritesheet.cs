@@ -9,7 +9,7 @@ namespace Chapter2 {
         /// <summary>
         /// Puts the sheet on the sprite: its texture, cut into the sheet's columns and rows.
         /// </summary>
-        public static void xe(this Sprite2D _this, Spritesheet sheet) {
+        public static void SetSpritesheet(this Sprite2D _this, Spritesheet sheet) {
             _this.Texture = sheet.Texture;
             _this.Hframes = sheet.Hframes;
             _this.Vframes = sheet.Vframes;
@@ -18,7 +18,7 @@ namespace Chapter2 {
         /// <summary>
         /// The next row of the folks' sheets, which have 6 columns; FolkCounter numbers the rows.
         /// </summary>
-        internal static SpritesheetLine xi(int frameCount) {
+        internal static SpritesheetLine NextLine(int frameCount) {
             var row = FolkCounter.contents;
             FolkCounter.contents = row + 1;
             return SpritesheetLine.create(6, row, frameCount);

@@ -69,7 +69,7 @@ namespace Chapter2 {
         /// A folk before its lines: the outlined and ghost sheets, 6 columns and 3 rows each, loaded
         /// by uid, and an icon made from the outlined sheet.
         /// </summary>
-        internal static FolkRecord<ImageTexture, _c, _a, _b, StylesRecord<Spritesheet, Spritesheet>> xf<_a, _b, _c>(_a name, _b nickname, _c lastWords, string outlinedUid, string ghostUid) {
+        internal static FolkRecord<ImageTexture, _c, _a, _b, StylesRecord<Spritesheet, Spritesheet>> LoadFolk<_a, _b, _c>(_a name, _b nickname, _c lastWords, string outlinedUid, string ghostUid) {
             var outlined = new Spritesheet(GD.Load<Texture2D>(outlinedUid), 3, 6);
             var ghost = new Spritesheet(GD.Load<Texture2D>(ghostUid), 3, 6);
             return new FolkRecord<ImageTexture, _c, _a, _b, StylesRecord<Spritesheet, Spritesheet>>(
@@ -91,7 +91,7 @@ namespace Chapter2 {
                             if (data == null) {
                                 // This composite is given to create and disposed when the stream
                                 // completes or errors.
-                                var local = Signals.agj(_this);
+                                var local = Signals.ChildDisposables(_this);
                                 state.contents = FSharpOption<CreatedRecord<FSharpFunc<Unit, Unit>, TResult>>.Some(new CreatedRecord<FSharpFunc<Unit, Unit>, TResult>(
                                     FuncConvert.FromAction(() => local.Dispose()), FSharpFunc<CompositeDisposable, TValue>.InvokeFast(create, local, value)
                                 ));

@@ -52,12 +52,12 @@ static class Utils
         Tint.H = Alert.H;
         Highlight = Chapter2.Utils.SceneColors.ajq;
         Counter = new FSharpRef<int>(0);
-        LineFour = Chapter2.Utils.xi(4);
-        LineSix = Chapter2.Utils.xi(6);
-        SpritesheetLines = new LinesRecord<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>(Chapter2.Utils.xi(5), Chapter2.Utils.FirstLine, Chapter2.Utils.SecondLine);
-        Goodspeed = Chapter2.Utils.xf<string, string, string>("Гудспид", "Лабораторная крыса", "Это вас развлекает?", "uid://d4afjvspxy5de", "uid://1xaftj1ltjqy");
+        LineFour = Chapter2.Utils.NextLine(4);
+        LineSix = Chapter2.Utils.NextLine(6);
+        SpritesheetLines = new LinesRecord<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>(Chapter2.Utils.NextLine(5), Chapter2.Utils.FirstLine, Chapter2.Utils.SecondLine);
+        Goodspeed = Chapter2.Utils.LoadFolk<string, string, string>("Гудспид", "Лабораторная крыса", "Это вас развлекает?", "uid://d4afjvspxy5de", "uid://1xaftj1ltjqy");
         var first = new PropsRecord<ImageTexture, string, LinesRecord<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, StylesRecord<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>(Chapter2.Utils.FirstFolk.Icon, Chapter2.Utils.FirstFolk.LastWords, Chapter2.Utils.FolkLines, Chapter2.Utils.FirstFolk.Name, Chapter2.Utils.FirstFolk.Nickname, Chapter2.Utils.FirstFolk.Styles);
-        Mason = Chapter2.Utils.xf<string, string, string>("Мэйсон", "Шестидесятилетний заключённый", "Лучше бы я стал поэтом.", "uid://dy1hpkquldid", "uid://brg3xcgglh8td");
+        Mason = Chapter2.Utils.LoadFolk<string, string, string>("Мэйсон", "Шестидесятилетний заключённый", "Лучше бы я стал поэтом.", "uid://dy1hpkquldid", "uid://brg3xcgglh8td");
         var second = new PropsRecord<ImageTexture, string, LinesRecord<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, StylesRecord<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>(Chapter2.Utils.SecondFolk.Icon, Chapter2.Utils.SecondFolk.LastWords, Chapter2.Utils.FolkLines, Chapter2.Utils.SecondFolk.Name, Chapter2.Utils.SecondFolk.Nickname, Chapter2.Utils.SecondFolk.Styles);
         // First comes the entry built from FirstFolk, then the one from SecondFolk; both share the
         // lines from FolkLines.
