@@ -46,7 +46,7 @@ public static class Sample1
         disposables.Add(deltaSource.Publish.Subscribe(p => progress.Value = ((Var1.Observable.Var<float>)progress).Value + p));
 
         // Its sign picks the direction below, and the same value sets the position.
-        var distanceToB = Var1.wg<float, float>(disposables, FuncConvert.FromFunc<float, float>(patrolTrack.DistanceToB), progress);
+        var distanceToB = Var1.MapVar<float, float>(disposables, FuncConvert.FromFunc<float, float>(patrolTrack.DistanceToB), progress);
 
         // направление движения: "A -> B"
         var direction = Var1.MakeVar(
@@ -66,7 +66,7 @@ public static class Sample1
             direction,
             distanceToB,
             Var1.MakeVar(disposables, props.Lines.Walk.Circled((int)frameIni), frames),
-            Var1.wg<float, Godot.Vector2>(disposables, FuncConvert.FromFunc<float, Godot.Vector2>(patrolTrack.PositionOf), distanceToB),
+            Var1.MapVar<float, Godot.Vector2>(disposables, FuncConvert.FromFunc<float, Godot.Vector2>(patrolTrack.PositionOf), distanceToB),
             progress);
 
         var root = new Godot.Node2D();

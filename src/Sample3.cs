@@ -55,7 +55,7 @@ public static partial class Sample3
          FuncConvert.FromAction<float>(p => progress.Value = ((Var<float>)progress).Value + p)
          , progressSource.Publish);
       disposables1.Add(subscription);
-      var distanceToB = Var1.wg<float, float>(disposables1, FuncConvert.FromFunc<float, float>(patrolTrack.DistanceToB), progress);
+      var distanceToB = Var1.MapVar<float, float>(disposables1, FuncConvert.FromFunc<float, float>(patrolTrack.DistanceToB), progress);
       var meDirectionVar0 = FSharp.Control.Reactive.ObservableModule.map<float, Direction>(FuncConvert.FromFunc<float, Direction>((float distance) =>
             {
                // Only a positive distance means A2B; zero or a negative distance means B2A.
@@ -67,7 +67,7 @@ public static partial class Sample3
       // The frame index advances 10 per unit of progress: 0.35 gives 3 before Circled.
       var meFrame0 = FSharp.Control.Reactive.ObservableModule.map<float, int>(FuncConvert.FromFunc<float, int>(p => props.Lines.Walk.Circled((int)(10f * p))), progress);
       var meFrame = VarExts.Var1.@var<int>(disposables1, Observable.DistinctUntilChanged(meFrame0));
-      var position = Var1.wg<float, Vector2>(disposables1, FuncConvert.FromFunc<float, Vector2>(patrolTrack.PositionOf), distanceToB);
+      var position = Var1.MapVar<float, Vector2>(disposables1, FuncConvert.FromFunc<float, Vector2>(patrolTrack.PositionOf), distanceToB);
       var model = new ModelRecord<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>(
          meDirectionVar
          , distanceToB

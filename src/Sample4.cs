@@ -29,7 +29,7 @@ public static partial class Sample4
     {
         var unitDisposables = Signals.ChildDisposables(disposables);
         var deltaSource = new Microsoft.FSharp.Control.FSharpEvent<float>();
-        var progress = Var4.va<float>(unitDisposables, initialProgress);
+        var progress = Var4.MakeMVar<float>(unitDisposables, initialProgress);
         var deltas = deltaSource.Publish;
 
         // Every process frame adds its delta to progress. The subscription belongs to the unit's
@@ -38,14 +38,14 @@ public static partial class Sample4
             ObservableModule.subscribe<float>(new AddDelta(progress), deltas)
         );
 
-        var distance = Var4.vc<float, float>(unitDisposables, new ProgressToDistance(patrolTrack), progress);
+        var distance = Var4.MapVar<float, float>(unitDisposables, new ProgressToDistance(patrolTrack), progress);
         // The tuple order is Direction, Distance, Frame, Position, Progress. Only Progress is
         // writable, and the rest are derived from it.
         var model = new UnitModel(
-            Var4.vd<Utils.Direction>(unitDisposables, System.Reactive.Linq.Observable.DistinctUntilChanged(ObservableModule.map<float, Utils.Direction>(DistanceToDirection.Instance, distance))),
+            Var4.MakeVarFrom<Utils.Direction>(unitDisposables, System.Reactive.Linq.Observable.DistinctUntilChanged(ObservableModule.map<float, Utils.Direction>(DistanceToDirection.Instance, distance))),
             distance,
-            Var4.vd<int>(unitDisposables, System.Reactive.Linq.Observable.DistinctUntilChanged(ObservableModule.map<float, int>(new ProgressToFrame(props), progress))),
-            Var4.vc<float, Vector2>(unitDisposables, new DistanceToPosition(patrolTrack), distance),
+            Var4.MakeVarFrom<int>(unitDisposables, System.Reactive.Linq.Observable.DistinctUntilChanged(ObservableModule.map<float, int>(new ProgressToFrame(props), progress))),
+            Var4.MapVar<float, Vector2>(unitDisposables, new DistanceToPosition(patrolTrack), distance),
             progress
         );
 

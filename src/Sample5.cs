@@ -28,14 +28,14 @@ public static partial class Sample5
     {
       CompositeDisposable signals = Signals.ChildDisposables(disposables);
       var distanceSource = new FSharpEvent<float>();
-      Var4.Observable.MVar<float> progress = Var4.va<float>(signals, initialProgress);
+      Var4.Observable.MVar<float> progress = Var4.MakeMVar<float>(signals, initialProgress);
       // Each frame delta is added to progress, so progress grows with elapsed time from its
       // initial offset and is never reduced here.
       signals.Add(subscribe<float>(new AddToProgress(progress), distanceSource.Publish));
-      Var4.Observable.Var<float> distance = Var4.vc<float, float>(signals, new ProgressToDistance(patrolTrack), (Var4.Observable.Var<float>) progress);
+      Var4.Observable.Var<float> distance = Var4.MapVar<float, float>(signals, new ProgressToDistance(patrolTrack), (Var4.Observable.Var<float>) progress);
       // DistinctUntilChanged pushes direction and frame only when they change, not on every frame.
       // Position is recomputed from distance each time.
-      UnitModel model = new UnitModel(Var4.vd<Utils.Direction>(signals, Observable.DistinctUntilChanged<Utils.Direction>(map<float, Utils.Direction>((FSharpFunc<float, Utils.Direction>) DistanceToDirection.Instance, (System.IObservable<float>) distance))), distance, Var4.vd<int>(signals, Observable.DistinctUntilChanged<int>(map<float, int>((FSharpFunc<float, int>) (new ProgressToFrame(props)), (System.IObservable<float>) progress))), Var4.vc<float, Godot.Vector2>(signals, new DistanceToPosition(patrolTrack), (Var4.Observable.Var<float>) distance), progress);
+      UnitModel model = new UnitModel(Var4.MakeVarFrom<Utils.Direction>(signals, Observable.DistinctUntilChanged<Utils.Direction>(map<float, Utils.Direction>((FSharpFunc<float, Utils.Direction>) DistanceToDirection.Instance, (System.IObservable<float>) distance))), distance, Var4.MakeVarFrom<int>(signals, Observable.DistinctUntilChanged<int>(map<float, int>((FSharpFunc<float, int>) (new ProgressToFrame(props)), (System.IObservable<float>) progress))), Var4.MapVar<float, Godot.Vector2>(signals, new DistanceToPosition(patrolTrack), (Var4.Observable.Var<float>) distance), progress);
       var view = MakeView(disposables, center, patrolTrack, signals, props, model);
       // This node forwards Godot's per-frame delta into distanceSource. As a child of the view, it
       // runs only while the view is in the tree.

@@ -113,7 +113,7 @@ namespace Chapter2
                 )
             );
             Var<float> positionRelativeToB =
-                Var6.moveWith<float, float>(
+                Var6.MapVar<float, float>(
                     disposables_local,
                     new DistanceToB(patrolTrack),
                     forward
@@ -145,7 +145,7 @@ namespace Chapter2
                                             )
                                 )
                              ,
-                                Var6.moveWith<float, Vector2>(
+                                Var6.MapVar<float, Vector2>(
                                     disposables_local,
                                     new PositionOf(patrolTrack),
                                     positionRelativeToB),

@@ -79,7 +79,7 @@ public static class Sample7 {
                 FuncConvert.FromAction<float>(p => progress.Value = ((Var6.Observable.Var<float>)progress).Value + p),
                 deltaSource.Publish));
 
-        var distanceToB = Var6.moveWith(modelDisposables, FuncConvert.FromFunc<float, float>(patrolTrack.DistanceToB), progress);
+        var distanceToB = Var6.MapVar(modelDisposables, FuncConvert.FromFunc<float, float>(patrolTrack.DistanceToB), progress);
         var model = new Model(
             Direction:
             Var6.CreateVarFrom(
@@ -95,7 +95,7 @@ public static class Sample7 {
                 ObservableModule.map(
                     FuncConvert.FromFunc<float, int>(p => props.Lines.Walk.Circled((int)(10 * p))),
                     progress).DistinctUntilChanged()),
-            Position: Var6.moveWith(modelDisposables, FuncConvert.FromFunc<float, Vector2>(patrolTrack.PositionOf), distanceToB),
+            Position: Var6.MapVar(modelDisposables, FuncConvert.FromFunc<float, Vector2>(patrolTrack.PositionOf), distanceToB),
             Progress: progress
         );
 

@@ -34,7 +34,7 @@ public static class Sample9
     // Child set, so killing one unit disposes only its own subscriptions.
     CompositeDisposable ownDisposables = Signals.ChildDisposables(disposables);
     FSharpEvent<float> deltaSource = new FSharpEvent<float>();
-    var progress = Var9.ss(ownDisposables, initialProgress);
+    var progress = Var9.MakeMVar(ownDisposables, initialProgress);
     IDisposable subscription = FSharp.Control.Reactive.ObservableModule.subscribe(
       FSharpFunc<float, Microsoft.FSharp.Core.Unit>.FromConverter(
         delta => { progress.Value = ((Var9.Observable.Var<float>)progress).Value + delta; return null; }),

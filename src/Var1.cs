@@ -74,7 +74,7 @@ public static partial class Var1
     /// <summary>
     /// A var that holds f of the source's value and follows the source.
     /// </summary>
-    public static Observable.Var<U> wg<T, U>(CompositeDisposable @this, Microsoft.FSharp.Core.FSharpFunc<T, U> f, Observable.Var<T> source)
+    public static Observable.Var<U> MapVar<T, U>(CompositeDisposable @this, Microsoft.FSharp.Core.FSharpFunc<T, U> f, Observable.Var<T> source)
     {
         return MakeVar(@this, f.Invoke(source.Value), FSharp.Control.Reactive.ObservableModule.map(f, source));
     }

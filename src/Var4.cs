@@ -9,7 +9,7 @@ using Microsoft.FSharp.Core;
 
 public static class Var4
 {
-    public static Observable.MVar<a> va<a>(CompositeDisposable @this, a value)
+    public static Observable.MVar<a> MakeMVar<a>(CompositeDisposable @this, a value)
     {
         var current = new FSharpRef<a>(value);
         Subject<a> output;
@@ -24,9 +24,9 @@ public static class Var4
             output);
     }
 
-    public static Observable.Var<a> vb<a>(CompositeDisposable @this, a value, IObservable<a> observable)
+    public static Observable.Var<a> MakeVar<a>(CompositeDisposable @this, a value, IObservable<a> observable)
     {
-        var mvar = va(@this,
+        var mvar = MakeMVar(@this,
           value);
 
         FSharpFunc<a, Microsoft.FSharp.Core.Unit> subscribe = new AssignToVar<a>(mvar);
@@ -39,7 +39,7 @@ public static class Var4
         return Observable.Var.paranoid(mvar);
     }
 
-    public static Observable.Var<a> vd<a>(CompositeDisposable @this, IObservable<a> observable)
+    public static Observable.Var<a> MakeVarFrom<a>(CompositeDisposable @this, IObservable<a> observable)
     {
         Observable.MVar<a> mvar = Utils.CreateOrUpdate<a, Observable.MVar<a>>(@this,
           CreateVar<a>.Instance,
@@ -52,9 +52,9 @@ public static class Var4
     /// <summary>
     /// A var that holds f of the source's value and follows the source.
     /// </summary>
-    public static Observable.Var<b> vc<a, b>(CompositeDisposable @this, FSharpFunc<a, b> f, Observable.Var<a> source)
+    public static Observable.Var<b> MapVar<a, b>(CompositeDisposable @this, FSharpFunc<a, b> f, Observable.Var<a> source)
     {
-        return vb(@this, f.Invoke(source.Value), ObservableModule.map(f, source));
+        return MakeVar(@this, f.Invoke(source.Value), ObservableModule.map(f, source));
     }
 
     internal sealed class CreateVar<a> : OptimizedClosures.FSharpFunc<CompositeDisposable, a, Observable.MVar<a>>
@@ -63,7 +63,7 @@ public static class Var4
 
         public override Observable.MVar<a> Invoke(CompositeDisposable p, a value)
         {
-            return Var4.va(p,
+            return Var4.MakeMVar(p,
                value);
         }
     }

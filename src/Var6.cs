@@ -48,7 +48,7 @@ public static class Var6
   /// <summary>
   /// A var that holds f of the source's value and follows the source.
   /// </summary>
-  public static Observable.Var<U> moveWith<T, U>(CompositeDisposable @this, FSharpFunc<T, U> f, Observable.Var<T> source)
+  public static Observable.Var<U> MapVar<T, U>(CompositeDisposable @this, FSharpFunc<T, U> f, Observable.Var<T> source)
   {
     return CreateVar(@this, f.Invoke(source.Value), ObservableModule.map(f, source));
   }

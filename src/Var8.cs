@@ -13,7 +13,7 @@ namespace Chapter2
         /// <summary>
         /// Declares a mvar with the provided initial value, which is cleaned up correctly. Refer to the <see cref="Patterns">examples</see>.
         /// </summary>
-        public static Observable.MVar<a> tm<a>(CompositeDisposable @this, a value)
+        public static Observable.MVar<a> MakeMVar<a>(CompositeDisposable @this, a value)
         {
             FSharpRef<a> rv = new FSharpRef<a>(value);
             var output = new Subject<a>();
@@ -82,9 +82,9 @@ namespace Chapter2
         /// <param name="value">Initial value for the var before first index (before first event from observable)</param>
         /// <param name="observable">Subscribe to this one to causes new values to the var created.</param>
         /// <returns>A var with iod</returns>
-        public static Observable.Var<a> tn<a>(CompositeDisposable @this, a value, IObservable<a> observable)
+        public static Observable.Var<a> MakeVar<a>(CompositeDisposable @this, a value, IObservable<a> observable)
         {
-            Observable.MVar<a> var = tm(@this, value);
+            Observable.MVar<a> var = MakeMVar(@this, value);
 
             FSharpFunc<a, Unit> next = FuncConvert.FromFunc<a, Unit>(p => {
                 var.Value = p;
@@ -99,11 +99,11 @@ namespace Chapter2
             return Observable.Var.paranoid(var);
         }
 
-        public static Observable.Var<a> tp<a>(CompositeDisposable @this, IObservable<a> observable)
+        public static Observable.Var<a> MakeVarFrom<a>(CompositeDisposable @this, IObservable<a> observable)
         {
             Observable.MVar<a> mvar = Utils.CreateOrUpdate<a, Observable.MVar<a>>(
                 @this,
-                FuncConvert.FromFunc((CompositeDisposable p, a value) => tm(p, value)),
+                FuncConvert.FromFunc((CompositeDisposable p, a value) => MakeMVar(p, value)),
                 FuncConvert.FromAction<Observable.MVar<a>, a>((p, value) => p.Value = value),
                 observable
             );
@@ -113,9 +113,9 @@ namespace Chapter2
         /// <summary>
         /// Declares a var that holds f of the source's value and follows the source.
         /// </summary>
-        public static Observable.Var<b> To<a, b>(CompositeDisposable @this, FSharpFunc<a, b> f, Observable.Var<a> source)
+        public static Observable.Var<b> MapVar<a, b>(CompositeDisposable @this, FSharpFunc<a, b> f, Observable.Var<a> source)
         {
-            return tn(@this, f.Invoke(source.Value), ObservableModule.map(f, source));
+            return MakeVar(@this, f.Invoke(source.Value), ObservableModule.map(f, source));
         }
 
         #region "Interface"

@@ -12,7 +12,7 @@ public static partial class Var9 {
     //////////////
     /* Observable variables */
 
-    public static ISubject<a> sr<a>(CompositeDisposable self) {
+    public static ISubject<a> MakeSubject<a>(CompositeDisposable self) {
         var inner = new Subject<a>();
         // Disposing the group completes and then disposes the raw subject.
         self.Add(DisposableModule.create(new CompleteSubject<a>(inner)));
@@ -21,14 +21,14 @@ public static partial class Var9 {
         return new SafeSubject<a>() { inner = inner };
     }
 
-    public static global::Chapter2.Var9.Observable.MVar<a> ss<a>(CompositeDisposable self, a value) {
+    public static global::Chapter2.Var9.Observable.MVar<a> MakeMVar<a>(CompositeDisposable self, a value) {
         var valueMutable = new FSharpRef<a>(value);
-        var output = sr<a>(self);
+        var output = MakeSubject<a>(self);
         return new Chapter2.Var9.MutableVar<a>() { self = self, value = valueMutable, output = output };
     }
 
-    public static global::Chapter2.Var9.Observable.Var<a> st<a>(CompositeDisposable self, a value, IObservable<a> observable) {
-        global::Chapter2.Var9.Observable.MVar<a> output = ss<a>(self, value);
+    public static global::Chapter2.Var9.Observable.Var<a> MakeVar<a>(CompositeDisposable self, a value, IObservable<a> observable) {
+        global::Chapter2.Var9.Observable.MVar<a> output = MakeMVar<a>(self, value);
         FSharpFunc<a, Unit> func = new Chapter2.Var9.SetVarValue<a>(output);
         // The subscription belongs to the group, so disposing the group also stops following the
         // source. Each source value goes through the setter.
@@ -37,20 +37,20 @@ public static partial class Var9 {
         return global::Chapter2.Var9.Observable.Var.paranoid(output);
     }
 
-    public static global::Chapter2.Var9.Observable.Var<a> sv<a>(CompositeDisposable self, IObservable<a> observable) {
+    public static global::Chapter2.Var9.Observable.Var<a> MakeVarFrom<a>(CompositeDisposable self, IObservable<a> observable) {
         // Gives Utils.CreateOrUpdate the group plus the create and assign functions for a Var.
         global::Chapter2.Var9.Observable.MVar<a> output = Utils.CreateOrUpdate<a, global::Chapter2.Var9.Observable.MVar<a>>(self, Chapter2.Var9.CreateVar<a>.Instance, Chapter2.Var9.AssignVar<a>.Instance, observable);
         return global::Chapter2.Var9.Observable.Var.paranoid(output);
     }
 
-    public static global::Chapter2.Var9.Observable.MProperty<a> sw<a>(CompositeDisposable self, a value) {
+    public static global::Chapter2.Var9.Observable.MProperty<a> MakeMProperty<a>(CompositeDisposable self, a value) {
         var valueMutable = new FSharpRef<a>(value);
-        var output = sr<a>(self);
+        var output = MakeSubject<a>(self);
         return new Chapter2.Var9.MutableProperty<a>() { self = self, value = valueMutable, output = output };
     }
 
-    public static global::Chapter2.Var9.Observable.Property<a> sx<a>(CompositeDisposable self, a value, IObservable<a> observable) {
-        global::Chapter2.Var9.Observable.MProperty<a> output = sw<a>(self, value);
+    public static global::Chapter2.Var9.Observable.Property<a> MakeProperty<a>(CompositeDisposable self, a value, IObservable<a> observable) {
+        global::Chapter2.Var9.Observable.MProperty<a> output = MakeMProperty<a>(self, value);
         FSharpFunc<a, Unit> func = new Chapter2.Var9.SetPropertyValue<a>(output);
         // Source values pass through the property setter, so a value equal to the current one is
         // not forwarded.
@@ -59,7 +59,7 @@ public static partial class Var9 {
         return global::Chapter2.Var9.Observable.Property.paranoid(output);
     }
 
-    public static global::Chapter2.Var9.Observable.Property<a> sz<a>(CompositeDisposable self, IObservable<a> observable) {
+    public static global::Chapter2.Var9.Observable.Property<a> MakePropertyFrom<a>(CompositeDisposable self, IObservable<a> observable) {
         // Gives Utils.CreateOrUpdate the group plus the create and assign functions for a Property.
         global::Chapter2.Var9.Observable.MProperty<a> output = Utils.CreateOrUpdate<a, global::Chapter2.Var9.Observable.MProperty<a>>(self, Chapter2.Var9.CreateProperty<a>.Instance, Chapter2.Var9.AssignProperty<a>.Instance, observable);
         return global::Chapter2.Var9.Observable.Property.paranoid(output);
@@ -68,11 +68,11 @@ public static partial class Var9 {
     /* Vars and properties that hold f of the source's value and follow the source */
 
     public static global::Chapter2.Var9.Observable.Var<b> MapVar<a, b>(CompositeDisposable self, FSharpFunc<a, b> f, global::Chapter2.Var9.Observable.Var<a> source) {
-        return st<b>(self, f.Invoke(source.Value), ObservableModule.map(f, source));
+        return MakeVar<b>(self, f.Invoke(source.Value), ObservableModule.map(f, source));
     }
 
     public static global::Chapter2.Var9.Observable.Property<b> MapProperty<a, b>(CompositeDisposable self, FSharpFunc<a, b> f, global::Chapter2.Var9.Observable.Var<a> source) {
-        return sx<b>(self, f.Invoke(source.Value), ObservableModule.map(f, source));
+        return MakeProperty<b>(self, f.Invoke(source.Value), ObservableModule.map(f, source));
     }
 
     public static partial class Observable {
@@ -224,7 +224,7 @@ public static partial class Var9 {
     [Serializable]
     internal sealed class CreateVar<a> : OptimizedClosures.FSharpFunc<CompositeDisposable, a, global::Chapter2.Var9.Observable.MVar<a>> {
         public override global::Chapter2.Var9.Observable.MVar<a> Invoke(CompositeDisposable p, a value) {
-            return ss<a>(p, value);
+            return MakeMVar<a>(p, value);
         }
 
         /// <summary>
@@ -333,7 +333,7 @@ public static partial class Var9 {
     [Serializable]
     internal sealed class CreateProperty<a> : OptimizedClosures.FSharpFunc<CompositeDisposable, a, global::Chapter2.Var9.Observable.MProperty<a>> {
         public override global::Chapter2.Var9.Observable.MProperty<a> Invoke(CompositeDisposable p, a value) {
-            return sw<a>(p, value);
+            return MakeMProperty<a>(p, value);
         }
 
         internal static readonly CreateProperty<a> Instance = new CreateProperty<a>();

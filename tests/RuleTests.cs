@@ -28,7 +28,7 @@ public class RuleTests
     {
         var disposables = new CompositeDisposable();
         var source = Var1.MakeMVar(disposables, 1);
-        var doubled = Var1.wg(disposables, Double, source);
+        var doubled = Var1.MapVar(disposables, Double, source);
         source.Value = 5;
         Assert.Equal(10, doubled.Value);
 
@@ -40,8 +40,8 @@ public class RuleTests
     public void Var4IsReadButNotSubscribedOnceDisposed()
     {
         var disposables = new CompositeDisposable();
-        var source = Var4.va(disposables, 1);
-        var doubled = Var4.vc(disposables, Double, source);
+        var source = Var4.MakeMVar(disposables, 1);
+        var doubled = Var4.MapVar(disposables, Double, source);
         source.Value = 5;
         Assert.Equal(10, doubled.Value);
 
@@ -55,7 +55,7 @@ public class RuleTests
     {
         var disposables = new CompositeDisposable();
         var source = Var6.CreateVar(disposables, 1);
-        var doubled = Var6.moveWith(disposables, Double, source);
+        var doubled = Var6.MapVar(disposables, Double, source);
         source.Value = 5;
 
         disposables.Dispose();
@@ -71,8 +71,8 @@ public class RuleTests
     public void Var8CompletesItsSubscribersWhenDisposed()
     {
         var disposables = new CompositeDisposable();
-        var source = Var8.tm(disposables, 1);
-        var doubled = Var8.To(disposables, Double, source);
+        var source = Var8.MakeMVar(disposables, 1);
+        var doubled = Var8.MapVar(disposables, Double, source);
         var completed = false;
         doubled.Subscribe(_ => { }, () => completed = true);
         source.Value = 5;
@@ -86,7 +86,7 @@ public class RuleTests
     public void Var9PropertiesDropEqualValuesAndCompleteWhenDisposed()
     {
         var disposables = new CompositeDisposable();
-        var source = Var9.ss(disposables, 1);
+        var source = Var9.MakeMVar(disposables, 1);
         var doubled = Var9.MapVar(disposables, Double, source);
         var halves = Var9.MapProperty(disposables, FuncConvert.FromFunc<int, int>(x => x / 2), source);
         var seen = new List<int>();
