@@ -51,7 +51,7 @@ namespace Chapter2 {
         ));
 
         public static BandsRecord<BandRecord<PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>>, PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>>>> MiniFolks
-        => Startup.Utils.CharacterPair;
+        => Startup.Utils.MiniFolks;
 
         internal static LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine> FolkLines => Startup.Utils.SpritesheetLines;
 

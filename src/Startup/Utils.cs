@@ -21,7 +21,7 @@ static class Utils
 
     internal static readonly Color Alert;
 
-    internal static readonly BandsRecord<BandRecord<PropsRecord<ImageTexture, string, LinesRecord<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, StylesRecord<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>, PropsRecord<ImageTexture, string, LinesRecord<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, StylesRecord<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>>> CharacterPair;
+    internal static readonly BandsRecord<BandRecord<PropsRecord<ImageTexture, string, LinesRecord<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, StylesRecord<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>, PropsRecord<ImageTexture, string, LinesRecord<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, StylesRecord<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>>> MiniFolks;
 
     internal static readonly LinesRecord<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine> SpritesheetLines;
 
@@ -45,12 +45,12 @@ static class Utils
         DarkBlue = Colors.DarkBlue;
         Tint = Chapter2.Utils.SceneColors.a;
         DarkRed = Colors.DarkRed;
-        Alert = Chapter2.Utils.SceneColors.ajr;
+        Alert = Colors.Red;
         // Must follow the assignment of Alert; before it, Alert is still default and gives hue 0.
         // Godot's H setter rebuilds the colour from HSV, so Tint keeps its own saturation, value
         // and alpha.
         Tint.H = Alert.H;
-        Highlight = Chapter2.Utils.SceneColors.ajq;
+        Highlight = Colors.Orange;
         Counter = new FSharpRef<int>(0);
         LineFour = Chapter2.Utils.NextLine(4);
         LineSix = Chapter2.Utils.NextLine(6);
@@ -61,7 +61,7 @@ static class Utils
         var second = new PropsRecord<ImageTexture, string, LinesRecord<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, StylesRecord<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>(Chapter2.Utils.SecondFolk.Icon, Chapter2.Utils.SecondFolk.LastWords, Chapter2.Utils.FolkLines, Chapter2.Utils.SecondFolk.Name, Chapter2.Utils.SecondFolk.Nickname, Chapter2.Utils.SecondFolk.Styles);
         // First comes the entry built from FirstFolk, then the one from SecondFolk; both share the
         // lines from FolkLines.
-        CharacterPair = new BandsRecord<BandRecord<PropsRecord<ImageTexture, string, LinesRecord<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, StylesRecord<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>, PropsRecord<ImageTexture, string, LinesRecord<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, StylesRecord<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>>>(
+        MiniFolks = new BandsRecord<BandRecord<PropsRecord<ImageTexture, string, LinesRecord<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, StylesRecord<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>, PropsRecord<ImageTexture, string, LinesRecord<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, StylesRecord<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>>>(
             new BandRecord<PropsRecord<ImageTexture, string, LinesRecord<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, StylesRecord<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>, PropsRecord<ImageTexture, string, LinesRecord<Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine, Chapter2.Utils.SpritesheetLine>, string, string, StylesRecord<Chapter2.Utils.Spritesheet, Chapter2.Utils.Spritesheet>>>(first, second));
     }
 }
