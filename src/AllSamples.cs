@@ -132,7 +132,7 @@ public static class AllSamples
         public override Unit Invoke(Node root, CompositeDisposable disposables)
         {
             var track = Scene(root, disposables, out var center);
-            Sample3.goRoll(disposables, center, track, null);
+            Sample3.MakeUnits(disposables, center, track, null);
             return null;
         }
     }
@@ -144,11 +144,11 @@ public static class AllSamples
         public override Unit Invoke(Node root, CompositeDisposable disposables)
         {
             var track = Scene(root, disposables, out var center);
-            var (first, second) = Sample3.goRoll(disposables, center, track, null);
+            var (first, second) = Sample3.MakeUnits(disposables, center, track, null);
             var messages = NewMessages();
             Panel(center, messages,
-                first.Core.Props.Name, FuncConvert.FromAction<BaseButton, Unit>((_, _) => Sample3.runRock(disposables, center, messages, first)),
-                second.Core.Props.Name, FuncConvert.FromAction<BaseButton, Unit>((_, _) => Sample3.runRock(disposables, center, messages, second)));
+                first.Core.Props.Name, FuncConvert.FromAction<BaseButton, Unit>((_, _) => Sample3.KillUnit(disposables, center, messages, first)),
+                second.Core.Props.Name, FuncConvert.FromAction<BaseButton, Unit>((_, _) => Sample3.KillUnit(disposables, center, messages, second)));
             return null;
         }
     }
@@ -193,7 +193,7 @@ public static class AllSamples
         public override Unit Invoke(Node root, CompositeDisposable disposables)
         {
             var track = Scene(root, disposables, out var center);
-            var (first, second, makeView) = Sample6.sample(disposables, center, track, null);
+            var (first, second, makeView) = Sample6.MakeUnits(disposables, center, track, null);
             var view = new VBoxContainer();
             var messages = new Messages(new Sample6.AddMessage(view), view);
             Panel(center, messages,
@@ -210,13 +210,13 @@ public static class AllSamples
         public override Unit Invoke(Node root, CompositeDisposable disposables)
         {
             var track = Scene(root, disposables, out var center);
-            var (first, second, makeView) = Sample7.Start(disposables, center, track, null);
+            var (first, second, makeView) = Sample7.MakeUnits(disposables, center, track, null);
             var messages = NewMessages();
             Panel(center, messages,
-                first.Core.Props.Name, FuncConvert.FromAction<BaseButton, Unit>((_, _) => Sample7.Start(disposables, makeView, messages, first)),
-                second.Core.Props.Name, FuncConvert.FromAction<BaseButton, Unit>((_, _) => Sample7.Start(disposables, makeView, messages, second)));
+                first.Core.Props.Name, FuncConvert.FromAction<BaseButton, Unit>((_, _) => Sample7.KillUnit(disposables, makeView, messages, first)),
+                second.Core.Props.Name, FuncConvert.FromAction<BaseButton, Unit>((_, _) => Sample7.KillUnit(disposables, makeView, messages, second)));
             foreach (var unit in new[] { first, second })
-                disposables.Add(unit.Core.Model.Position.Subscribe(_ => { }, () => Sample7.Start(messages, unit.Core, null)));
+                disposables.Add(unit.Core.Model.Position.Subscribe(_ => { }, () => Sample7.ReportStopped(messages, unit.Core, null)));
             return null;
         }
     }
@@ -228,11 +228,11 @@ public static class AllSamples
         public override Unit Invoke(Node root, CompositeDisposable disposables)
         {
             var track = Scene(root, disposables, out var center);
-            var (first, second, makeView) = Sample8.make(disposables, center, track, null);
+            var (first, second, makeView) = Sample8.MakeUnits(disposables, center, track, null);
             var messages = NewMessages();
             Panel(center, messages,
-                first.Core.Props.Name, FuncConvert.FromAction<BaseButton, Unit>((_, _) => Sample8.next(disposables, makeView, messages, first)),
-                second.Core.Props.Name, FuncConvert.FromAction<BaseButton, Unit>((_, _) => Sample8.next(disposables, makeView, messages, second)));
+                first.Core.Props.Name, FuncConvert.FromAction<BaseButton, Unit>((_, _) => Sample8.KillUnit(disposables, makeView, messages, first)),
+                second.Core.Props.Name, FuncConvert.FromAction<BaseButton, Unit>((_, _) => Sample8.KillUnit(disposables, makeView, messages, second)));
             foreach (var unit in new[] { first, second })
                 disposables.Add(unit.Core.Model.Position.Subscribe(new Sample8.StopObserver { messages = messages, core = unit.Core }));
             return null;

@@ -16,13 +16,13 @@ public static partial class Sample3
    /// Two figures share one track; the second starts 2 units of progress ahead of the first, so
    /// they do not walk in step.
    /// </summary>
-   internal static Tuple<Unit, Unit> goRoll(CompositeDisposable disposables, Control center, PatrolTrack.Main patrolTrack, Microsoft.FSharp.Core.Unit unitVar0)
+   internal static Tuple<Unit, Unit> MakeUnits(CompositeDisposable disposables, Control center, PatrolTrack.Main patrolTrack, Microsoft.FSharp.Core.Unit unitVar0)
    {
-      var unit1 = rock1(disposables, center
+      var unit1 = MakeUnit(disposables, center
          , patrolTrack: patrolTrack
          , MiniFolks.Rock.Goodspeed
          , 0f);
-      var unit2 = rock1(disposables, center
+      var unit2 = MakeUnit(disposables, center
          , patrolTrack: patrolTrack
          , MiniFolks.Rock.Mason
          , 2f);
@@ -41,7 +41,7 @@ public static partial class Sample3
       }
    }
 
-   internal static Unit rock1(CompositeDisposable disposables, Control center
+   internal static Unit MakeUnit(CompositeDisposable disposables, Control center
       , PatrolTrack.Main patrolTrack
       , PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>> props
       , float initialProgress)
@@ -95,7 +95,7 @@ public static partial class Sample3
          (disposables1, model, props, node));
    }
 
-   internal static void runRock(CompositeDisposable disposables, Control center
+   internal static void KillUnit(CompositeDisposable disposables, Control center
       , MessagesRecord<FSharpFunc<Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages
       , Unit unit)
    {

@@ -45,7 +45,7 @@ namespace Chapter2
                     >
                 >
             >
-        > sample(CompositeDisposable disposables, Godot.Control center, Main patrolTrack, Microsoft.FSharp.Core.Unit unitVar0)
+        > MakeUnits(CompositeDisposable disposables, Godot.Control center, Main patrolTrack, Microsoft.FSharp.Core.Unit unitVar0)
         {
             FSharpFunc<
                 CompositeDisposable,
@@ -204,7 +204,7 @@ namespace Chapter2
             return addRes;
         }
 
-        internal static void button(
+        internal static void KillUnit(
             CompositeDisposable disposables,
             FSharpFunc< //Создавалка вьюшек
                 CompositeDisposable,
@@ -414,7 +414,7 @@ namespace Chapter2
             public Unit unit;
             [DebuggerNonUserCode]
             internal ButtonPressed(CompositeDisposable disposables0, FSharpFunc<CompositeDisposable, FSharpFunc<PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>>, FSharpFunc<ModelRecord<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, Node2D>>> makeView0, MessagesRecord<FSharpFunc<Godot.Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages0, Unit unit0) { disposables = disposables0; makeView = makeView0; messages = messages0; unit = unit0; }
-            public override Microsoft.FSharp.Core.Unit Invoke(Godot.BaseButton sender, Microsoft.FSharp.Core.Unit unitVar1) { button(disposables, makeView, messages, unit); return null; }
+            public override Microsoft.FSharp.Core.Unit Invoke(Godot.BaseButton sender, Microsoft.FSharp.Core.Unit unitVar1) { KillUnit(disposables, makeView, messages, unit); return null; }
         }
 
         /// <summary>
@@ -429,7 +429,7 @@ namespace Chapter2
             public Unit unit;
             [DebuggerNonUserCode]
             internal OtherButtonPressed(CompositeDisposable disposables0, FSharpFunc<CompositeDisposable, FSharpFunc<PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>>, FSharpFunc<ModelRecord<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, Node2D>>> makeView0, MessagesRecord<FSharpFunc<Godot.Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages0, Unit unit0) { disposables = disposables0; makeView = makeView0; messages = messages0; unit = unit0; }
-            public override Microsoft.FSharp.Core.Unit Invoke(Godot.BaseButton sender, Microsoft.FSharp.Core.Unit unitVar1) { button(disposables, makeView, messages, unit); return null; }
+            public override Microsoft.FSharp.Core.Unit Invoke(Godot.BaseButton sender, Microsoft.FSharp.Core.Unit unitVar1) { KillUnit(disposables, makeView, messages, unit); return null; }
         }
     }
 }

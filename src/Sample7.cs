@@ -35,7 +35,7 @@ public static class Sample7 {
                 >
             >
         >
-    > Start(CompositeDisposable disposables, Control center, PatrolTrack.Main patrolTrack, Microsoft.FSharp.Core.Unit _) {
+    > MakeUnits(CompositeDisposable disposables, Control center, PatrolTrack.Main patrolTrack, Microsoft.FSharp.Core.Unit _) {
         FSharpFunc<CompositeDisposable,
                 FSharpFunc<
                     Props,
@@ -48,13 +48,13 @@ public static class Sample7 {
         // Both units share the track but start at progress 0 and 2. The returned factory captures
         // the outer disposables, center and track for building views later.
         return new(
-            Make(
+            MakeUnit(
                 disposables,
                 center,
                 patrolTrack,
                 MiniFolks.Rock.Goodspeed,
                 0),
-            Make(
+            MakeUnit(
                 disposables,
                 center,
                 patrolTrack,
@@ -63,7 +63,7 @@ public static class Sample7 {
             makeView);
     }
 
-    internal static Unit Make(
+    internal static Unit MakeUnit(
         CompositeDisposable disposables,
         Control center,
         PatrolTrack.Main patrolTrack,
@@ -150,7 +150,7 @@ public static class Sample7 {
     }
 
     internal static void
-        Start(
+        KillUnit(
             CompositeDisposable disposables,
             FSharpFunc<
                 CompositeDisposable, FSharpFunc<
@@ -201,10 +201,10 @@ public static class Sample7 {
     }
 
     /// <summary>
-    /// This overload only reports that the unit stopped; it disposes nothing.
+    /// Only reports that the unit stopped; it disposes nothing.
     /// </summary>
     internal static void
-        Start(
+        ReportStopped(
             MessagesRecord<FSharpFunc<Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages,
             UnitCore core,
             Microsoft.FSharp.Core.Unit _) {

@@ -20,14 +20,14 @@ using MakeView = Microsoft.FSharp.Core.FSharpFunc<System.Reactive.Disposables.Co
 
 public static class Sample8
 {
-    internal static Tuple<Unit, Unit, MakeView> make(CompositeDisposable disposables, Control center, PatrolTrack.Main patrolTrack, FSharpUnit unitVar0)
+    internal static Tuple<Unit, Unit, MakeView> MakeUnits(CompositeDisposable disposables, Control center, PatrolTrack.Main patrolTrack, FSharpUnit unitVar0)
     {
         MakeView viewMaker = FuncConvert.FromFunc((CompositeDisposable inner, UnitProps props, UnitModel model) => makeView(disposables, center, patrolTrack, inner, props, model));
         // The two units start at progress 0 and 2, so they are out of step on the same track.
-        return new(make(disposables, center, patrolTrack, MiniFolks.Rock.Goodspeed, 0f), make(disposables, center, patrolTrack, MiniFolks.Rock.Mason, 2f), viewMaker);
+        return new(MakeUnit(disposables, center, patrolTrack, MiniFolks.Rock.Goodspeed, 0f), MakeUnit(disposables, center, patrolTrack, MiniFolks.Rock.Mason, 2f), viewMaker);
     }
 
-    internal static Unit make(CompositeDisposable disposables, Control center, PatrolTrack.Main patrolTrack, UnitProps props, float initialProgress)
+    internal static Unit MakeUnit(CompositeDisposable disposables, Control center, PatrolTrack.Main patrolTrack, UnitProps props, float initialProgress)
     {
         CompositeDisposable compositeDisposable = Signals.ChildDisposables(disposables);
         FSharpEvent<float> deltaSource = new FSharpEvent<float>();
@@ -78,7 +78,7 @@ public static class Sample8
         public UnitCore Core => core;
     }
 
-    internal static void next(CompositeDisposable disposables, MakeView makeView, Messages messages, Unit unit)
+    internal static void KillUnit(CompositeDisposable disposables, MakeView makeView, Messages messages, Unit unit)
     {
         UnitCore core = unit.Core;
         // The unit's own disposables are released before its model is read for the report, so the
@@ -119,7 +119,7 @@ public static class Sample8
         }
     }
 
-    internal static void stopSignal(Messages messages, UnitCore core, FSharpUnit unitVar0)
+    internal static void ReportStopped(Messages messages, UnitCore core, FSharpUnit unitVar0)
     {
         FSharpFunc<string, string> format = PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new PrintfFormat<FSharpFunc<string, string>, FSharpUnit, string, string, string>("%s прекратил движение."));
         string text = format.Invoke(core.Props.Name);
@@ -141,12 +141,12 @@ public static class Sample8
 
         void IObserver<Vector2>.OnError(Exception error)
         {
-            stopSignal(messages, core, null);
+            ReportStopped(messages, core, null);
         }
 
         void IObserver<Vector2>.OnCompleted()
         {
-            stopSignal(messages, core, null);
+            ReportStopped(messages, core, null);
         }
     }
 }
