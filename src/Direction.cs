@@ -109,15 +109,15 @@ namespace Chapter2 {
             public bool Equals(object obj, IEqualityComparer comp) => this.Equals(obj as Direction, comp);
 
             /// <summary>
-            /// Colour of the destination: heading to A (B2A) uses SceneColors.a, and any other tag
-            /// uses SceneColors.b.
+            /// Colour of the destination: heading to A (B2A) uses SceneColors.a, and heading to B
+            /// (A2B) uses SceneColors.b.
             /// </summary>
-            public Color Color => this.Tag == 1 ? SceneColors.a : SceneColors.b;
+            public Color Color => this.IsB2A ? SceneColors.a : SceneColors.b;
 
             /// <summary>
             /// Label of the point being travelled to, matching Color.
             /// </summary>
-            public string Destination => this.Tag == 1 ? "A" : "B";
+            public string Destination => this.IsB2A ? "A" : "B";
 
             public bool Equals(Direction obj) {
                 bool flag = this != null;

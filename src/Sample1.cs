@@ -85,7 +85,7 @@ public static class Sample1
         // Nearest filtering keeps the tenfold-enlarged pixels sharp.
         sprite.Scale = Godot.Vector2.One * 10f;
         Utils.Frame(sprite, Utils.Bind<int>(disposables, model.Frame));
-        Utils.FlipH(sprite, Utils.Bind<bool>(disposables, model.Direction.Select(p => p.Tag == 1)));
+        Utils.FlipH(sprite, Utils.Bind<bool>(disposables, model.Direction.Select(p => p.IsB2A)));
 
         // The movement node and sprite become children of root, so both live and go with it.
         return new UnitRecord(

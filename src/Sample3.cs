@@ -88,7 +88,7 @@ public static partial class Sample3
       };
       Utils.SetSpritesheet(sprite, props.Styles.Outlined);
       Utils.Frame(sprite, Utils.Bind<int>(disposables1, model.Frame));
-      var hflip = FSharp.Control.Reactive.ObservableModule.map<Direction, bool>(FuncConvert.FromFunc<Direction, bool>(p => p.Tag == 1), model.Direction);
+      var hflip = FSharp.Control.Reactive.ObservableModule.map<Direction, bool>(FuncConvert.FromFunc<Direction, bool>(p => p.IsB2A), model.Direction);
       Utils.FlipH(sprite, Utils.Bind<bool>(disposables1, hflip));
       var node = Godot.Utils.NodeExt.WithChildren<Node2D, Node>(group, ListModule.OfArray(new Node[] { process, sprite }));
       return new Unit(new CoreRecord<CompositeDisposable, ModelRecord<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>>, Node2D>
@@ -105,22 +105,22 @@ public static partial class Sample3
       core.Disposables.Dispose();
       try
       {
-         // Tag 1 reports "A" and any other tag "B"; a failure in this block is shown as a red
+         // B2A reports "A" and A2B "B"; a failure in this block is shown as a red
          // message rather than thrown.
-         var side = core.Model.Direction.Value.Tag == 1 ? "A" : "B";
+         var side = core.Model.Direction.Value.IsB2A ? "A" : "B";
          var messageFormat = PrintfModule.PrintFormatToStringThen(
             new PrintfFormat<FSharpFunc<string, FSharpFunc<float, FSharpFunc<string, string>>>, Microsoft.FSharp.Core.Unit, string, string>("%s убит в %0.3f, когда шёл в точку %s."));
          var message = messageFormat.Invoke(core.Props.Name).Invoke(((Var<float>)core.Model.Progress).Value).Invoke(side);
          messages.Add.Invoke(Colors.Green).Invoke(message);
-         var unitKinLabel = new Node2D();
+         var remains = new Node2D();
          // The marker is tied to the outer set, so it outlives the figure's own disposables.
-         Godot.Utils.DisposeWith(unitKinLabel, disposables);
-         center.AddChild(unitKinLabel);
-         unitKinLabel.Position = core.Model.Position.Value;
+         Godot.Utils.DisposeWith(remains, disposables);
+         center.AddChild(remains);
+         remains.Position = core.Model.Position.Value;
          var modulate = Colors.Blue;
          modulate.A = 0.6f;
          // Blue with alpha 0.6 plus white at 0.2 gives (0.2, 0.2, 1.2, 0.8).
-         unitKinLabel.Modulate = modulate + (Colors.White * 0.2f);
+         remains.Modulate = modulate + (Colors.White * 0.2f);
          var lWords = UnitLabel.text(core.Props.LastWords);
          var sprite = new Sprite2D
          {
@@ -131,8 +131,8 @@ public static partial class Sample3
          // A snapshot of the last frame and facing, not bound, since the figure's values are
          // already disposed.
          sprite.Frame = core.Model.Frame.Value;
-         sprite.FlipH = core.Model.Direction.Value.Tag == 1;
-         var marker = Godot.Utils.NodeExt.WithChildren<Node2D, Node2D>(unitKinLabel, ListModule.OfArray(new Node2D[] { lWords, sprite }));
+         sprite.FlipH = core.Model.Direction.Value.IsB2A;
+         Godot.Utils.NodeExt.WithChildren<Node2D, Node2D>(remains, ListModule.OfArray(new Node2D[] { lWords, sprite }));
       }
       catch (Exception e)
       {

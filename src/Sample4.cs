@@ -83,7 +83,7 @@ public static partial class Sample4
         string text;
         try
         {
-            var stepOfDirection = core.Model.Direction.Value.IsB2A ? "A" : "B";
+            var point = core.Model.Direction.Value.IsB2A ? "A" : "B";
             var name = core.Props.Name;
             Var4.Observable.Var<float> progressValue = core.Model.Progress;
             var progress = progressValue.Value;
@@ -94,7 +94,7 @@ public static partial class Sample4
             );
             // The format is applied one argument at a time: name and progress first, then the
             // point letter. Progress is printed with three decimals.
-            text = FSharpFunc<string, float>.InvokeFast<FSharpFunc<string, string>>(new KilledFormatName(format), name, progress).Invoke(stepOfDirection);
+            text = FSharpFunc<string, float>.InvokeFast<FSharpFunc<string, string>>(new KilledFormatName(format), name, progress).Invoke(point);
             messages.Add.Invoke(Colors.Green).Invoke(text);
 
             var node = new Node2D();
@@ -116,7 +116,7 @@ public static partial class Sample4
             // The remains copy the last frame and flip, so they freeze the unit's final pose.
             outlined.Frame = core.Model.Frame.Value;
             outlined.FlipH = core.Model.Direction.Value.IsB2A;
-            var lastWordsLabel = Godot.Utils.NodeExt.WithChildren<Node2D, Node2D>(node, FSharpList<Node2D>.Cons(label, FSharpList<Node2D>.Cons(outlined, FSharpList<Node2D>.Empty)));
+            Godot.Utils.NodeExt.WithChildren<Node2D, Node2D>(node, FSharpList<Node2D>.Cons(label, FSharpList<Node2D>.Cons(outlined, FSharpList<Node2D>.Empty)));
         }
         catch (Exception ex)
         {
@@ -183,9 +183,7 @@ public static partial class Sample4
         }
         public override float Invoke(float progress)
         {
-            var track = this.patrolTrack;
-
-            return track.DistanceToB(progress);
+            return this.patrolTrack.DistanceToB(progress);
         }
     }
 
@@ -224,11 +222,7 @@ public static partial class Sample4
         /// </summary>
         public override int Invoke(float p)
         {
-            var lines = this.props.Lines;
-            var walk = lines.Walk;
-            var walkY = 10 * p;
-
-            return walk.Circled((int)walkY);
+            return this.props.Lines.Walk.Circled((int)(10 * p));
         }
     }
 
@@ -243,9 +237,7 @@ public static partial class Sample4
         }
         public override Vector2 Invoke(float distanceToB)
         {
-            var track = this.patrolTrack;
-
-            return track.PositionOf(distanceToB);
+            return this.patrolTrack.PositionOf(distanceToB);
         }
     }
 
@@ -276,9 +268,7 @@ public static partial class Sample4
         }
         public override bool Invoke(Utils.Direction p)
         {
-            var direction = p;
-
-            return direction.IsB2A;
+            return p.IsB2A;
         }
         internal static readonly DirectionIsB2A Instance = new DirectionIsB2A();
     }

@@ -97,9 +97,7 @@ namespace Chapter2 {
                                 ));
                                 return;
                             }
-                            var _data = data as FSharpOption<CreatedRecord<FSharpFunc<Unit, Unit>, TResult>>;
-                            var pack = _data.Value;
-                            FSharpFunc<TResult, TValue>.InvokeFast(update, pack.Result, value);
+                            FSharpFunc<TResult, TValue>.InvokeFast(update, data.Value.Result, value);
                         },
                         (exn) => Utils.GetState(state).Dispose.Invoke(null),
                         () => Utils.GetState(state).Dispose.Invoke(null)
@@ -117,8 +115,7 @@ namespace Chapter2 {
         internal static CreatedRecord<FSharpFunc<Unit, Unit>, T> GetState<T>(FSharpRef<FSharpOption<CreatedRecord<FSharpFunc<Unit, Unit>, T>>> state) {
             var data = state.contents;
             if (data != null) {
-                var data1 = data as FSharpOption<CreatedRecord<FSharpFunc<Unit, Unit>, T>>;
-                return data1.Value;
+                return data.Value;
             }
             throw new InvalidOperationException("IObservable was empty!");
         }
