@@ -32,10 +32,10 @@ public static partial class Sample5
       // Each frame delta is added to progress, so progress grows with elapsed time from its
       // initial offset and is never reduced here.
       signals.Add(subscribe<float>(new AddToProgress(progress), distanceSource.Publish));
-      Var4.Observable.Var<float> distance = Var4.MapVar<float, float>(signals, new ProgressToDistance(patrolTrack), (Var4.Observable.Var<float>) progress);
+      Var4.Observable.Var<float> distance = Var4.MapVar<float, float>(signals, new ProgressToDistance(patrolTrack), progress);
       // DistinctUntilChanged pushes direction and frame only when they change, not on every frame.
       // Position is recomputed from distance each time.
-      UnitModel model = new UnitModel(Var4.MakeVarFrom<Utils.Direction>(signals, Observable.DistinctUntilChanged<Utils.Direction>(map<float, Utils.Direction>((FSharpFunc<float, Utils.Direction>) DistanceToDirection.Instance, (System.IObservable<float>) distance))), distance, Var4.MakeVarFrom<int>(signals, Observable.DistinctUntilChanged<int>(map<float, int>((FSharpFunc<float, int>) (new ProgressToFrame(props)), (System.IObservable<float>) progress))), Var4.MapVar<float, Godot.Vector2>(signals, new DistanceToPosition(patrolTrack), (Var4.Observable.Var<float>) distance), progress);
+      UnitModel model = new UnitModel(Var4.MakeVarFrom<Utils.Direction>(signals, Observable.DistinctUntilChanged<Utils.Direction>(map<float, Utils.Direction>(DistanceToDirection.Instance, distance))), distance, Var4.MakeVarFrom<int>(signals, Observable.DistinctUntilChanged<int>(map<float, int>(new ProgressToFrame(props), progress))), Var4.MapVar<float, Godot.Vector2>(signals, new DistanceToPosition(patrolTrack), distance), progress);
       var view = MakeView(disposables, center, patrolTrack, signals, props, model);
       // This node forwards Godot's per-frame delta into distanceSource. As a child of the view, it
       // runs only while the view is in the tree.
@@ -47,7 +47,7 @@ public static partial class Sample5
     {
       Node2D view = new Node2D();
       Godot.Utils.DisposeWith(view, signals);
-      center.AddChild((Node) view);
+      center.AddChild(view);
       Utils.Position(view, Utils.Bind<Vector2>(signals, model.Position));
       Sprite2D sprite = new Sprite2D()
       {
@@ -59,7 +59,7 @@ public static partial class Sample5
       sprite.Scale = Vector2.One * 10.0F;
       Utils.Frame(sprite, Utils.Bind<int>(signals, model.Frame));
       // Only B2A maps to true.
-      Utils.FlipH(sprite, Utils.Bind<bool>(signals, map<Utils.Direction, bool>(IsHeadingToA.Instance, (IObservable<Utils.Direction>) model.Direction)));
+      Utils.FlipH(sprite, Utils.Bind<bool>(signals, map<Utils.Direction, bool>(IsHeadingToA.Instance, model.Direction)));
       return Godot.Utils.NodeExt.WithChildren<Node2D, Sprite2D>(view, ListModule.OfArray<Sprite2D>(new Sprite2D[1]
       {
           sprite
@@ -100,7 +100,7 @@ public static partial class Sample5
         {
           A = 0.6f
         } + Colors.White * 0.2f;
-        newGhost.AddChild((Node) Utils.UnitLabel.text(core.Props.LastWords));
+        newGhost.AddChild(Utils.UnitLabel.text(core.Props.LastWords));
       }
       catch (Exception ex)
       {
@@ -268,7 +268,7 @@ public static partial class Sample5
             FontColor = color
           }
         };
-        view.AddChild((Node) label);
+        view.AddChild(label);
         return null;
       }
     }

@@ -187,7 +187,6 @@ namespace Chapter2
             // Position, frame and flip are all scoped to the local collection, so disposing it
             // stops every visual update of this node.
             Utils.Position(root, Utils.Bind<Vector2>(localDisposables, model.Position));
-            var rootHandle = root;
 
             Sprite2D sprite = new Sprite2D();
             sprite.Name = "Sprite";
@@ -197,11 +196,9 @@ namespace Chapter2
             // them.
             sprite.Scale = Vector2.One * 10;
             Utils.Frame(sprite, Utils.Bind<int>(localDisposables, model.Frame));
-            var spriteHandle = sprite;
             // The sprite is flipped horizontally exactly while the direction is B2A.
-            Utils.FlipH(spriteHandle, Utils.Bind<bool>(localDisposables, FSharp.Control.Reactive.ObservableModule.map<Direction, bool>(IsBackward.Instance, model.Direction)));
-            var addRes = Godot.Utils.NodeExt.WithChildren<Node2D, Sprite2D>(rootHandle, FSharpList<Sprite2D>.Cons(sprite, FSharpList<Sprite2D>.Empty));
-            return addRes;
+            Utils.FlipH(sprite, Utils.Bind<bool>(localDisposables, FSharp.Control.Reactive.ObservableModule.map<Direction, bool>(IsBackward.Instance, model.Direction)));
+            return Godot.Utils.NodeExt.WithChildren<Node2D, Sprite2D>(root, FSharpList<Sprite2D>.Cons(sprite, FSharpList<Sprite2D>.Empty));
         }
 
         internal static void KillUnit(
@@ -241,17 +238,16 @@ namespace Chapter2
             core.Disposables.Dispose();
             try
             {
-                string X;
+                string dir;
                 // B2A means the unit was heading to A; any other direction means B.
                 if (core.Model.Direction.Value == Direction.B2A)
                 {
-                    X = "A";
+                    dir = "A";
                 }
                 else
                 {
-                    X = "B";
+                    dir = "B";
                 }
-                string dir = X;
                 // F3 with the invariant culture prints three decimals with a dot in any locale, so
                 // 1.23456 becomes "1.235".
                 var text = $"{core.Props.Name} убит в {((Var<float>)core.Model.Progress).Value.ToString("F3", CultureInfo.InvariantCulture)}, когда шёл в точку {dir}.";

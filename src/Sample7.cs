@@ -208,9 +208,7 @@ public static class Sample7 {
             MessagesRecord<FSharpFunc<Color, FSharpFunc<string, Microsoft.FSharp.Core.Unit>>, VBoxContainer> messages,
             UnitCore core,
             Microsoft.FSharp.Core.Unit _) {
-        var data = core;
-
-        var text = $"{data.Props.Name} прекратил движение.";
+        var text = $"{core.Props.Name} прекратил движение.";
 
         messages.Add.Invoke(Colors.Gray).Invoke(text);
     }

@@ -52,23 +52,22 @@ public static class Sample8
         return new Unit(new UnitCore(compositeDisposable, model, props, view));
     }
 
-    internal static Node2D makeView(CompositeDisposable disposables, Control center, PatrolTrack.Main patrolTrack, CompositeDisposable disposables0, UnitProps props, UnitModel model)
+    internal static Node2D makeView(CompositeDisposable disposables, Control center, PatrolTrack.Main patrolTrack, CompositeDisposable viewDisposables, UnitProps props, UnitModel model)
     {
         Node2D group = new Node2D();
         // The view is freed along with the set passed in. For a live unit, that is the unit's own
         // set.
-        Godot.Utils.DisposeWith(group, disposables0);
-        Node item = group;
-        center.AddChild(item);
-        Utils.Position(group, Utils.Bind(disposables0, model.Position));
+        Godot.Utils.DisposeWith(group, viewDisposables);
+        center.AddChild(group);
+        Utils.Position(group, Utils.Bind(viewDisposables, model.Position));
         Sprite2D sprite = new Sprite2D();
         sprite.Name = "Sprite";
         Utils.SetSpritesheet(sprite, props.Styles.Outlined);
         // Nearest filtering keeps the tenfold-scaled sprite pixels sharp.
         sprite.TextureFilter = CanvasItem.TextureFilterEnum.Nearest;
         sprite.Scale = Vector2.One * 10f;
-        Utils.Frame(sprite, Utils.Bind(disposables0, model.Frame));
-        Utils.FlipH(sprite, Utils.Bind(disposables0, ObservableModule.map<Direction, bool>(FuncConvert.FromFunc((Direction p) => p.IsB2A), model.Direction)));
+        Utils.Frame(sprite, Utils.Bind(viewDisposables, model.Frame));
+        Utils.FlipH(sprite, Utils.Bind(viewDisposables, ObservableModule.map<Direction, bool>(FuncConvert.FromFunc((Direction p) => p.IsB2A), model.Direction)));
         return Godot.Utils.NodeExt.WithChildren(group, FSharpList<Sprite2D>.Cons(sprite, FSharpList<Sprite2D>.Empty));
     }
 
