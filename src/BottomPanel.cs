@@ -16,7 +16,7 @@ namespace Chapter2 {
                 var vBox = NodeExt.WithChildren<VBoxContainer, _a>(new VBoxContainer(), children);
                 var margin = new Margin(10).Wrap(vBox);
 
-                PanelContainer marginContainer = new PanelContainer {
+                PanelContainer panel = new PanelContainer {
                     GrowHorizontal = Control.GrowDirection.Both,
                     GrowVertical = Control.GrowDirection.End,
                 };
@@ -25,25 +25,24 @@ namespace Chapter2 {
                     BgColor = Colors.Black.Lerp(Colors.White, 0.2f),
                 };
                 styleBox.SetCornerRadiusAll(6);
-                marginContainer.AddThemeStyleboxOverride(
+                panel.AddThemeStyleboxOverride(
                     "panel",
                     styleBox
                 );
                 // Sets a minimum width of 400 and no minimum height, so the panel's height follows
                 // its content.
-                marginContainer.CustomMinimumSize = Vector2.Right * 400;
-                marginContainer.AddChild(
+                panel.CustomMinimumSize = Vector2.Right * 400;
+                panel.AddChild(
                     margin,
                     false,
                     Godot.Node.InternalMode.Disabled
                 );
 
-                PanelContainer margin_ = marginContainer;
                 // 24 * 10 puts the panel 240 pixels down.
                 Node2D node2D = new Node2D {
                     Position = Vector2.Down * 24 * 10
                 };
-                node2D.AddChild(margin_, false, Godot.Node.InternalMode.Disabled);
+                node2D.AddChild(panel, false, Godot.Node.InternalMode.Disabled);
                 return node2D;
             }
         }

@@ -29,40 +29,36 @@ namespace Chapter2 {
             public void Apply(global::Godot.MarginContainer container) {
                 var parameters = new Tuple<string, int>[]
                 {
-                   Tuple.Create("margin_left", this.left),
-                   Tuple.Create("margin_top", this.top),
-                   Tuple.Create("margin_right", this.right),
-                   Tuple.Create("margin_bottom", this.bottom),
+                   Tuple.Create("marginleft", this.left),
+                   Tuple.Create("margintop", this.top),
+                   Tuple.Create("marginright", this.right),
+                   Tuple.Create("marginbottom", this.bottom),
                 };
                 SeqModule.Iterate(FuncConvert.FromAction<Tuple<string, int>>((tupledArg) =>
                 {
-                    var exp0 = tupledArg.Item1;
-                    var exp1 = tupledArg.Item2;
-                    container.AddThemeConstantOverride(exp0, exp1);
+                    container.AddThemeConstantOverride(tupledArg.Item1, tupledArg.Item2);
                 }), ListModule.OfArray(parameters));
             }
 
             /// <summary>
             /// Returns a new container on each call.
             /// </summary>
-            public global::Godot.MarginContainer AsContainer() =>
-                new Func<global::Godot.MarginContainer>(() =>
-                {
-                    var margin_ = new global::Godot.MarginContainer();
-                    this.Apply(margin_);
-                    return margin_;
-                })();
+            public global::Godot.MarginContainer AsContainer()
+            {
+                var margin = new global::Godot.MarginContainer();
+                this.Apply(margin);
+                return margin;
+            }
 
             /// <summary>
             /// The new container becomes child's parent, so child must not already have one.
             /// </summary>
-            public global::Godot.MarginContainer Wrap(global::Godot.Node child) =>
-                new Func<global::Godot.MarginContainer>(() =>
-                {
-                    var margin_ = this.AsContainer();
-                    margin_.AddChild(child, false, global::Godot.Node.InternalMode.Disabled);
-                    return margin_;
-                })();
+            public global::Godot.MarginContainer Wrap(global::Godot.Node child)
+            {
+                var margin = this.AsContainer();
+                margin.AddChild(child, false, global::Godot.Node.InternalMode.Disabled);
+                return margin;
+            }
         }
     }
 }

@@ -12,14 +12,10 @@ public static class Var4
     public static Observable.MVar<a> MakeMVar<a>(CompositeDisposable @this, a value)
     {
         var current = new FSharpRef<a>(value);
-        Subject<a> output;
-        Subject<a> subject;
-
-        subject = new Subject<a>();
+        Subject<a> output = new Subject<a>();
         // Disposing the owning group disposes the subject, which makes the setter ignore later
         // writes.
-        @this.Add(subject);
-        output = subject;
+        @this.Add(output);
         return new MutableVar<a>(current,
             output);
     }

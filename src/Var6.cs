@@ -14,13 +14,10 @@ public static class Var6
   public static Observable.MVar<T> CreateVar<T>(CompositeDisposable @this, T value)
   {
     FSharpRef<T> value2 = new FSharpRef<T>(value);
-    Subject<T> output;
-    Subject<T> disposable;
-    Subject<T> obj = (disposable = new Subject<T>());
+    Subject<T> output = new Subject<T>();
     
     // Disposing the group disposes this subject, which ends every subscription to the holder.
-    @this.Add(obj);
-    output = disposable;
+    @this.Add(output);
     
     return new MutableVar<T>(value2, output);
   }

@@ -137,22 +137,19 @@ public static partial class Var9 {
         public Subject<a> inner;
 
         public void OnCompleted() {
-            if (inner.IsDisposed) {
-            } else {
+            if (!inner.IsDisposed) {
                 inner.OnCompleted();
             }
         }
 
         public void OnError(Exception error) {
-            if (inner.IsDisposed) {
-            } else {
+            if (!inner.IsDisposed) {
                 inner.OnError(error);
             }
         }
 
         public void OnNext(a value) {
-            if (inner.IsDisposed) {
-            } else {
+            if (!inner.IsDisposed) {
                 inner.OnNext(value);
             }
         }
@@ -194,14 +191,12 @@ public static partial class Var9 {
             set {
                 // Writes after the group is disposed are dropped, and the stored value stays as it
                 // was.
-                if (this.self.IsDisposed) {
-                } else {
+                if (!this.self.IsDisposed) {
                     // The value is stored before notifying, so a handler that reads Value sees the
                     // new value.
                     this.value.Value = value;
                     // Every write notifies, even one equal to the current value.
                     output.OnNext(value);
-                    return;
                 }
             }
         }
