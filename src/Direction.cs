@@ -96,9 +96,8 @@ namespace Chapter2 {
             public int GetHashCode(IEqualityComparer comp) => !(this == null) ? this._tag : 0;
             public sealed override int GetHashCode() => this.GetHashCode(LanguagePrimitives.GenericEqualityComparer);
             public bool Equals(Direction obj, IEqualityComparer comp) {
-                bool flag = this != null;
                 bool result;
-                if (flag) {
+                if (this != null) {
                     result = (obj != null && this._tag == obj._tag);
                 } else {
                     result = (obj == null);
@@ -120,9 +119,8 @@ namespace Chapter2 {
             public string Destination => this.IsB2A ? "A" : "B";
 
             public bool Equals(Direction obj) {
-                bool flag = this != null;
                 bool result;
-                if (flag) {
+                if (this != null) {
                     result = (obj != null && this._tag == obj._tag);
                 } else {
                     result = (obj == null);

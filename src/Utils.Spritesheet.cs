@@ -53,45 +53,35 @@ namespace Chapter2 {
             /// Orders by Hframes, then Row, then FrameCount. Null sorts before any line.
             /// </summary>
             public int CompareTo(SpritesheetLine obj) {
-                bool flag = this == null;
                 int result;
-                if (flag) {
-                    bool flag2 = obj == null;
-                    if (flag2) {
+                if (this == null) {
+                    if (obj == null) {
                         result = 0;
                     } else {
                         result = -1;
                     }
                 } else {
-                    bool flag3 = obj == null;
-                    if (flag3) {
+                    if (obj == null) {
                         result = 1;
                     } else {
-                        IComparer genericComparer = LanguagePrimitives.GenericComparer;
                         int num = this.Hframes;
                         int hframes = obj.Hframes;
                         int num2 = (num > hframes) ? 1 : ((num >= hframes) ? 0 : -1);
-                        bool flag4 = num2 < 0;
-                        if (flag4) {
+                        if (num2 < 0) {
                             result = num2;
                         } else {
-                            bool flag5 = num2 > 0;
-                            if (flag5) {
+                            if (num2 > 0) {
                                 result = num2;
                             } else {
-                                genericComparer = LanguagePrimitives.GenericComparer;
                                 num = this.Row;
                                 int row = obj.Row;
                                 num2 = ((num > row) ? 1 : ((num >= row) ? 0 : -1));
-                                bool flag6 = num2 < 0;
-                                if (flag6) {
+                                if (num2 < 0) {
                                     result = num2;
                                 } else {
-                                    bool flag7 = num2 > 0;
-                                    if (flag7) {
+                                    if (num2 > 0) {
                                         result = num2;
                                     } else {
-                                        genericComparer = LanguagePrimitives.GenericComparer;
                                         num = this.FrameCount;
                                         int frameCount = obj.FrameCount;
                                         num2 = ((num > frameCount) ? 1 : ((num >= frameCount) ? 0 : -1));
@@ -115,31 +105,25 @@ namespace Chapter2 {
             /// </summary>
             public int CompareTo(object obj, IComparer comp) {
                 SpritesheetLine spritesheetLine = (SpritesheetLine)obj;
-                bool flag = this != null;
                 int result;
-                if (flag) {
-                    bool flag2 = spritesheetLine != null;
-                    if (flag2) {
+                if (this != null) {
+                    if (spritesheetLine != null) {
                         int num = this.Hframes;
                         int hframes = spritesheetLine.Hframes;
                         int num2 = (num > hframes) ? 1 : ((num >= hframes) ? 0 : -1);
-                        bool flag3 = num2 < 0;
-                        if (flag3) {
+                        if (num2 < 0) {
                             result = num2;
                         } else {
-                            bool flag4 = num2 > 0;
-                            if (flag4) {
+                            if (num2 > 0) {
                                 result = num2;
                             } else {
                                 num = this.Row;
                                 int row = spritesheetLine.Row;
                                 num2 = ((num > row) ? 1 : ((num >= row) ? 0 : -1));
-                                bool flag5 = num2 < 0;
-                                if (flag5) {
+                                if (num2 < 0) {
                                     result = num2;
                                 } else {
-                                    bool flag6 = num2 > 0;
-                                    if (flag6) {
+                                    if (num2 > 0) {
                                         result = num2;
                                     } else {
                                         num = this.FrameCount;
@@ -154,8 +138,7 @@ namespace Chapter2 {
                         result = 1;
                     }
                 } else {
-                    bool flag7 = spritesheetLine != null;
-                    if (flag7) {
+                    if (spritesheetLine != null) {
                         result = -1;
                     } else {
                         result = 0;
@@ -185,14 +168,11 @@ namespace Chapter2 {
             /// True exactly when CompareTo would return 0.
             /// </summary>
             public bool Equals(SpritesheetLine obj, IEqualityComparer comp) {
-                bool flag = this != null;
                 bool result;
-                if (flag) {
+                if (this != null) {
                     if (obj != null) {
-                        bool flag2 = this.Hframes == obj.Hframes;
-                        if (flag2) {
-                            bool flag3 = this.Row == obj.Row;
-                            if (flag3) {
+                        if (this.Hframes == obj.Hframes) {
+                            if (this.Row == obj.Row) {
                                 result = (this.FrameCount == obj.FrameCount);
                             } else {
                                 result = false;
@@ -263,14 +243,11 @@ namespace Chapter2 {
             }
 
             public bool Equals(SpritesheetLine obj) {
-                bool flag = this != null;
                 bool result;
-                if (flag) {
+                if (this != null) {
                     if (obj != null) {
-                        bool flag2 = this.Hframes == obj.Hframes;
-                        if (flag2) {
-                            bool flag3 = this.Row == obj.Row;
-                            if (flag3) {
+                        if (this.Hframes == obj.Hframes) {
+                            if (this.Row == obj.Row) {
                                 result = (this.FrameCount == obj.FrameCount);
                             } else {
                                 result = false;
@@ -333,14 +310,11 @@ namespace Chapter2 {
             public sealed override int GetHashCode() => this.GetHashCode(LanguagePrimitives.GenericEqualityComparer);
 
             public bool Equals(Spritesheet obj, IEqualityComparer comp) {
-                bool flag = this != null;
                 bool result;
-                if (flag) {
+                if (this != null) {
                     if (obj != null) {
-                        bool flag2 = LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Texture2D>(comp, this.Texture, obj.Texture);
-                        if (flag2) {
-                            bool flag3 = this.Vframes == obj.Vframes;
-                            if (flag3) {
+                        if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Texture2D>(comp, this.Texture, obj.Texture)) {
+                            if (this.Vframes == obj.Vframes) {
                                 result = (this.Hframes == obj.Hframes);
                             } else {
                                 result = false;
@@ -362,16 +336,13 @@ namespace Chapter2 {
 
 
             public bool Equals(Spritesheet obj) {
-                bool flag = this != null;
                 bool result;
-                if (flag) {
+                if (this != null) {
                     if (obj != null) {
                         // The texture is compared with generic equality, as in the overload that
                         // takes comp.
-                        bool flag2 = LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Texture2D>(this.Texture, obj.Texture);
-                        if (flag2) {
-                            bool flag3 = this.Vframes == obj.Vframes;
-                            if (flag3) {
+                        if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Texture2D>(this.Texture, obj.Texture)) {
+                            if (this.Vframes == obj.Vframes) {
                                 result = (this.Hframes == obj.Hframes);
                             } else {
                                 result = false;
