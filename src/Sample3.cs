@@ -48,36 +48,36 @@ public static partial class Sample3
    {
       // A child set, so removing one figure disposes only its own subscriptions and node, not the
       // scene's.
-      var disposables1 = Signals.ChildDisposables(disposables);
+      var unitDisposables = Signals.ChildDisposables(disposables);
       var progressSource = new FSharpEvent<float>();
-      var progress = Var1.MakeMVar(disposables1, initialProgress);
+      var progress = Var1.MakeMVar(unitDisposables, initialProgress);
       var subscription = FSharp.Control.Reactive.ObservableModule.subscribe<float>(
          FuncConvert.FromAction<float>(p => progress.Value = ((Var<float>)progress).Value + p)
          , progressSource.Publish);
-      disposables1.Add(subscription);
-      var distanceToB = Var1.MapVar<float, float>(disposables1, FuncConvert.FromFunc<float, float>(patrolTrack.DistanceToB), progress);
-      var meDirectionVar0 = FSharp.Control.Reactive.ObservableModule.map<float, Direction>(FuncConvert.FromFunc<float, Direction>((float distance) =>
+      unitDisposables.Add(subscription);
+      var distanceToB = Var1.MapVar<float, float>(unitDisposables, FuncConvert.FromFunc<float, float>(patrolTrack.DistanceToB), progress);
+      var directions = FSharp.Control.Reactive.ObservableModule.map<float, Direction>(FuncConvert.FromFunc<float, Direction>((float distance) =>
             {
                // Only a positive distance means A2B; zero or a negative distance means B2A.
                if (distance > 0) return Direction.A2B;
                else return Direction.B2A;
             }), distanceToB);
       // DistinctUntilChanged makes direction fire only when it turns, not on every tick.
-      var meDirectionVar = VarExts.Var1.@var<Direction>(disposables1, Observable.DistinctUntilChanged(meDirectionVar0));
+      var direction = VarExts.Var1.@var<Direction>(unitDisposables, Observable.DistinctUntilChanged(directions));
       // The frame index advances 10 per unit of progress: 0.35 gives 3 before Circled.
-      var meFrame0 = FSharp.Control.Reactive.ObservableModule.map<float, int>(FuncConvert.FromFunc<float, int>(p => props.Lines.Walk.Circled((int)(10f * p))), progress);
-      var meFrame = VarExts.Var1.@var<int>(disposables1, Observable.DistinctUntilChanged(meFrame0));
-      var position = Var1.MapVar<float, Vector2>(disposables1, FuncConvert.FromFunc<float, Vector2>(patrolTrack.PositionOf), distanceToB);
+      var frames = FSharp.Control.Reactive.ObservableModule.map<float, int>(FuncConvert.FromFunc<float, int>(p => props.Lines.Walk.Circled((int)(10f * p))), progress);
+      var frame = VarExts.Var1.@var<int>(unitDisposables, Observable.DistinctUntilChanged(frames));
+      var position = Var1.MapVar<float, Vector2>(unitDisposables, FuncConvert.FromFunc<float, Vector2>(patrolTrack.PositionOf), distanceToB);
       var model = new ModelRecord<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>(
-         meDirectionVar
+         direction
          , distanceToB
-         , meFrame
+         , frame
          , position
          , progress);
       var group = new Node2D();
-      Godot.Utils.DisposeWith(group, disposables1);
+      Godot.Utils.DisposeWith(group, unitDisposables);
       center.AddChild(group);
-      Utils.Position(group, Utils.Bind<Vector2>(disposables1, model.Position));
+      Utils.Position(group, Utils.Bind<Vector2>(unitDisposables, model.Position));
       var process = Godot.Utils.GD.Implements._process(FuncConvert.FromAction<Godot.Implements.Implement_Process, double>((_, delta) =>
                   progressSource.Trigger((float)delta)));
       var sprite = new Sprite2D
@@ -87,12 +87,12 @@ public static partial class Sample3
          , Scale = Vector2.One * 10f
       };
       Utils.SetSpritesheet(sprite, props.Styles.Outlined);
-      Utils.Frame(sprite, Utils.Bind<int>(disposables1, model.Frame));
+      Utils.Frame(sprite, Utils.Bind<int>(unitDisposables, model.Frame));
       var hflip = FSharp.Control.Reactive.ObservableModule.map<Direction, bool>(FuncConvert.FromFunc<Direction, bool>(p => p.IsB2A), model.Direction);
-      Utils.FlipH(sprite, Utils.Bind<bool>(disposables1, hflip));
+      Utils.FlipH(sprite, Utils.Bind<bool>(unitDisposables, hflip));
       var node = Godot.Utils.NodeExt.WithChildren<Node2D, Node>(group, ListModule.OfArray(new Node[] { process, sprite }));
       return new Unit(new CoreRecord<CompositeDisposable, ModelRecord<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>, PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>>, Node2D>
-         (disposables1, model, props, node));
+         (unitDisposables, model, props, node));
    }
 
    internal static void KillUnit(CompositeDisposable disposables, Control center
@@ -121,7 +121,7 @@ public static partial class Sample3
          modulate.A = 0.6f;
          // Blue with alpha 0.6 plus white at 0.2 gives (0.2, 0.2, 1.2, 0.8).
          remains.Modulate = modulate + (Colors.White * 0.2f);
-         var lWords = UnitLabel.text(core.Props.LastWords);
+         var lastWords = UnitLabel.text(core.Props.LastWords);
          var sprite = new Sprite2D
          {
             TextureFilter = CanvasItem.TextureFilterEnum.Nearest
@@ -132,7 +132,7 @@ public static partial class Sample3
          // already disposed.
          sprite.Frame = core.Model.Frame.Value;
          sprite.FlipH = core.Model.Direction.Value.IsB2A;
-         Godot.Utils.NodeExt.WithChildren<Node2D, Node2D>(remains, ListModule.OfArray(new Node2D[] { lWords, sprite }));
+         Godot.Utils.NodeExt.WithChildren<Node2D, Node2D>(remains, ListModule.OfArray(new Node2D[] { lastWords, sprite }));
       }
       catch (Exception e)
       {

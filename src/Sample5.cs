@@ -26,29 +26,29 @@ public static partial class Sample5
 
     internal static Unit CreateUnit(CompositeDisposable disposables, Control center, Utils.PatrolTrack.Main patrolTrack, PropsRecord<ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>> props, float initialProgress)
     {
-      CompositeDisposable signals = Signals.ChildDisposables(disposables);
-      var distanceSource = new FSharpEvent<float>();
-      Var4.Observable.MVar<float> progress = Var4.MakeMVar<float>(signals, initialProgress);
+      CompositeDisposable modelDisposables = Signals.ChildDisposables(disposables);
+      var deltaSource = new FSharpEvent<float>();
+      Var4.Observable.MVar<float> progress = Var4.MakeMVar<float>(modelDisposables, initialProgress);
       // Each frame delta is added to progress, so progress grows with elapsed time from its
       // initial offset and is never reduced here.
-      signals.Add(subscribe<float>(new AddToProgress(progress), distanceSource.Publish));
-      Var4.Observable.Var<float> distance = Var4.MapVar<float, float>(signals, new ProgressToDistance(patrolTrack), progress);
+      modelDisposables.Add(subscribe<float>(new AddToProgress(progress), deltaSource.Publish));
+      Var4.Observable.Var<float> distance = Var4.MapVar<float, float>(modelDisposables, new ProgressToDistance(patrolTrack), progress);
       // DistinctUntilChanged pushes direction and frame only when they change, not on every frame.
       // Position is recomputed from distance each time.
-      UnitModel model = new UnitModel(Var4.MakeVarFrom<Utils.Direction>(signals, Observable.DistinctUntilChanged<Utils.Direction>(map<float, Utils.Direction>(DistanceToDirection.Instance, distance))), distance, Var4.MakeVarFrom<int>(signals, Observable.DistinctUntilChanged<int>(map<float, int>(new ProgressToFrame(props), progress))), Var4.MapVar<float, Godot.Vector2>(signals, new DistanceToPosition(patrolTrack), distance), progress);
-      var view = MakeView(disposables, center, patrolTrack, signals, props, model);
-      // This node forwards Godot's per-frame delta into distanceSource. As a child of the view, it
+      UnitModel model = new UnitModel(Var4.MakeVarFrom<Utils.Direction>(modelDisposables, Observable.DistinctUntilChanged<Utils.Direction>(map<float, Utils.Direction>(DistanceToDirection.Instance, distance))), distance, Var4.MakeVarFrom<int>(modelDisposables, Observable.DistinctUntilChanged<int>(map<float, int>(new ProgressToFrame(props), progress))), Var4.MapVar<float, Godot.Vector2>(modelDisposables, new DistanceToPosition(patrolTrack), distance), progress);
+      var view = MakeView(disposables, center, patrolTrack, modelDisposables, props, model);
+      // This node forwards Godot's per-frame delta into deltaSource. As a child of the view, it
       // runs only while the view is in the tree.
-      Node processNode = Godot.Utils.GD.Implements._process(new ForwardDelta(distanceSource));
+      Node processNode = Godot.Utils.GD.Implements._process(new ForwardDelta(deltaSource));
       view.AddChild(processNode);
-      return new Unit(new CoreRecord<CompositeDisposable, UnitModel, PropsRecord<ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>>, Node2D>(signals, model, props, view));
+      return new Unit(new CoreRecord<CompositeDisposable, UnitModel, PropsRecord<ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>>, Node2D>(modelDisposables, model, props, view));
     }
-    internal static Node2D MakeView(CompositeDisposable disposables, Control center, Utils.PatrolTrack.Main patrolTrack, CompositeDisposable signals, PropsRecord<ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>> props, ModelRecord<Var4.Observable.Var<Utils.Direction>, Var4.Observable.Var<float>, Var4.Observable.Var<int>, Var4.Observable.Var<Godot.Vector2>, Var4.Observable.MVar<float>> model)
+    internal static Node2D MakeView(CompositeDisposable disposables, Control center, Utils.PatrolTrack.Main patrolTrack, CompositeDisposable modelDisposables, PropsRecord<ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>> props, ModelRecord<Var4.Observable.Var<Utils.Direction>, Var4.Observable.Var<float>, Var4.Observable.Var<int>, Var4.Observable.Var<Godot.Vector2>, Var4.Observable.MVar<float>> model)
     {
       Node2D view = new Node2D();
-      Godot.Utils.DisposeWith(view, signals);
+      Godot.Utils.DisposeWith(view, modelDisposables);
       center.AddChild(view);
-      Utils.Position(view, Utils.Bind<Vector2>(signals, model.Position));
+      Utils.Position(view, Utils.Bind<Vector2>(modelDisposables, model.Position));
       Sprite2D sprite = new Sprite2D()
       {
           Name = "Sprite"
@@ -57,9 +57,9 @@ public static partial class Sample5
       sprite.TextureFilter = CanvasItem.TextureFilterEnum.Nearest;
       // Nearest filtering keeps the pixels sharp when the sprite is enlarged tenfold.
       sprite.Scale = Vector2.One * 10.0F;
-      Utils.Frame(sprite, Utils.Bind<int>(signals, model.Frame));
+      Utils.Frame(sprite, Utils.Bind<int>(modelDisposables, model.Frame));
       // Only B2A maps to true.
-      Utils.FlipH(sprite, Utils.Bind<bool>(signals, map<Utils.Direction, bool>(IsHeadingToA.Instance, model.Direction)));
+      Utils.FlipH(sprite, Utils.Bind<bool>(modelDisposables, map<Utils.Direction, bool>(IsHeadingToA.Instance, model.Direction)));
       return Godot.Utils.NodeExt.WithChildren<Node2D, Sprite2D>(view, ListModule.OfArray<Sprite2D>(new Sprite2D[1]
       {
           sprite
@@ -229,8 +229,9 @@ public static partial class Sample5
 
       public override Node2D Invoke(CompositeDisposable disposables, PropsRecord<ImageTexture, string, LinesRecord<Utils.SpritesheetLine, Utils.SpritesheetLine, Utils.SpritesheetLine>, string, string, StylesRecord<Utils.Spritesheet, Utils.Spritesheet>> props, UnitModel model)
       {
-        // The disposables given per call become the view's signals, while the captured outer set
-        // stays its first argument. This lets a ghost bind to a different set than the live unit.
+        // The disposables given per call become the view's modelDisposables, while the captured
+        // outer set stays its first argument. This lets a ghost bind to a different set than the
+        // live unit.
         return Sample5.MakeView(outerDisposables, center, patrolTrack, disposables, props, model);
       }
     }

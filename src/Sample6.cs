@@ -99,24 +99,24 @@ namespace Chapter2
         {
             // A child collection, so one unit can be disposed without touching the other unit or
             // the shared parent.
-            CompositeDisposable disposables_local = Signals.ChildDisposables(disposables);
+            CompositeDisposable unitDisposables = Signals.ChildDisposables(disposables);
             FSharpEvent<float> deltaSource = new FSharpEvent<float>();
-            MVar<float> forward = Var6.CreateVar<float>(disposables_local, initialProgress);
+            MVar<float> progress = Var6.CreateVar<float>(unitDisposables, initialProgress);
 
             // Each process tick adds its delta in seconds, so progress equals the initial value
             // plus elapsed seconds. Starting at 2, after 1.5 s it is 3.5. The subscription lives
             // in the local collection, so disposing the unit stops the motion.
-            disposables_local.Add(
+            unitDisposables.Add(
                 FSharp.Control.Reactive.ObservableModule.subscribe<float>(
-                    new AddToProgress(forward),
+                    new AddToProgress(progress),
                     deltaSource.Publish
                 )
             );
             Var<float> positionRelativeToB =
                 Var6.MapVar<float, float>(
-                    disposables_local,
+                    unitDisposables,
                     new DistanceToB(patrolTrack),
-                    forward
+                    progress
                 );
 
             // Direction and position derive from the distance to B, while the frame derives from
@@ -125,7 +125,7 @@ namespace Chapter2
             // way and downstream bindings see only real changes.
             var model = new ModelRecord<Var<Direction>, Var<float>, Var<int>, Var<Vector2>, MVar<float>>(
                                 Var6.CreateVarFrom<Direction>(
-                                    disposables_local,
+                                    unitDisposables,
                                     System.Reactive.Linq.Observable.DistinctUntilChanged<Direction>(
                                         FSharp.Control.Reactive.ObservableModule.map<float, Direction>(
                                             DirectionOf.Instance,
@@ -136,23 +136,23 @@ namespace Chapter2
                                positionRelativeToB
                                ,
                              Var6.CreateVarFrom<int>(
-                                        disposables_local,
+                                        unitDisposables,
                                         System.Reactive.Linq.Observable.DistinctUntilChanged<int>(
                                             FSharp.Control.Reactive.ObservableModule.map<float, int>(
                                                 new FrameOf(props),
-                                                forward
+                                                progress
                                             )
                                             )
                                 )
                              ,
                                 Var6.MapVar<float, Vector2>(
-                                    disposables_local,
+                                    unitDisposables,
                                     new PositionOf(patrolTrack),
                                     positionRelativeToB),
-                    forward
+                    progress
                 );
 
-            Node2D view = sampleMakeView(disposables, center, patrolTrack, disposables_local, props, model);
+            Node2D view = sampleMakeView(disposables, center, patrolTrack, unitDisposables, props, model);
             // The process node is a child of the view, so ticks arrive only while the view is in
             // the scene tree and stop when it is freed. It is added after all subscriptions exist,
             // so no early delta is lost.
@@ -167,7 +167,7 @@ namespace Chapter2
                     PropsRecord<ImageTexture, string, LinesRecord<SpritesheetLine, SpritesheetLine, SpritesheetLine>, string, string, StylesRecord<Spritesheet, Spritesheet>>,
                     Node2D
                 >(
-                    disposables_local,
+                    unitDisposables,
                     model,
                     props,
                     view

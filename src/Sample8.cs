@@ -29,27 +29,27 @@ public static class Sample8
 
     internal static Unit MakeUnit(CompositeDisposable disposables, Control center, PatrolTrack.Main patrolTrack, UnitProps props, float initialProgress)
     {
-        CompositeDisposable compositeDisposable = Signals.ChildDisposables(disposables);
+        CompositeDisposable unitDisposables = Signals.ChildDisposables(disposables);
         FSharpEvent<float> deltaSource = new FSharpEvent<float>();
-        MVar<float> progress = Var8.MakeMVar(compositeDisposable, initialProgress);
+        MVar<float> progress = Var8.MakeMVar(unitDisposables, initialProgress);
         // Progress accumulates the frame deltas in seconds. It grows without bound and is never
         // wrapped here.
-        compositeDisposable.Add(ObservableModule.subscribe<float>(FuncConvert.FromAction((float p) => progress.Value = ((Var<float>)progress).Value + p), deltaSource.Publish));
+        unitDisposables.Add(ObservableModule.subscribe<float>(FuncConvert.FromAction((float p) => progress.Value = ((Var<float>)progress).Value + p), deltaSource.Publish));
         // The signed distance to B drives direction: positive means A2B, zero or negative means
         // B2A.
-        Var<float> distanceToB = Var8.MapVar<float, float>(compositeDisposable, FuncConvert.FromFunc((float p) => patrolTrack.DistanceToB(p)), progress);
+        Var<float> distanceToB = Var8.MapVar<float, float>(unitDisposables, FuncConvert.FromFunc((float p) => patrolTrack.DistanceToB(p)), progress);
         UnitModel model = new UnitModel(
-            Var8.MakeVarFrom(compositeDisposable, ObservableModule.map<float, Direction>(FuncConvert.FromFunc((float distance) => distance > 0f ? Direction.A2B : Direction.B2A), distanceToB).DistinctUntilChanged()),
+            Var8.MakeVarFrom(unitDisposables, ObservableModule.map<float, Direction>(FuncConvert.FromFunc((float distance) => distance > 0f ? Direction.A2B : Direction.B2A), distanceToB).DistinctUntilChanged()),
             distanceToB,
-            Var8.MakeVarFrom(compositeDisposable, ObservableModule.map<float, int>(FuncConvert.FromFunc((float p) => props.Lines.Walk.Circled((int)(10f * p))), progress).DistinctUntilChanged()),
-            Var8.MapVar<float, Vector2>(compositeDisposable, FuncConvert.FromFunc((float d) => patrolTrack.PositionOf(d)), distanceToB),
+            Var8.MakeVarFrom(unitDisposables, ObservableModule.map<float, int>(FuncConvert.FromFunc((float p) => props.Lines.Walk.Circled((int)(10f * p))), progress).DistinctUntilChanged()),
+            Var8.MapVar<float, Vector2>(unitDisposables, FuncConvert.FromFunc((float d) => patrolTrack.PositionOf(d)), distanceToB),
             progress);
-        Node2D view = makeView(disposables, center, patrolTrack, compositeDisposable, props, model);
+        Node2D view = makeView(disposables, center, patrolTrack, unitDisposables, props, model);
         // The process node feeds each frame's delta into the progress stream. Being a child of the
         // view, it stops ticking once the view goes.
         Node process = Godot.Utils.GD.Implements._process(FuncConvert.FromAction((Godot.Implements.Implement_Process _, double delta) => deltaSource.Trigger((float)delta)));
         view.AddChild(process);
-        return new Unit(new UnitCore(compositeDisposable, model, props, view));
+        return new Unit(new UnitCore(unitDisposables, model, props, view));
     }
 
     internal static Node2D makeView(CompositeDisposable disposables, Control center, PatrolTrack.Main patrolTrack, CompositeDisposable viewDisposables, UnitProps props, UnitModel model)

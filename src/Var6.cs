@@ -13,13 +13,13 @@ public static class Var6
 {
   public static Observable.MVar<T> CreateVar<T>(CompositeDisposable @this, T value)
   {
-    FSharpRef<T> value2 = new FSharpRef<T>(value);
+    FSharpRef<T> current = new FSharpRef<T>(value);
     Subject<T> output = new Subject<T>();
     
     // Disposing the group disposes this subject, which ends every subscription to the holder.
     @this.Add(output);
     
-    return new MutableVar<T>(value2, output);
+    return new MutableVar<T>(current, output);
   }
 
   public static Observable.Var<T> CreateVar<T>(CompositeDisposable @this, T value, IObservable<T> observable)

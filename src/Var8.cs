@@ -133,14 +133,14 @@ namespace Chapter2
                 {
                     // The wrapper only forwards reads and subscriptions, so the writable cell
                     // behind it is not reachable from the returned object.
-                    return new ChapterParanoiaImpl<a>(var);
+                    return new ParanoidVar<a>(var);
                 }
 
-                private class ChapterParanoiaImpl<a> : IObservable<a>, Observable.Var<a>
+                private class ParanoidVar<a> : IObservable<a>, Observable.Var<a>
                 {
                     public Observable.Var<a> var;
 
-                    public ChapterParanoiaImpl(Observable.Var<a> var)
+                    public ParanoidVar(Observable.Var<a> var)
                     {
                         this.var = var;
                     }
