@@ -11,9 +11,9 @@ namespace Chapter2 {
             /// pixels below the returned node's origin. The children must not already have a
             /// parent.
             /// </summary>
-            public static Node2D create<_a>(System.Collections.Generic.IEnumerable<_a> children)
-                where _a : Node {
-                var vBox = NodeExt.WithChildren<VBoxContainer, _a>(new VBoxContainer(), children);
+            public static Node2D create<TChild>(System.Collections.Generic.IEnumerable<TChild> children)
+                where TChild : Node {
+                var vBox = NodeExt.WithChildren<VBoxContainer, TChild>(new VBoxContainer(), children);
                 var margin = new Margin(10).Wrap(vBox);
 
                 PanelContainer panel = new PanelContainer {

@@ -211,13 +211,13 @@ namespace Chapter2 {
             /// <summary>
             /// progress is converted to int before wrapping, so a float such as 3.7 truncates to 3.
             /// </summary>
-            public int Circledf<_b>(_b progress)
-            => this.Circled(LanguagePrimitives.ExplicitDynamic<_b, int>(progress));
+            public int Circledf<T>(T progress)
+            => this.Circled(LanguagePrimitives.ExplicitDynamic<T, int>(progress));
 
             /// <summary>
             /// op_Explicit supplies the conversion instead of the dynamic lookup used by Circledf.
             /// </summary>
-            public int CircledBy<_b>(FSharpFunc<_b, int> op_Explicit, _b progress)
+            public int CircledBy<T>(FSharpFunc<T, int> op_Explicit, T progress)
             => this.Circled(op_Explicit.Invoke(progress));
 
             /// <summary>
@@ -234,11 +234,11 @@ namespace Chapter2 {
             /// <summary>
             /// Uses the same truncating conversion as Circledf.
             /// </summary>
-            public int OneWayf<_a>(_a progress) {
-                return this.OneWay(LanguagePrimitives.ExplicitDynamic<_a, int>(progress));
+            public int OneWayf<T>(T progress) {
+                return this.OneWay(LanguagePrimitives.ExplicitDynamic<T, int>(progress));
             }
 
-            public int OneWayBy<_a>(FSharpFunc<_a, int> op_Explicit, _a progress) {
+            public int OneWayBy<T>(FSharpFunc<T, int> op_Explicit, T progress) {
                 return this.OneWay(op_Explicit.Invoke(progress));
             }
 

@@ -29,8 +29,8 @@ namespace Chapter2 {
         /// Nothing subscribes here. The source is subscribed only when the returned binding's
         /// ConsumeSetter receives a consumer, and each such call adds another subscription.
         /// </summary>
-        public static Binding.Main<value> Bind<value>(this CompositeDisposable _this, IObservable<value> source) {
-            return new Binding.Main<value>(FuncConvert.FromAction<FSharpFunc<value, Unit>>(consume => {
+        public static Binding.Main<T> Bind<T>(this CompositeDisposable _this, IObservable<T> source) {
+            return new Binding.Main<T>(FuncConvert.FromAction<FSharpFunc<T, Unit>>(consume => {
                 // Equal consecutive values are dropped, so the consumer only sees changes.
                 var source1 = source.DistinctUntilChanged();
                 // The subscription joins _this, so disposing _this stops further updates.
@@ -69,10 +69,10 @@ namespace Chapter2 {
         /// A folk before its lines: the outlined and ghost sheets, 6 columns and 3 rows each, loaded
         /// by uid, and an icon made from the outlined sheet.
         /// </summary>
-        internal static FolkRecord<ImageTexture, _c, _a, _b, StylesRecord<Spritesheet, Spritesheet>> LoadFolk<_a, _b, _c>(_a name, _b nickname, _c lastWords, string outlinedUid, string ghostUid) {
+        internal static FolkRecord<ImageTexture, TLastWords, TName, TNickname, StylesRecord<Spritesheet, Spritesheet>> LoadFolk<TName, TNickname, TLastWords>(TName name, TNickname nickname, TLastWords lastWords, string outlinedUid, string ghostUid) {
             var outlined = new Spritesheet(GD.Load<Texture2D>(outlinedUid), 3, 6);
             var ghost = new Spritesheet(GD.Load<Texture2D>(ghostUid), 3, 6);
-            return new FolkRecord<ImageTexture, _c, _a, _b, StylesRecord<Spritesheet, Spritesheet>>(
+            return new FolkRecord<ImageTexture, TLastWords, TName, TNickname, StylesRecord<Spritesheet, Spritesheet>>(
                 ImageTexture.CreateFromImage(outlined.Texture.GetImage()), lastWords, name, nickname, new StylesRecord<Spritesheet, Spritesheet>(ghost, outlined));
         }
 
