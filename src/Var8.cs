@@ -11,7 +11,7 @@ namespace Chapter2
     public static class Var8
     {
         /// <summary>
-        /// Declares a mvar with the provided initial value, which is cleaned up correctly. Refer to the <see cref="Patterns">examples</see>.
+        /// Declares a mvar with the provided initial value, which is cleaned up with the set.
         /// </summary>
         public static Observable.MVar<a> MakeMVar<a>(CompositeDisposable @this, a value)
         {
@@ -75,13 +75,13 @@ namespace Chapter2
         }
 
         /// <summary>
-        /// Declares an var with initial value derived from the latest value emitted by observable. Refer to the <see cref="Patterns">Examples</see>
+        /// Declares a var that starts with value and then takes each value that observable emits.
         /// </summary>
         /// <typeparam name="a">The type that can be observed</typeparam>
-        /// <param name="this">Causes to clean up</param>
-        /// <param name="value">Initial value for the var before first index (before first event from observable)</param>
-        /// <param name="observable">Subscribe to this one to causes new values to the var created.</param>
-        /// <returns>A var with iod</returns>
+        /// <param name="this">The set that cleans the var up</param>
+        /// <param name="value">Initial value for the var, before the first event from observable</param>
+        /// <param name="observable">Each of its values is set on the var.</param>
+        /// <returns>A read-only var</returns>
         public static Observable.Var<a> MakeVar<a>(CompositeDisposable @this, a value, IObservable<a> observable)
         {
             Observable.MVar<a> var = MakeMVar(@this, value);
