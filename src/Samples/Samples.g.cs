@@ -17,14 +17,12 @@ static class AllSamples
       ListCollector<SampleEntry<ImageTexture, string, FSharpFunc<Node, FSharpFunc<CompositeDisposable, Unit>>>> collector = new ListCollector<SampleEntry<ImageTexture, string, FSharpFunc<Node, FSharpFunc<CompositeDisposable, Unit>>>>();
       ImageTexture greenIcon;
       Color color;
-      Color greenBase = Colors.White;
-      color = greenBase.Lerp(Colors.DarkGreen, 0.8f);
+      color = Colors.White.Lerp(Colors.DarkGreen, 0.8f);
       Image image = Image.CreateEmpty(24, 24, false, Image.Format.Rgbaf);
       image.Fill(color);
       greenIcon = ImageTexture.CreateFromImage(image);
       ImageTexture redIcon;
-      Color redBase = Colors.White;
-      color = redBase.Lerp(Colors.DarkRed, 0.8f);
+      color = Colors.White.Lerp(Colors.DarkRed, 0.8f);
       image = Image.CreateEmpty(24, 24, false, Image.Format.Rgbaf);
       image.Fill(color);
       redIcon = ImageTexture.CreateFromImage(image);
